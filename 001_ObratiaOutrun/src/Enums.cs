@@ -1,0 +1,58 @@
+using System;
+using System.Collections.Generic;
+
+namespace Obratia.Outrun
+{
+    public enum PacketType : byte
+    {
+        Unknown = 0,
+        Cluster = 1,
+        Command = 2,
+        Notification = 3,
+        Reply = 4
+    };
+
+
+	public enum ItemType : byte
+	{
+		ClientType = 0,
+		NodeType = 1,
+		SubmissionType = 2,
+		SourceType = 3,
+		SlotType = 4,
+		JobType = 5,
+		TaskType = 6
+	}
+
+	// These need to be kept is sync with Constraint.h
+	public enum ConstraintKind : byte
+	{
+		Invalid = 0,
+		None = 1,
+		Type = 2,
+		Property = 3,
+		Pattern = 4,
+		Enum = 5,
+		Range = 6,
+		Series = 7,
+		List = 8,
+		Db = 9
+	}
+
+
+    //  Basic Types
+	public enum PropertyKind : byte
+	{
+		Special = 0,
+		String = 1,
+		Binary = 2,
+		Boolean = 3,
+		Int = 4,
+		FourCC = 5,
+		Real =6,
+		Fraction = 7,
+		List = 8,
+		Properties = 9,
+        Constraint = 10
+	}
+}

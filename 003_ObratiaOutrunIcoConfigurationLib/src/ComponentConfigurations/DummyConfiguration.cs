@@ -1,0 +1,26 @@
+using System;
+using Obratia.Episode.Engine.GpuWorkstation;
+using Obratia.Infrastructure;
+using Obratia.Outrun.Ico.ClusterApi;
+using Obratia.Outrun.Ico.IcoUtilities;
+
+namespace Obratia.Outrun.Ico.ConfigurationLibrary.ComponentConfigurations
+{
+	#region DummyConfiguration
+
+	/// <summary>
+	/// Adds no settings or behaviour of its own, so all loading and handling comes from the
+	/// Configuration base class.
+	/// </summary>
+	public class DummyConfiguration : Configuration
+	{
+		/// <summary>
+		/// Both arguments pass straight to the base constructor unchanged.
+		/// </summary>
+		public DummyConfiguration( ConfigurationManager _configurationManager, String _id ) : base( _configurationManager, _id )
+		{
+		}
+	}
+
+	#endregion
+}

@@ -1,0 +1,24 @@
+using System.Windows;
+using BreakoutWrapper;
+using Obratia.Dravolia.Configuration;
+using Obratia.Ico.DataModel;
+using Obratia.Ico.Properties;
+using Obratia.Outrun.UtilityTypes;
+using ThreadingBackgroundWorkerWrapper = BreakoutWrapper.ThreadingBackgroundWorkerWrapper;
+
+namespace Obratia.Ico
+{
+    /// <summary>
+    /// Interaction logic for ConnectionLostWindow.xaml
+    /// </summary>
+    public partial class ConnectionLostWindow : Window
+    {
+        /// <summary>
+        /// Shows only a fixed message and has no buttons; the user dismisses it from the title bar.
+        /// </summary>
+        public ConnectionLostWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}
