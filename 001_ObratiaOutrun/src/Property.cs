@@ -164,7 +164,7 @@ namespace Obratia.Outrun
 						PropertySpecial p = new PropertySpecial(remaining);
 						return p;
 					case PropertyKind.String:
-						PropertyString ps = new PropertyString(remaining);
+						PropertyString ps = new PropertyString(Uri.UnescapeDataString(remaining));
 						return ps;
 					case PropertyKind.Binary:
 						PropertyBinary pb = new PropertyBinary(remaining);
@@ -182,9 +182,8 @@ namespace Obratia.Outrun
 						PropertyFourCC pfcc = new PropertyFourCC(remaining);
 						return pfcc;
 					case PropertyKind.Real:
-						// Replaces '.' with ',' before parsing, so parsing depends on the current
-						// culture using ',' as the decimal separator.
-						PropertyReal pr = new PropertyReal(double.Parse(remaining.Replace('.', ',')));
+						// Encoded with '.' whatever the culture, so parsed with the invariant one.
+						PropertyReal pr = new PropertyReal(double.Parse(remaining.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture));
 						return pr;
 					case PropertyKind.Fraction:
 						PropertyFraction pf = new PropertyFraction(remaining);
@@ -198,7 +197,7 @@ namespace Obratia.Outrun
 					case PropertyKind.Constraint:
 						// Constraints come back from text as plain strings, not
 						// PropertyConstraint, so the kind does not survive a text round trip.
-						PropertyString pscon = new PropertyString(remaining);
+						PropertyString pscon = new PropertyString(Uri.UnescapeDataString(remaining));
 						return pscon;
 					default:
 						throw new Exception("Unknown property: " + kind);
