@@ -263,7 +263,7 @@ namespace Obratia.Soa.Installers.CustomActions
             }
             try
             {
-                di.Attributes |= FileAttributes.Hidden;
+                di.Attributes |= System.IO.FileAttributes.Hidden;
             }
             catch (Exception)
             {
