@@ -9,7 +9,11 @@ namespace Obratia.Outrun
         Cluster = 1,
         Command = 2,
         Notification = 3,
-        Reply = 4
+        Reply = 4,
+        // Names the callers use: every request is a Command; a reply nobody waits for (it carries
+        // any "error") is seen as ERROR, a notification as NOTE.
+        pkt_Command = Command, PT_COMMAND = Command, COMMAND = Command, Request = Command, CLIENT_TO_SERVER = Command,
+        NOTE = Notification, ERROR = Reply
     };
 
 
@@ -53,6 +57,11 @@ namespace Obratia.Outrun
 		Fraction = 7,
 		List = 8,
 		Properties = 9,
-        Constraint = 10
+        Constraint = 10,
+        // Names from the callers' version: aliases where a kind stands here; URI, FILE, LOCATION, DOUBLE
+        // and INTEGER_LIST have no own kind in this codec (they travel as String, Real, List), so they
+        // get values no property carries, which keeps them distinct as switch cases.
+        STRING = String, kString = String, BOOLEAN = Boolean, INTEGER = Int, FLOAT = Real, STRING_LIST = List,
+        URI = 11, FILE, LOCATION, DOUBLE, INTEGER_LIST
 	}
 }

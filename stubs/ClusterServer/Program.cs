@@ -1,0 +1,191 @@
+// Stands in for the server programs the services start, which are not in the tree: EpisodeNode.exe
+// (006_NodeService), EpisodeClientProxy.exe (005_ClientProxyService) and EpisodeJSONRPCServer.exe
+// (008_EpisodeJSONRPCService). The build copies this program beside each service under those names.
+// It listens on 127.0.0.1, speaks the cluster framing through Obratia.Outrun.ClusterConnection's frame
+// functions, answers admin.login and admin.shutdown, and keeps in memory what the commands store.
+// Beside itself it writes <name>.log: its pid and command line, the port, each command, its exit.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using Obratia.Outrun;
+
+namespace ClusterServer
+{
+    static class Program
+    {
+        delegate Properties Command(Session aSession, Properties aArgs);
+
+        class Session
+        {
+            public bool LoggedIn;
+        }
+
+        // Port per program name when no "--port N" is given (0: any free port).
+        static readonly Dictionary<string, int> DefaultPorts = new Dictionary<string, int>
+        {
+            { "EpisodeNode", 40410 }, { "EpisodeClientProxy", 40411 }, { "EpisodeJSONRPCServer", 40412 }
+        };
+
+        // The commands this server answers. Commands that keep data use the store helpers below;
+        // further commands are added here.
+        static readonly Dictionary<string, Command> Commands = new Dictionary<string, Command>
+        {
+            { "admin.login", Login },
+            { "admin.shutdown", Shutdown },
+            { "ioserver.add-share", Add("shares", "share") },
+            { "ioserver.remove-share", Remove("shares", "share") },
+            { "ioserver.list-shares", List("shares", "shares") },
+        };
+
+        // What the commands store: collection name -> (the value's text -> value).
+        static readonly Dictionary<string, Dictionary<string, IProperty>> Store = new Dictionary<string, Dictionary<string, IProperty>>();
+
+        static readonly ClusterConnection Codec = new ClusterConnection(false);
+        static string logPath;
+        static bool exiting;
+
+        static int Main(string[] args)
+        {
+            string exe = Assembly.GetEntryAssembly().Location;
+            string name = Path.GetFileNameWithoutExtension(exe);
+            logPath = Path.ChangeExtension(exe, ".log");
+            Record("start " + System.Diagnostics.Process.GetCurrentProcess().Id + " " + string.Join(" ", args));
+
+            int port = DefaultPorts.ContainsKey(name) ? DefaultPorts[name] : 0;
+            int i = Array.IndexOf(args, "--port");
+            if (i >= 0 && i + 1 < args.Length)
+                port = int.Parse(args[i + 1]);
+
+            TcpListener listener = new TcpListener(IPAddress.Loopback, port);
+            try
+            {
+                listener.Start();
+            }
+            catch (SocketException e)
+            {
+                Record("error " + e.Message);
+                return 1;
+            }
+            Record("listen " + ((IPEndPoint)listener.LocalEndpoint).Port);
+            while (true)
+            {
+                TcpClient client = listener.AcceptTcpClient();
+                Thread thread = new Thread(() => Serve(client));
+                thread.IsBackground = true;
+                thread.Start();
+            }
+        }
+
+        static void Serve(TcpClient aClient)
+        {
+            Session session = new Session();
+            PacketType type;
+            int id;
+            string name;
+            Properties args;
+            using (aClient)
+            {
+                try
+                {
+                    NetworkStream stream = aClient.GetStream();
+                    while (ClusterConnection.ReadPacket(stream, out type, out id, out name, out args))
+                    {
+                        if (type == PacketType.Reply)
+                            continue;
+                        Record("command " + name);
+                        Properties reply;
+                        Command command;
+                        try
+                        {
+                            lock (Store)
+                                reply = Commands.TryGetValue(name, out command) ? command(session, args) : Error("unknown command " + name);
+                        }
+                        catch (Exception e)
+                        {
+                            reply = Error(e.Message);
+                        }
+                        ClusterConnection.WritePacket(stream, PacketType.Reply, id, name, reply);
+                        if (exiting)
+                        {
+                            Record("exit");
+                            Environment.Exit(0);
+                        }
+                    }
+                }
+                catch (IOException)
+                {
+                }
+            }
+        }
+
+        // The admin password here is the empty one; any user name that comes with it is let in.
+        static Properties Login(Session aSession, Properties aArgs)
+        {
+            if (aArgs.getString("password", null) != Codec.CreateEncodedPassword(""))
+                return Error("wrong user name or password");
+            aSession.LoggedIn = true;
+            Properties reply = new Properties();
+            reply.set("node-id", Environment.MachineName.ToLower() + "-" + System.Diagnostics.Process.GetCurrentProcess().Id);
+            return reply;
+        }
+
+        static Properties Shutdown(Session aSession, Properties aArgs)
+        {
+            if (!aSession.LoggedIn)
+                return Error("not logged in");
+            exiting = true;
+            return new Properties();
+        }
+
+        // Keeps the value of aField in aCollection (one entry per distinct value).
+        static Command Add(string aCollection, string aField)
+        {
+            return (s, a) =>
+            {
+                IProperty value = a.getProperty(aField);
+                Items(aCollection)[value.ToString()] = value;
+                return new Properties();
+            };
+        }
+
+        static Command Remove(string aCollection, string aField)
+        {
+            return (s, a) => Items(aCollection).Remove(a.getString(aField, "")) ? new Properties() : Error(a.getString(aField, "") + " is not stored");
+        }
+
+        // Replies with every value of aCollection as the list aReplyField.
+        static Command List(string aCollection, string aReplyField)
+        {
+            return (s, a) =>
+            {
+                Properties reply = new Properties();
+                reply.set(aReplyField, new PropertyList(new List<IProperty>(Items(aCollection).Values)));
+                return reply;
+            };
+        }
+
+        static Dictionary<string, IProperty> Items(string aCollection)
+        {
+            if (!Store.ContainsKey(aCollection))
+                Store[aCollection] = new Dictionary<string, IProperty>();
+            return Store[aCollection];
+        }
+
+        static Properties Error(string aMessage)
+        {
+            Properties reply = new Properties();
+            reply.set("error", aMessage);
+            return reply;
+        }
+
+        static void Record(string aLine)
+        {
+            lock (Codec)
+                File.AppendAllText(logPath, aLine + Environment.NewLine);
+        }
+    }
+}
