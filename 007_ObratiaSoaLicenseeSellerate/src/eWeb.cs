@@ -17,6 +17,8 @@ namespace Obratia.Soa.License.eSellerate
 		No = 0,
 		Yes = 1,
 		YesButNoManualActivation = 2,
+		FALSE = No,
+		TRUE = Yes,
 	}
 	#endregion
 

@@ -4,6 +4,8 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Obratia.Soa.License.eSellerate")]
+
 namespace Obratia.Commerce.EmbeddedWebStoreDotNet35
 {
     public class WebStore : IDisposable
@@ -54,7 +56,7 @@ namespace Obratia.Commerce.EmbeddedWebStoreDotNet35
 
         }
 
-        private static unsafe String PtrToString(sbyte* value)
+        internal static unsafe String PtrToString(sbyte* value)
         {
             byte[] byteArray = null;
 
@@ -95,6 +97,32 @@ namespace Obratia.Commerce.EmbeddedWebStoreDotNet35
             ReleasePool(pool);
 
             Monitor.Exit(this);
+        }
+
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        private unsafe delegate int NativeActivateLicenseKeysDelegate(sbyte* licenseKeys);
+
+        [DllImport("EmbeddedWebStore", CallingConvention = CallingConvention.Cdecl)]
+        private static extern unsafe int EmbeddedWebStore_PurchaseWithActivation(sbyte* product, sbyte* licenseKeys, sbyte* version, sbyte* source, NativeActivateLicenseKeysDelegate activateLicenseKeys);
+
+        /// <summary>
+        /// Opens the store for product with the keys already held, the program version and the
+        /// calling source. The store hands the keys bought to activateLicenseKeys and returns how
+        /// many it sold.
+        /// </summary>
+        public unsafe int PurchaseWithActivation(String product, List<string> licenseKeys, String version, String source, ActivateLicenseKeysDelegate activateLicenseKeys)
+        {
+            staticFP = activateLicenseKeys;
+            // Keys travel as one string, "A;B".
+            int bought = EmbeddedWebStore_PurchaseWithActivation(StringToPtr(product), StringToPtr(String.Join(";", licenseKeys)), StringToPtr(version), StringToPtr(source), ActivateLicenseKeys);
+            ReleasePool();
+            return bought;
+        }
+
+        private static unsafe int ActivateLicenseKeys(sbyte* licenseKeys)
+        {
+            List<string> keys = new List<string>(PtrToString(licenseKeys).Split(';'));
+            return staticFP(ref keys);
         }
 
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool t)
