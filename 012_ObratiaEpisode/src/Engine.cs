@@ -218,8 +218,8 @@ namespace Obratia.Episode
         public void readDataFunction()
         {
                 string stdoutx;
-                // ReadLine returns null only once stderr is closed, which happens when the process
-                // ends. The loop therefore also serves as the wait for exit.
+                // ReadLine returns null only once stderr is closed, which happens as the process
+                // ends; the exit itself is waited for below.
                 while((stdoutx = process.StandardError.ReadLine()) != null)
                 {
                     if (stdoutx.Contains("error:"))
@@ -247,6 +247,7 @@ namespace Obratia.Episode
 
                 // Exit handling runs on this reader thread, so StateChanged and ProgressChanged
                 // fire off the caller's thread.
+                process.WaitForExit();
                 ProcessExited(process, null);
 
             

@@ -1,5 +1,4 @@
 using System;
-using Obratia.Episode.Engine.GpuWorkstation;
 using Obratia.Infrastructure;
 using Obratia.Outrun.Ico.ClusterApi;
 using Obratia.Outrun.Ico.IcoUtilities;

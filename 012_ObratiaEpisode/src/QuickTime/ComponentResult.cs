@@ -6,5 +6,6 @@ namespace Obratia.Episode.QuickTime
     public enum ComponentResult
     {
         noErr = 0,
+        NoError = noErr,
     }
 }

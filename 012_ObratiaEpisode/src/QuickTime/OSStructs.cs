@@ -65,7 +65,12 @@ namespace Obratia.Episode.QuickTime
         /// <summary>
         /// Its low byte is 0x20, a space, which counts as one of the four characters.
         /// </summary>
-        MovieImportType = 0x65617420
+        MovieImportType = 0x65617420,
+        StandardCompressionType = (uint)StandardCompression.Type,
+        StandardCompressionSubType_Video = (uint)StandardCompression.SubType,
+        StandardCompressionSubType_Audio = (uint)StandardCompression.SubTypeAudio,
+        SettingInfo_Flags = 0x70726566, // 'pref'
+        TIFO = 0x5449464F
     }
 
     #region QTTime
@@ -259,7 +264,10 @@ namespace Obratia.Episode.QuickTime
     {
         Value = 0x76616C75, //kQTPropertyClass_value
         Locale = 0x6C6F6320, //kQTPropertyClass_Locale
-        ApertureMode = 0x61706D64 //kQTPropertyClass_ApertureMode
+        ApertureMode = 0x61706D64, //kQTPropertyClass_ApertureMode
+        SCAudioFormatFlags = (uint)SCAudioPropertyIdentifier.BasicDescription,
+        SCAudioCompressionMagicCookie = (uint)SCAudioPropertyIdentifier.MagicCookie,
+        SCAudioAllowableCodecTypes = (uint)SCAudioPropertyIdentifier.ClientRestrictedCompressionFormatList
     }
 
     public enum QTPropertyValueType : uint

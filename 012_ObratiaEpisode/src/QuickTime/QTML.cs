@@ -53,6 +53,7 @@ namespace Obratia.Episode.QuickTime
 		public enum Options
 		{
 			Default = 0x00000000,
+			None = Default,
 			NoSound	= 0x00000001,
 			UseGDI = 0x00000002,
 			DisableDirectSound = 0x00000004,
