@@ -53,6 +53,7 @@ namespace Obratia.Outrun
 		Fraction = 7,
 		List = 8,
 		Properties = 9,
-        Constraint = 10
+        Constraint = 10,
+		STRING = String, BOOLEAN = Boolean, INTEGER = Int, DOUBLE = Real, STRING_LIST = List, URI = 11, FILE = 12, LOCATION = 13, FLOAT = 14, INTEGER_LIST = 15
 	}
 }

@@ -20,7 +20,8 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary
          minExclusive,
          minInclusive,
          totalDigits,
-         fractionDigits
+         fractionDigits,
+         rMIN_VALUE_INCL = minInclusive, rMAX_VALUE_INCL = maxInclusive
       };
       #endregion
 

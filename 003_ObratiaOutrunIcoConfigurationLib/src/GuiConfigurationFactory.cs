@@ -135,7 +135,7 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary {
                 // the key is never built from null.
                 String uniqueId = info.common.type + "_" + info.common.subType + "_" + id;
 
-                Configuration configuration = null;
+                XmlConfiguration configuration = null;
 
                 // The "_wate_" match covers the whole id, not only the subType, so a gui id
                 // containing "_wate_" also selects the watermark filter.

@@ -291,6 +291,6 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary
         /// <summary>
         /// The numeric values are explicit, so do not renumber existing entries.
         /// </summary>
-        public enum ValueTypes { Integer = 0, String = 1, Float = 2, Boolean = 3, IntegerList = 4, StringList = 5, NonEmptyString = 6, DateTimeFloat = 7 }
+        public enum ValueTypes { Integer = 0, String = 1, Float = 2, Boolean = 3, IntegerList = 4, StringList = 5, NonEmptyString = 6, DateTimeFloat = 7, Password = 8 }
     }
 }

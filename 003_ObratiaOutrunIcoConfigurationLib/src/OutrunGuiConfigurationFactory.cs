@@ -427,7 +427,7 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary
                      // The gui.xml value is parsed by its own declared type, not by the constraint
                      // type, and it is also copied into the current value.
                      option.DefaultValue.SetValue(this.ParseValue(guiOption.value, guiOption.type));
-                  option.Value.SetValue(option.DefaultValue.GetValue());
+                  option.Value.SetValue(option.DefaultValue.Value);
                   defaultValueReferenceSet = true;
                   }
                   catch (Exception)

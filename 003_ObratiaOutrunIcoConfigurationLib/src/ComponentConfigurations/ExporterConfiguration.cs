@@ -64,7 +64,8 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary.ComponentConfigurations
             enabled,
             passthrough,
             discard,
-            disabled
+            disabled,
+            encode = enabled, Not_Existing = disabled
 
         }
         public EncoderState VideoEncoderState

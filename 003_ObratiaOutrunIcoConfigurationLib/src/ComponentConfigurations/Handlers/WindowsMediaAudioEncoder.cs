@@ -1,10 +1,6 @@
 using System;
 using Obratia.Outrun.Ico.ConfigurationLibrary.GeneratedClasses.OldGui;
-using Obratia.Outrun.Ico.ConfigurationLibrary.GeneratedClasses.OldGui.Widgets;
-using Obratia.Outrun.Ico.ConfigurationLibrary.GeneratedClasses.cluster;
 using Obratia.Outrun.Ico.ConfigurationLibrary.GeneratedClasses;
-using Obratia.Outrun.Ico.ConfigurationLibrary.GeneratedClasses.helios;
-using Obratia.Outrun.Ico.ConfigurationLibrary.GeneratedClasses.broadcast;
 
 namespace Obratia.Outrun.Ico.ConfigurationLibrary.ComponentConfigurations.Handlers
 {
