@@ -37,6 +37,122 @@ namespace Obratia.Tests
             return e.Elements("option").Where(o => (string)o.Attribute("name") == name).Select(o => (string)o.Attribute("value")).SingleOrDefault();
         }
 
+        const string GuiXml = @"<guis><gui id=""upload""><options>
+  <optiongroup id=""server"" title=""Server"" type=""TitledGroup""/>
+  <option id=""protocol"" type=""string"" optionGroupId=""server""><control type=""ComboBox""/>
+    <list><item value=""ftp"" title=""FTP""><enables><option>port</option></enables>
+        <limits><limit id=""modes""><list><item value=""active""/><item value=""passive""/></list></limit></limits></item>
+      <item value=""file"" title=""Folder""/></list></option>
+  <option id=""port"" type=""int"" min=""1"" max=""65535"" optionGroupId=""server""><control type=""TextBox"" width=""6"" newLine=""false""/></option>
+  <option id=""mode"" type=""string"" optionGroupId=""server""><limited by=""modes""/><control type=""RadioButtonGroup""/>
+    <list><item value=""active""/><item value=""passive""/><item value=""auto""/></list></option>
+  <option id=""verify"" type=""bool"" value=""1""><control type=""CheckBox""/><enables><option>mode</option></enables></option>
+</options></gui></guis>";
+
+        /// <summary>
+        /// What the server sends for a plugin: its configuration Properties (the gui-xml, labels,
+        /// defaults and constraints) and the values set for it, through the binary codec.
+        /// </summary>
+        static PluginConfiguration Plugin(ConfigurationManager cm)
+        {
+            var labels = new Properties();
+            foreach (var id in new[] { "protocol", "port", "mode" })
+            {
+                var label = new Properties();
+                label.set("label", char.ToUpper(id[0]) + id.Substring(1));
+                labels.set(id, label);
+            }
+            var info = new Properties();
+            info.set("gui-xml", GuiXml);
+            info.set("configuration", labels);
+            var defaults = new Properties();
+            defaults.set("protocol", "ftp");
+            defaults.set("port", 21);
+            defaults.set("mode", "passive");
+            var constraints = new ConstraintDb();
+            constraints.Add("protocol", new ConstraintType(PropertyKind.String));
+            constraints.Add("port", new ConstraintType(PropertyKind.Int));
+            constraints.Add("mode", new ConstraintType(PropertyKind.String));
+            constraints.Add("verify", new ConstraintType(PropertyKind.Boolean));
+            var configuration = new Properties();
+            configuration.set("info", info);
+            configuration.set("default-configuration", defaults);
+            configuration.set("configuration-constraints", new PropertyConstraint(constraints));
+            var set = new Properties();
+            set.set("port", 2121);
+            var outer = new Properties();
+            outer.set("configuration", new Properties());
+            outer.getProperties("configuration").set("configuration", set);
+            configuration = Wire(configuration);
+
+            guis guis = OutrunGuiConfigurationManager.Instance.LoadGuiXml(configuration.getProperties("info").getString("gui-xml", ""));
+            var plugin = (PluginConfiguration)OutrunGuiConfigurationFactory.Instance.GenerateConfigurationsFromGui(cm, guis, configuration, Wire(outer))[0];
+            cm.PerformPostInitialization();
+            return plugin;
+        }
+
+        static Properties Wire(Properties p)
+        {
+            var stream = new MemoryStream();
+            p.encode(stream);
+            stream.Position = 0;
+            var back = new Properties();
+            back.decode(stream);
+            return back;
+        }
+
+        [Fact]
+        public void GuiXmlWithServerPropertiesBecomesAPluginConfiguration()
+        {
+            var plugin = Plugin(new ConfigurationManager());
+            Option protocol = plugin.GetOptionById("protocol"), port = plugin.GetOptionById("port"), mode = plugin.GetOptionById("mode"), verify = plugin.GetOptionById("verify");
+
+            var server = plugin.RootOptionGroupDictionary["server"];
+            Assert.Equal(OptionGroup.OptionGroupTypes.TitledGroup, server.Type);
+            Assert.Equal(new[] { "protocol", "port", "mode" }, server.Options.Select(o => o.Id));
+            Assert.Equal(new[] { verify }, plugin.RootOptionGroupDictionary[OutrunGuiConfigurationFactory.Instance.DefaultGroupId].Options);
+            Assert.Equal("Protocol", protocol.Title);
+            Assert.Equal("verify", verify.Title);
+
+            // default-configuration, then the gui's own value, then the values set for the plugin
+            Assert.Equal("ftp", protocol.Value.Value);
+            Assert.Equal(2121, port.Value.Value);
+            Assert.Equal(true, verify.Value.Value);
+            Assert.Equal(65535f, port.Value.GetFormatRestriction(FormatRestriction.FormatRestrictionType.maxInclusive).RestrictionValueAsFloat);
+            var control = port.OptionControls.Single();
+            Assert.Equal(OptionControl.ControlType.TextBox, control.Type);
+            Assert.Equal(6, control.WidthInChars);
+            Assert.False(control.NewLine);
+
+            // ftp enables the port and allows only the active and passive modes
+            Assert.Equal(new[] { "ftp", "file" }, protocol.OptionItems.Select(i => i.Value.Value));
+            Assert.True(port.Enabled);
+            Assert.Equal(new[] { true, true, false }, mode.OptionItems.Select(i => i.Enabled));
+        }
+
+        [Fact]
+        public void SettingAnOptionRaisesOptionChangedAndEnablesTheOptionsItNames()
+        {
+            var cm = new ConfigurationManager();
+            var plugin = Plugin(cm);
+            Option protocol = plugin.GetOptionById("protocol"), port = plugin.GetOptionById("port"), mode = plugin.GetOptionById("mode");
+            var changed = new System.Collections.Generic.List<object>();
+            cm.OptionChanged += (sender, e) => changed.Add(sender);
+
+            protocol.SetValue("file");
+            Assert.Equal(new object[] { protocol }, changed);
+            Assert.False(port.Enabled);
+            Assert.True(mode.OptionItems.All(i => i.Enabled));
+
+            plugin.GetOptionById("verify").SetValue(false);
+            Assert.False(mode.Enabled);
+
+            protocol.SetValue("ftp");
+            Assert.True(port.Enabled);
+            Assert.Equal(new[] { true, true, false }, mode.OptionItems.Select(i => i.Enabled));
+            Assert.Equal(3, changed.Count);
+        }
+
         [Fact]
         public void EncodingTaskSavesAJobThatLoadsBackIntoTheTask()
         {

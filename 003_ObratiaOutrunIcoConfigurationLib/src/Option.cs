@@ -339,8 +339,8 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary
         {
             foreach (OptionItem item in OptionItems)
             {
-                // Items are disabled first and only those whose value is one of the filter's
-                // values, by reference, are enabled again; an empty filter disables every item.
+                // Items are disabled first and only those whose value equals one of the filter's
+                // values are enabled again; an empty filter disables every item.
                 item.Enabled = false;
             }
 
@@ -348,7 +348,7 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary
             {
                 foreach (OptionItem item in OptionItems)
                 {
-                    if (item.Value == sourceValue)
+                    if (item.Value.Value.Equals(sourceValue.Value))
                     {
                         item.Enabled = true;
                     }

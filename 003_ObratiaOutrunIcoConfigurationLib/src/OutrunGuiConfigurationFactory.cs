@@ -641,7 +641,7 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary
                               guisGuiOptionsOptionListItemLimits limit = (guisGuiOptionsOptionListItemLimits)o;
                               foreach (guisGuiOptionsOptionListItemLimitsLimit guilimit in limit.limit)
                               {
-                                 Filter filter = new Filter();
+                                 Filter filter = new Filter { Id = guilimit.id };
                                  foreach (guisGuiOptionsOptionListItemLimitsLimitItem i in guilimit.list)
                                  {
                                     OptionValue ov = new OptionValue();

@@ -717,6 +717,14 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary.GeneratedClasses.OutrunGui {
         private ControlTitleAlign titleAlignField;
         
         /// <remarks/>
+        public Control() {
+            this.widthField = "0";
+            this.heightField = "0";
+            this.newLineField = true;
+            this.orientationField = ControlOrientation.horizontal;
+        }
+        
+        /// <remarks/>
         [System.Xml.Serialization.XmlElementAttribute("controlparameter", Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
         public ControlControlparameter[] controlparameter {
             get {
