@@ -213,5 +213,56 @@ namespace Obratia.Tests
             Assert.Equal("01:02:03:04@25", loaded.Timecode.GetOptionById("timeCode").Value.Value);
             Assert.Equal("Demo", loaded.Exporter.MetadataConfiguration.GetOptionById("title_id").Value.Value);
         }
+    
+        [Fact]
+        public void AudioPassThroughGoesFromTheImporterStraightToTheExporterAndLoadsBack()
+        {
+            var task = NewTask();
+            task.Exporter.AudioEncoderChooserOption.SetValue(ExporterConfiguration.PASSTHROUGH_TEXT);
+            Assert.Equal(ExporterConfiguration.EncoderState.passthrough, task.Exporter.AudioEncoderState);
+
+            string xml = JobManager.Instance.Serialize(JobManager.Instance.SaveJob(task));
+            var doc = XDocument.Parse(xml);
+            var audioOut = Items(doc, "importer")[0].Element("audio-out");
+            Assert.Equal("copy", (string)audioOut.Attribute("flags"));
+            Assert.Equal(new[] { "avc1" }, Items(doc, "encoder").Select(e => (string)e.Attribute("type")));
+            Assert.Contains((string)audioOut.Attribute("id"), Items(doc, "exporter").Single().Elements("in").Select(i => (string)i.Attribute("id")));
+
+            var loaded = NewTask();
+            JobManager.Instance.LoadJob(JobManager.Instance.LoadJobXml(xml), loaded.Exporter.ConfigurationManager, loaded, "logo.png", null, null, null, "mp4");
+            Assert.Equal(ExporterConfiguration.PASSTHROUGH_TEXT, loaded.Exporter.AudioEncoderChooserOption.Value.Value);
+            Assert.True(loaded.WatermarkFilter.Enabled);
+        }
+
+        [Fact]
+        public void TimeCodeParsesFormatsAndAddsDropAndNonDropFrames()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+            try
+            {
+                Assert.Equal(107892, TimeCode.Parse("01:00:00;00@29.97").TotalFrames);
+                Assert.Equal("00:01:00;02@29.97", (TimeCode.Parse("00:00:59;29@29.97") + 1).ToString());
+                Assert.Equal("00:01:00:00@25", (TimeCode.Parse("00:00:59:24@25") + 1).ToString());
+                var sum = TimeCode.Parse("00:00:10:12@25") + TimeCode.Parse("00:00:50:13@25");
+                Assert.Equal("00:01:01:00", sum.ToString("00:00:00:00"));
+                Assert.Equal("00:01:01.00", sum.ToString("00:00:00.00"));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void TimeCodeRejectsFramesPastItsBaseAndSkipsDroppedLabels()
+        {
+            Assert.Throws<FormatException>(() => TimeCode.Parse("00:00:00:25@25"));
+            Assert.Throws<FormatException>(() => TimeCode.Parse("00:00:00:00"));
+            Assert.Throws<ArgumentException>(() => TimeCode.Parse("00:00:00;00@25"));
+            // 00:01:00;00 and ;01 are not counted in drop frame, so the label moves on to ;02
+            var time = TimeCode.FromTime(new TimeCodeTime { Minutes = 1 }, 29.97, true).ToTimeCodeTime();
+            Assert.Equal(new byte[] { 0, 1, 0, 2 }, new[] { time.Hours, time.Minutes, time.Seconds, time.Frames });
+        }
     }
 }
