@@ -54,6 +54,10 @@ namespace Obratia.Outrun
 		List = 8,
 		Properties = 9,
         Constraint = 10,
-		STRING = String, BOOLEAN = Boolean, INTEGER = Int, DOUBLE = Real, STRING_LIST = List, URI = 11, FILE = 12, LOCATION = 13, FLOAT = 14, INTEGER_LIST = 15
+        // Names from the callers' version: aliases where a kind stands here; URI, FILE, LOCATION, DOUBLE
+        // and INTEGER_LIST have no own kind in this codec (they travel as String, Real, List), so they
+        // get values no property carries, which keeps them distinct as switch cases.
+        STRING = String, kString = String, BOOLEAN = Boolean, INTEGER = Int, FLOAT = Real, STRING_LIST = List,
+        URI = 11, FILE, LOCATION, DOUBLE, INTEGER_LIST
 	}
 }
