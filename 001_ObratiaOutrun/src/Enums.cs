@@ -9,7 +9,11 @@ namespace Obratia.Outrun
         Cluster = 1,
         Command = 2,
         Notification = 3,
-        Reply = 4
+        Reply = 4,
+        // Names the callers use: every request is a Command; a reply nobody waits for (it carries
+        // any "error") is seen as ERROR, a notification as NOTE.
+        pkt_Command = Command, PT_COMMAND = Command, COMMAND = Command, Request = Command, CLIENT_TO_SERVER = Command,
+        NOTE = Notification, ERROR = Reply
     };
 
 
