@@ -427,7 +427,7 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary
                      // The gui.xml value is parsed by its own declared type, not by the constraint
                      // type, and it is also copied into the current value.
                      option.DefaultValue.SetValue(this.ParseValue(guiOption.value, guiOption.type));
-                  option.Value.SetValue(option.DefaultValue.GetValue());
+                  option.Value.SetValue(option.DefaultValue.Value);
                   defaultValueReferenceSet = true;
                   }
                   catch (Exception)
@@ -641,7 +641,7 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary
                               guisGuiOptionsOptionListItemLimits limit = (guisGuiOptionsOptionListItemLimits)o;
                               foreach (guisGuiOptionsOptionListItemLimitsLimit guilimit in limit.limit)
                               {
-                                 Filter filter = new Filter();
+                                 Filter filter = new Filter { Id = guilimit.id };
                                  foreach (guisGuiOptionsOptionListItemLimitsLimitItem i in guilimit.list)
                                  {
                                     OptionValue ov = new OptionValue();

@@ -1,7 +1,4 @@
 using System;
-using Obratia.Infrastructure;
-using Obratia.Outrun.Ico.ClusterApi;
-using Obratia.Outrun.Ico.IcoUtilities;
 
 namespace Obratia.Outrun.Ico.ConfigurationLibrary.ComponentConfigurations
 {

@@ -3,10 +3,7 @@ using System;
 using Obratia.Episode.QuickTime;
 using Obratia.Outrun.Ico.ConfigurationLibrary.GeneratedClasses.OldGui;
 using System.Windows.Forms;
-using ClusterApi;
 using System.Windows.Interop;
-using Obratia.Outrun.Ico.ConfigurationLibrary.GeneratedClasses.OldGui.ControlProperty.Constants;
-using Obratia.Outrun.Ico.ConfigurationLibrary.GeneratedClasses.Editors;
 using Obratia.Episode.QuickTime.License;
 using System.Windows;
 #endregion
