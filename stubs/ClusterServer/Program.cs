@@ -15,7 +15,7 @@ using Obratia.Outrun;
 
 namespace ClusterServer
 {
-    static class Program
+    static partial class Program
     {
         delegate Properties Command(Session aSession, Properties aArgs);
 
@@ -41,6 +41,14 @@ namespace ClusterServer
             { "ioserver.list-shares", List("shares", "shares") },
         };
 
+        // The commands each part of the GUI sends, one file each (Commands.*.cs).
+        static partial void AddDataModelCommands();
+        static partial void AddShellCommands();
+        static partial void AddMonitorCommands();
+        static partial void AddEditorCommands();
+        static partial void AddLibraryCommands();
+        static partial void AddLicenseCommands();
+
         // What the commands store: collection name -> (the value's text -> value).
         static readonly Dictionary<string, Dictionary<string, IProperty>> Store = new Dictionary<string, Dictionary<string, IProperty>>();
 
@@ -54,6 +62,12 @@ namespace ClusterServer
             string name = Path.GetFileNameWithoutExtension(exe);
             logPath = Path.ChangeExtension(exe, ".log");
             Record("start " + System.Diagnostics.Process.GetCurrentProcess().Id + " " + string.Join(" ", args));
+            AddDataModelCommands();
+            AddShellCommands();
+            AddMonitorCommands();
+            AddEditorCommands();
+            AddLibraryCommands();
+            AddLicenseCommands();
 
             int port = DefaultPorts.ContainsKey(name) ? DefaultPorts[name] : 0;
             int i = Array.IndexOf(args, "--port");
