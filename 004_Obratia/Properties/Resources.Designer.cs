@@ -94,5 +94,50 @@ namespace Obratia.Ico.Properties {
                 return ((System.Drawing.Bitmap)(obj));
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Computer.
+        /// </summary>
+        internal static string MediaBrowserComputerName {
+            get {
+                return ResourceManager.GetString("MediaBrowserComputerName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to .epitask.
+        /// </summary>
+        internal static string TaskFileExt {
+            get {
+                return ResourceManager.GetString("TaskFileExt", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Task files (*.epitask)|*.epitask.
+        /// </summary>
+        internal static string TaskFileFilter {
+            get {
+                return ResourceManager.GetString("TaskFileFilter", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to .episubmission.
+        /// </summary>
+        internal static string WorkflowFileExt {
+            get {
+                return ResourceManager.GetString("WorkflowFileExt", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Workflow files (*.episubmission)|*.episubmission.
+        /// </summary>
+        internal static string WorkflowFileFilter {
+            get {
+                return ResourceManager.GetString("WorkflowFileFilter", resourceCulture);
+            }
+        }
     }
 }

@@ -22,6 +22,7 @@ namespace ClusterServer
         class Session
         {
             public bool LoggedIn;
+            public Stream Stream; // where status updates to this connection go
         }
 
         // Port per program name when no "--port N" is given (0: any free port).
@@ -106,6 +107,7 @@ namespace ClusterServer
                 try
                 {
                     NetworkStream stream = aClient.GetStream();
+                    session.Stream = stream;
                     while (ClusterConnection.ReadPacket(stream, out type, out id, out name, out args))
                     {
                         if (type == PacketType.Reply)

@@ -9,7 +9,6 @@ using System.Reflection;
 using Obratia.Ico.EnvironmentMonitor;
 using Obratia.Outrun.Utilities.Logging;
 using Obratia.Outrun.Utilities.Localization;
-using Obratia.BreakoutWrapper;
 using TranslationMarkupExtension;
 using System.Windows.Data;
 using System.Globalization;

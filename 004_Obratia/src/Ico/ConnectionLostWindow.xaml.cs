@@ -1,10 +1,6 @@
 using System.Windows;
-using BreakoutWrapper;
-using Obratia.Dravolia.Configuration;
 using Obratia.Ico.DataModel;
 using Obratia.Ico.Properties;
-using Obratia.Outrun.UtilityTypes;
-using ThreadingBackgroundWorkerWrapper = BreakoutWrapper.ThreadingBackgroundWorkerWrapper;
 
 namespace Obratia.Ico
 {

@@ -1,5 +1,4 @@
 using System.Windows.Input;
-using Obratia.Ico.Preferences;
 using Obratia.Ico.Inspector.Controls;
 
 namespace Obratia.Ico
@@ -683,6 +682,55 @@ namespace Obratia.Ico
     public class BackwardsInspectorMediaCommand : RoutedUICommand
     {
         public BackwardsInspectorMediaCommand()
+        {
+        }
+    }
+
+    public class ShowClusterCommand : RoutedUICommand
+    {
+        public ShowClusterCommand()
+        {
+        }
+    }
+
+    public class SaveAsWorkflowCommand : RoutedUICommand
+    {
+        public SaveAsWorkflowCommand()
+        {
+        }
+    }
+
+    public class SaveAsTaskCommand : RoutedUICommand
+    {
+        public SaveAsTaskCommand()
+        {
+        }
+    }
+
+    public class FileBrowserRefreshAllCommand : RoutedUICommand
+    {
+        public FileBrowserRefreshAllCommand()
+        {
+        }
+    }
+
+    public class FileBrowserNewFolderCommand : RoutedUICommand
+    {
+        public FileBrowserNewFolderCommand()
+        {
+        }
+    }
+
+    public class FileBrowserOpenInMediaPlayerCommand : RoutedUICommand
+    {
+        public FileBrowserOpenInMediaPlayerCommand()
+        {
+        }
+    }
+
+    public class ShowPreviewCommand : RoutedUICommand
+    {
+        public ShowPreviewCommand()
         {
         }
     }

@@ -185,14 +185,12 @@ namespace Obratia.Ico
 
         #region ShowSupportInformation
 
-        /// <summary>
-        /// Creates and positions the window but never shows it here.
-        /// </summary>
         public void ShowSupportInformationOnExecute(object sender, Input.ExecutedRoutedEventArgs e)
         {
             SupportInformationWindow supportWindow = new SupportInformationWindow();
             supportWindow.Owner = MainApplicationWindow.Instance;
             supportWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            supportWindow.ShowDialog();
         }
 
         public void ShowSupportInformationOnQueryEnabled(object sender, Input.CanExecuteRoutedEventArgs e)
@@ -360,8 +358,8 @@ namespace Obratia.Ico
                     // previous title in place.
                     string result = string.Empty;
 
-                    List<LicenseModel> breakoutLicenses = LicenseManager.GetNonBlacklistedBreakoutLicenses();
-                    LicenseModel productLicense = LicenseManager.GetCurrentProductLicense(breakoutLicenses);
+                    List<LicenseModel> breakoutLicenses = License.LicenseManager.GetNonBlacklistedBreakoutLicenses();
+                    LicenseModel productLicense = License.LicenseManager.GetCurrentProductLicense(breakoutLicenses);
 
                     // Without a current product licence the name stays "Demo", and no option names
                     // are added.
@@ -390,7 +388,7 @@ namespace Obratia.Ico
 
                     string optionNames = string.Empty;
                     // Option names are listed only while the product licence is activated.
-                    if ((productLicense != null) && (productLicense.CurrentActivationStatus == ActivationStatus.Activated))
+                    if ((productLicense != null) && (productLicense.CurrentActivationStatus == LicenseModel.ActivationStatus.Activated))
                     {
                         List<LicenseModel> optionLicenses = breakoutLicenses.Where(licenseModel => licenseModel.IsOption).ToList();
                         string optionNameDelimiter = string.Empty;

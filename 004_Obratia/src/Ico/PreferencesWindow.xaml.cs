@@ -13,13 +13,13 @@ namespace Obratia.Ico
   using System.Windows.Media;
   using TranslationMarkupExtension;
   using Obratia.Outrun;
+  using Obratia.Outrun.Utilities;
   using Obratia.Outrun.Utilities.Logging;
   using Obratia.Outrun.Utilities.LocalSystem;
   using Obratia.Ico.DataModel;
   using Obratia.Ico.FileBrowsing;
   using Obratia.Ico.License;
   using Obratia.Ico.Preview;
-  using Ico.windowsWrapper;
 
   /// <summary>
   /// Interaction logic for PreferencesWindow.xaml

@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using Obratia.Ico.EnvironmentMonitor;
 using Obratia.Outrun.Utilities.WpfUtilities;
 
@@ -42,6 +43,16 @@ namespace Obratia.Ico.ClusterAdministration
             // applies that template.
             operationComboBox = dataTemplate.FindName("OperationCombo", presenter) as ComboBox;
             operationComboBox.SelectionChanged += new SelectionChangedEventHandler(operationComboBox_SelectionChanged);
+
+            // The cluster list's selection decides the operations offered; leave and delete are
+            // buttons of the same template and need their bindings here.
+            ClusterBrowserViewModel viewModel = this.DataContext as ClusterBrowserViewModel;
+            ListBox clusterList = dataTemplate.FindName("ClusterList", presenter) as ListBox;
+            clusterList.SelectionChanged += (s, args) => viewModel.SelectClusterCommandModel.Execute(clusterList.SelectedItem);
+            foreach (CommandModelBase model in new CommandModelBase[] { viewModel.LeaveWorkgroupCommandModel, viewModel.DeleteWorkgroupCommandModel })
+            {
+                this.CommandBindings.Add(new CommandBinding(model.Command, model.OnExecute, model.OnQueryEnabled));
+            }
         }
 
         void operationComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)

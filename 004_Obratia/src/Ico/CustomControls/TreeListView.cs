@@ -7,7 +7,6 @@ using System.Windows.Controls.Primitives;
 using System.ComponentModel;
 using System.Windows.Data;
 using System.Windows.Media.Animation;
-using Obratia.Ico.WpfConverters;
 using Obratia.Ico.DataModel;
 
 namespace Obratia.Ico.CustomControls

@@ -1,23 +1,21 @@
 using System;
-using Obratia.BreakoutWrapper;
 using Obratia.Outrun;
 using Obratia.Ico.DataModel;
-using Obratia.Ico.Network.DataModel;
 using Obratia.Outrun.Utilities;
+using Obratia.Outrun.Utilities.LocalSystem;
 using Obratia.Outrun.Utilities.Logging;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Threading;
-using Obratia.Outrun.DataModel;
 using Process = System.Diagnostics.Process;
-using ApplicationService_Interop;
 using System.Windows;
 using System.Windows.Threading;
 namespace Obratia.Ico.DataModel
 {
-	public sealed class AppHelperDataProvider : IAppHelperDataProvider
+	using Properties = Obratia.Outrun.Properties;
+	public sealed class AppHelperDataProvider
 	{
 		/// <summary>
 		/// The private-nodes cluster name is resolved once, when the instance is created, in the

@@ -7,6 +7,7 @@ using Obratia.Outrun;
 
 namespace Obratia.Ico.DataModel
 {
+    using Properties = Obratia.Outrun.Properties;
     /// <summary>
     /// BonjourDataSource encapsulates the query of the Bonjour clusters and private nodes
     /// </summary>

@@ -3,6 +3,7 @@ using Obratia.Outrun;
 
 namespace Obratia.Ico.DataModel
 {
+    using Properties = Obratia.Outrun.Properties;
     /// <summary>
     /// This class is the central communication class for the VCP application. All VCP communications to and from the VCP proxy should pass through this
     /// </summary>

@@ -9,7 +9,6 @@ using System.Net;
 using Obratia.Outrun;
 using Obratia.Outrun.Utilities.Logging;
 using Obratia.Outrun.Utilities;
-using Obratia.BreakoutWrapper;
 using Obratia.Ico.Properties;
 
 namespace Obratia.Ico.DataModel

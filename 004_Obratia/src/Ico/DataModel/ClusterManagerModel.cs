@@ -1,4 +1,3 @@
-using Obratia.BreakoutWrapper;
 using Obratia.Ico;
 using Obratia.Ico.EnvironmentMonitor;
 using Obratia.Ico.Properties;
@@ -244,7 +243,7 @@ namespace Obratia.Ico.DataModel
       this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Delegate) new ThreadStart(() =>
       {
         this._currentCluster = value;
-        MainApplicationWindow.Instance.StatusDataContext.DataModel = (object) this._currentCluster;
+        MainApplicationWindow.Instance.StatusDataContext.DataModel = this._currentCluster;
         this.SendPropertyChanged("CurrentCluster");
         if (!(MainApplicationWindow.clusterWindow.ClusterControl.Content is ClusterBrowserViewModel content))
           return;

@@ -4,13 +4,14 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
 
-using Obratia.BreakoutWrapper;
 using Obratia.Outrun;
 using Obratia.Outrun.Utilities;
+using Obratia.Outrun.Utilities.LocalSystem;
 using Obratia.Outrun.Utilities.Logging;
 
 namespace Obratia.Ico.DataModel
 {
+  using Properties = Obratia.Outrun.Properties;
   public class ControlInterfaceManager
   {
 

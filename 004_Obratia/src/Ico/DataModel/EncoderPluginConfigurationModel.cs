@@ -1,7 +1,6 @@
 using Obratia.Outrun;
 using Obratia.Outrun.Ico.ConfigurationLibrary;
 using Obratia.Ico.FileBrowsing;
-using Obratia.Ico.WorkflowWrapper;
 using Obratia.Ico.Library;
 
 namespace Obratia.Ico.DataModel

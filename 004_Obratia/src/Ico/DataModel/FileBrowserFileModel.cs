@@ -2,7 +2,6 @@ using System;
 using System.Windows.Threading;
 using Obratia.Outrun;
 using Obratia.Ico.FileBrowsing;
-using Obratia.Ico.Event.EventWrapper;
 
 namespace Obratia.Ico.DataModel
 {

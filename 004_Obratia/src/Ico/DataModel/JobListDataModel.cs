@@ -1,4 +1,3 @@
-using Obratia.Ico.ServiceConnectors;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -2,10 +2,10 @@ using System.Collections.Generic;
 using Obratia.Outrun;
 using Obratia.Outrun.Ico.ConfigurationLibrary;
 using Obratia.Ico.FileBrowsing;
-using Obratia.Ico.ClusterWrapper;
 
 namespace Obratia.Ico.DataModel
 {
+    using Properties = Obratia.Outrun.Properties;
     /// <summary>
     /// Base for job status sources: job-level added/removed events plus per-job update handlers.
     /// Only subclasses can construct it.

@@ -5,6 +5,7 @@ using Obratia.Outrun;
 
 namespace Obratia.Ico.DataModel
 {
+    using Properties = Obratia.Outrun.Properties;
     public class MockJobStatusProvider : JobStatusProvider
     {
         private class Job

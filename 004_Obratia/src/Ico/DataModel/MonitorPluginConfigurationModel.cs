@@ -4,11 +4,11 @@ using System.Collections.Specialized;
 using Obratia.Outrun;
 using Obratia.Outrun.Ico.ConfigurationLibrary;
 using Obratia.Ico.FileBrowsing;
-using Obratia.Ico.WorkflowWrapper;
 using Obratia.Ico.Library;
 
 namespace Obratia.Ico.DataModel
 {
+    using Properties = Obratia.Outrun.Properties;
     /// <summary>
     /// Settings model for a watch-folder source; FileList mirrors the single "url" in
     /// "manager-configuration".

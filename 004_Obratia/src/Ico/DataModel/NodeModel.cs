@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Obratia.Outrun.Jobs;
 using Obratia.Outrun.Utilities;
 
 namespace Obratia.Ico.DataModel

@@ -7,6 +7,7 @@ using Obratia.Outrun.Utilities.Logging;
 
 namespace Obratia.Ico.DataModel
 {
+    using Properties = Obratia.Outrun.Properties;
     /// <summary>
     /// Base Data model for all plugin types.  It will store the name, version, ID, graphics for a plugin task etc
     /// </summary>

@@ -5,6 +5,7 @@ using Obratia.Outrun;
 
 namespace Obratia.Ico.DataModel
 {
+	using Properties = Obratia.Outrun.Properties;
 	// properties:
 	// activity=string
 	// byte-count=int

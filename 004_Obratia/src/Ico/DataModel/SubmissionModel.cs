@@ -7,6 +7,7 @@ using Obratia.Outrun;
 
 namespace Obratia.Ico.DataModel
 {
+    using Properties = Obratia.Outrun.Properties;
     /// <summary>
     /// Aggregates the running workflows of one submission into a single progress, status and
     /// priority, and pushes priority changes to the cluster.
@@ -19,7 +20,7 @@ namespace Obratia.Ico.DataModel
         /// Children start empty; progress and status are only derived once workflows are added
         /// through RegisterChild.
         /// </summary>
-        public SubmissionModel(ClusterModel cm, string id, string subName)
+        public SubmissionModel(ClusterDataModel cm, string id, string subName)
         {
             clusterModel = cm;
             ID = id;
@@ -29,7 +30,7 @@ namespace Obratia.Ico.DataModel
         }
 
 
-        private ClusterModel clusterModel;
+        private ClusterDataModel clusterModel;
         
         #region MonitorLog
         private string monitorLog = string.Empty;

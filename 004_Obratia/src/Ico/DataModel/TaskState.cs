@@ -1,10 +1,12 @@
 using System;
 using Obratia.Soa.Extensions;
 using Obratia.Outrun;
+using Obratia.Outrun.Utilities;
 
 
 namespace Obratia.Ico.DataModel
 {
+	using Properties = Obratia.Outrun.Properties;
 	/// <summary>
 	/// Client-side mirror of one task within a WorkflowState. It is fed by UpdateData and raises
 	/// OnTaskStateUpdate for each changed field.

@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
 using Obratia.Outrun;
-using Obratia.Ico.DataModel.Utils;
-using ObratiaSoa;
+using Obratia.Outrun.Utilities;
 using System.IO;
 
 namespace Obratia.Ico.DataModel
 {
+	using Properties = Obratia.Outrun.Properties;
 	/// <summary>
 	/// Live state of one job, fed by UpdateData. Each property setter raises OnWorkflowStateUpdate
 	/// only when the value actually differs.

@@ -4,7 +4,6 @@ using Obratia.Ico.DataModel;
 using Obratia.Outrun.Ico.ConfigurationLibrary;
 using Obratia.Outrun.Utilities.Notifications;
 using System.Windows.Controls;
-using Obratia.Ico.EditorNet;
 
 namespace Obratia.Ico.Editor
 {

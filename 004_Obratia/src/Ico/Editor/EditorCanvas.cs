@@ -17,7 +17,6 @@ namespace Obratia.Ico.Editor
     using Obratia.Ico.DataModel;
     using Obratia.Ico.Inspector;
     using Obratia.Ico.FileBrowsing;
-    using Obratia.Ico.ResourceStore;
     using Obratia.Outrun;
     using Obratia.Outrun.Ico.ConfigurationLibrary;
     using Obratia.Outrun.Utilities.Logging;

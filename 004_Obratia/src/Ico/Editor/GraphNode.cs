@@ -301,7 +301,8 @@ namespace Obratia.Ico.Editor
             undefined,
             source,
             encoder,
-            destination
+            destination,
+            error
         }
 
         private NodeTypes nodeType = NodeTypes.undefined;

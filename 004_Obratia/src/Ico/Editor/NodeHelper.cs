@@ -614,7 +614,7 @@ namespace Obratia.Ico.Editor
                 PluginConfigurationModel encoderConfig = null;
                 string encoderWtid = null;
 
-                PluginManagerViewModel previewMVM = null;
+                EncodingTask previewMVM = null;
                 previewMVM = Inspector.InspectorFactory.Instance.EncodingTask;
 
                 // The copy keeps the preview changes below away from the encoder in the graph.

@@ -10,12 +10,11 @@ namespace Obratia.Ico.Editor
 
     using Obratia.Ico.CustomControls;
     using Obratia.Ico.DataModel;
-    using Obratia.Ico.EnvironmentMonitor.PrioritySlider;
+    using Obratia.Ico.EnvironmentMonitor;
     using Obratia.Ico.FileBrowsing;
     using Obratia.Ico.Inspector;
     using Obratia.Ico.Preview;
     using Obratia.Ico.Properties;
-    using Obratia.Ico.SoaManagement.Flows;
     using Obratia.Outrun;
     using Obratia.Outrun.Utilities.Logging;
     using System.Collections.Generic;

@@ -613,7 +613,7 @@ namespace Obratia.Ico.EnvironmentMonitor
 					if ((bool)Obratia.Ico.Properties.Settings.Default["warningWindow_joinCluster"] == true)
 					{
 						WarningWindow ww = new WarningWindow();
-						ww.Owner = EnvironmentMonitor.MainApplicationWindow.Instance;
+						ww.Owner = MainApplicationWindow.Instance;
 						ww.WarningProperty = "warningWindow_joinCluster";
 						ww.WarningMessage = "Joining a cluster will stop all current jobs running on your machine.";
 						continueOn = ww.ShowDialog().Value;
@@ -708,7 +708,7 @@ namespace Obratia.Ico.EnvironmentMonitor
 				if ((bool)Obratia.Ico.Properties.Settings.Default["warningWindow_leaveCluster"] == true)
 				{
 					WarningWindow ww = new WarningWindow();
-					ww.Owner = EnvironmentMonitor.MainApplicationWindow.Instance;
+					ww.Owner = MainApplicationWindow.Instance;
 					ww.WarningProperty = "warningWindow_leaveCluster";
 					ww.WarningMessage = "Leaving a cluster will stop all current jobs running on your machine.";
 					continueOn = ww.ShowDialog().Value;

@@ -143,6 +143,18 @@ namespace Obratia.Ico.EnvironmentMonitor
             }
         }
 
+        private void ShowMonitorLogMenuItem_Click(object sender, RoutedEventArgs e)
+        {
+            // The command takes a binding whose source is the submission
+            ((JobStatusViewModel)DataContext).ShowMonitorLogWindowCommand.Command.Execute(new System.Windows.Data.Binding("MonitorLog") { Source = SubmissionDataModelGridView.SelectedItem }, this);
+        }
+
+        private void ShowTaskMessageMenuItem_Click(object sender, RoutedEventArgs e)
+        {
+            // The window shows what the binding gives: the selected task's message
+            IcoCommands.ShowMessageWindowCommand.Execute(new System.Windows.Data.Binding("Message") { Source = TaskDataModelGridView.SelectedItem }, this);
+        }
+
         private void MonitorStateControl_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             // udpate the monitor engine with the new monitor state of the selected monitor

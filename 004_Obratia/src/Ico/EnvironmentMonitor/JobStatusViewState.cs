@@ -4,7 +4,6 @@ namespace Obratia.Ico.EnvironmentMonitor
     using System.Windows;
     using System.Windows.Media.Effects;
     using System.Windows.Markup;
-    using Obratia.Ico.Api;
     using Obratia.Ico.UIState;
     using Obratia.Ico.Properties;
 

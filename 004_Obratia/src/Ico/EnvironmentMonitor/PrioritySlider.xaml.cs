@@ -263,4 +263,11 @@ namespace Obratia.Ico.EnvironmentMonitor
             }
         }
     }
+
+    /// <summary>
+    /// The slider's older name, under which its limits, range check and context are still read.
+    /// </summary>
+    public class PrioritySlider : PrioritySliderTwoWay
+    {
+    }
 }

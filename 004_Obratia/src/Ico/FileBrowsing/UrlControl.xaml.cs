@@ -1,12 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
-using Obratia.Ico.Preferences;
 using Obratia.Ico.Library;
 using Obratia.Ico.DataModel;
 using Obratia.Ico.FileBrowsing.ViewModel;
-using Obratia.Ico.Views;
-using Obratia.Ico.Dialog;
-using Obratia.Ico.Common;
 using System.Web;
 
 namespace Obratia.Ico.FileBrowsing

@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Obratia.Ico.DataModel;
-using Obratia.Ico.Preferences;
-using Obratia.Ico.Common;
 using System.Web;
 
 namespace Obratia.Ico.FileBrowsing

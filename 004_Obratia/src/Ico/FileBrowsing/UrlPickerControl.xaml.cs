@@ -5,10 +5,8 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using Obratia.Ico.FileBrowsing.ViewModel;
 using Obratia.Ico.DataModel;
-using Obratia.Ico.IceUtilities;
 using System.IO;
 using System.Collections.ObjectModel;
-using Obratia.Ico.Graphics;
 using System.Windows.Shapes;
 
 namespace Obratia.Ico.FileBrowsing

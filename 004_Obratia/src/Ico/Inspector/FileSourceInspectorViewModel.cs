@@ -4,8 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using Obratia.Ico.DataModel;
 using Obratia.Ico.FileBrowsing;
-using Obratia.Ico.BusinessLogic;
-using PropertyChanged;
 using Obratia.Ico.TranslationMarkupExtension;
 
 namespace Obratia.Ico.Inspector

@@ -1,8 +1,6 @@
 using System;
 using System.Windows;
 using Obratia.Outrun.Ico.ConfigurationLibrary;
-using PropertyChanged;
-using Obratia.Ico.BusinessLogic;
 using Obratia.Ico.DataModel;
 using Obratia.Ico.FileBrowsing;
 using Obratia.Ico.FileBrowsing.ViewModel;

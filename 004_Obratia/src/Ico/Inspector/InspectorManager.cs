@@ -9,8 +9,6 @@ using Obratia.Outrun.Ico.ConfigurationLibrary;
 using Obratia.Ico.Library;
 using Obratia.Outrun.Utilities.Logging;
 using Obratia.Ico.FileBrowsing.ViewModel;
-using Obratia.Ico.Plugin.Controlling;
-using Obratia.Ico.Plugin.Source;
 
 
 namespace Obratia.Ico.Inspector
@@ -63,7 +61,7 @@ namespace Obratia.Ico.Inspector
             // The canvas binds to this instance, so InspectorCommands and the other properties are
             // reachable from its XAML.
             InspectorCanvas.DataContext = this;
-            InspectorCanvas.ContentHolder.Content = new Interfaces.TextOnlyInspectorViewModel() { Text = TranslationMarkupExtension.TranslationManager.Instance.GetStringResource("NothingToInspect") };
+            InspectorCanvas.ContentHolder.Content = new TextOnlyInspectorViewModel() { Text = TranslationMarkupExtension.TranslationManager.Instance.GetStringResource("NothingToInspect") };
             
         }
 
@@ -262,7 +260,7 @@ namespace Obratia.Ico.Inspector
                     {
                         if (contentObject == null)
                         {
-                            contentObject = new Interfaces.TextOnlyInspectorViewModel() { Text = TranslationMarkupExtension.TranslationManager.Instance.GetStringResource("NothingToInspect") };
+                            contentObject = new TextOnlyInspectorViewModel() { Text = TranslationMarkupExtension.TranslationManager.Instance.GetStringResource("NothingToInspect") };
                         }
 
                         Instance.InspectorCommands.Clear();

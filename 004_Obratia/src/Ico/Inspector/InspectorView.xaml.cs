@@ -1,4 +1,3 @@
-using Obratia.Ico.IceUtilities;
 
 namespace Obratia.Ico.Inspector
 {

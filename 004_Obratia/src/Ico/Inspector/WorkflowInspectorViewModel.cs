@@ -5,6 +5,7 @@ using Obratia.Outrun;
 
 namespace Obratia.Ico.Inspector
 {
+	using Properties = Obratia.Outrun.Properties;
 	/// <summary>
 	/// Builds a workflow editor canvas either from submission properties or from an existing graph.
 	/// </summary>

@@ -18,9 +18,6 @@ using Obratia.Ico.DataModel;
 using Obratia.Ico.Editor;
 using Obratia.Ico.Library.ViewModel;
 using Obratia.Ico.CustomControls;
-using Obratia.Ico.CustomControls.TreeViewModels;
-using Obratia.Ico.CustomControls.DataGridViewModels;
-using Obratia.Ico.Plugins;
 
 namespace Obratia.Ico.Library
 {

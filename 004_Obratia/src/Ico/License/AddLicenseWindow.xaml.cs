@@ -69,7 +69,7 @@ namespace Obratia.Ico.License
                 {
                     // A key is sent when it is invalid but not blacklisted, or when it is any
                     // non-blacklisted key of a Six product level.
-                    if (license.LicenseModel != null && !string.IsNullOrEmpty(license.LicenseModel.SerialNumber) && license.LicenseModel.CurrentActivationStatus == LicenseStatus.InvalidLicense && license.LicenseModel.CurrentBlacklistedStatus != LicenseStatus.KeyBlackListed)
+                    if (license.LicenseModel != null && !string.IsNullOrEmpty(license.LicenseModel.SerialNumber) && license.LicenseModel.CurrentActivationStatus == LicenseModel.ActivationStatus.Unknown && license.LicenseModel.CurrentBlacklistedStatus != LicenseModel.BlacklistedStatus.Blacklisted)
                     {
                         licenseKeys.Add(license.LicenseModel.SerialNumber);
                     }
@@ -79,7 +79,7 @@ namespace Obratia.Ico.License
                                  license.LicenseModel.ProductLevel == ProductLevel.SixOld || license.LicenseModel.ProductLevel == ProductLevel.SixEngine ||
                                  license.LicenseModel.ProductLevel == ProductLevel.SixPro || license.LicenseModel.ProductLevel == ProductLevel.Six)
                         {
-                            if (license.LicenseModel.CurrentBlacklistedStatus != LicenseStatus.KeyBlackListed)
+                            if (license.LicenseModel.CurrentBlacklistedStatus != LicenseModel.BlacklistedStatus.Blacklisted)
                             {
                                 licenseKeys.Add(license.LicenseModel.SerialNumber);
                             }

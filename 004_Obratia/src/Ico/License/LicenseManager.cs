@@ -32,10 +32,10 @@ namespace Obratia.Ico.License
         private const string PublisherID = "PUBLISHER_ID_PLACEHOLDER";
 
         // eStore ID for main app buy now link
-        private static readonly Dictionary<Obratia.Ico.DataModel.ProductLevel, string> WebStoreIDs = new Dictionary<Obratia.Ico.DataModel.ProductLevel, string>();
+        private static readonly Dictionary<ProductLevel, string> WebStoreIDs = new Dictionary<ProductLevel, string>();
 
         // eStore ID for main app preview version
-        private static readonly Dictionary<Obratia.Ico.DataModel.ProductLevel, string> PreviewWebStoreIDs = new Dictionary<Obratia.Ico.DataModel.ProductLevel, string>();
+        private static readonly Dictionary<ProductLevel, string> PreviewWebStoreIDs = new Dictionary<ProductLevel, string>();
 
         //errMsg: [out] is not null if an error has occured.
         public static LicenseManager.ActivateSerialNumberResponse ActivateSerialNumber(string serialNumber, out string errMsg)
@@ -502,9 +502,9 @@ namespace Obratia.Ico.License
         {
             List<LicenseModel> licenses = new List<LicenseModel>();
 
-            if (File.Exists(Obratia.Ico.DataModel.FileManager.Instance.DisabledLicensesPath))
+            if (File.Exists(FileManager.Instance.DisabledLicensesPath))
             {
-                Stream fs = File.Open(Obratia.Ico.DataModel.FileManager.Instance.DisabledLicensesPath, FileMode.Open);
+                Stream fs = File.Open(FileManager.Instance.DisabledLicensesPath, FileMode.Open);
                 BinaryFormatter bf = new BinaryFormatter();
                 bf.Binder = new LicenseListBinder();
 
@@ -559,7 +559,7 @@ namespace Obratia.Ico.License
 
         public static void AddDisabledLicense(LicenseModel license)
         {
-            Stream fs = File.Open(Obratia.Ico.DataModel.FileManager.Instance.DisabledLicensesPath, FileMode.OpenOrCreate);
+            Stream fs = File.Open(FileManager.Instance.DisabledLicensesPath, FileMode.OpenOrCreate);
             BinaryFormatter bf = new BinaryFormatter();
             bf.Binder = new LicenseListBinder();
 
@@ -597,9 +597,9 @@ namespace Obratia.Ico.License
 
         public static void RemoveDisabledLicense(LicenseModel license)
         {
-            if (File.Exists(Obratia.Ico.DataModel.FileManager.Instance.DisabledLicensesPath))
+            if (File.Exists(FileManager.Instance.DisabledLicensesPath))
             {
-                Stream fs = File.Open(Obratia.Ico.DataModel.FileManager.Instance.DisabledLicensesPath, FileMode.Open);
+                Stream fs = File.Open(FileManager.Instance.DisabledLicensesPath, FileMode.Open);
                 BinaryFormatter bf = new BinaryFormatter();
                 bf.Binder = new LicenseListBinder();
 
@@ -620,7 +620,7 @@ namespace Obratia.Ico.License
 
                 serials.Remove(license.SerialNumber);
 
-                Stream fs2 = File.Open(Obratia.Ico.DataModel.FileManager.Instance.DisabledLicensesPath, FileMode.Open);
+                Stream fs2 = File.Open(FileManager.Instance.DisabledLicensesPath, FileMode.Open);
                 BinaryFormatter bf2 = new BinaryFormatter();
 
                 try
@@ -640,22 +640,22 @@ namespace Obratia.Ico.License
 
         public static void SerializeEnabledLicenses(IEnumerable<string> licenses)
         {
-            SerializeLicenses(licenses, Obratia.Ico.DataModel.FileManager.Instance.EnabledLicensesPath);
+            SerializeLicenses(licenses, FileManager.Instance.EnabledLicensesPath);
         }
 
         public static void SerializeDisabledLicenses(IEnumerable<string> licenses)
         {
-            SerializeLicenses(licenses, Obratia.Ico.DataModel.FileManager.Instance.DisabledLicensesPath);
+            SerializeLicenses(licenses, FileManager.Instance.DisabledLicensesPath);
         }
 
         public static IEnumerable<string> DeserializeEnabledLicenses()
         {
-            return DeserializeLicenses(Obratia.Ico.DataModel.FileManager.Instance.EnabledLicensesPath);
+            return DeserializeLicenses(FileManager.Instance.EnabledLicensesPath);
         }
 
         public static IEnumerable<string> DeserializeDisabledLicenses()
         {
-            return DeserializeLicenses(Obratia.Ico.DataModel.FileManager.Instance.DisabledLicensesPath);
+            return DeserializeLicenses(FileManager.Instance.DisabledLicensesPath);
         }
 
         private static void SerializeLicenses(IEnumerable<string> licenses, string path)

@@ -260,8 +260,8 @@ namespace Obratia.Ico.License
                 {
                     // X264 and AdvancedAPI levels are never listed, matching the same filter in
                     // InitializeLicenseList.
-                    if (licenseModel.ProductLevel != Obratia.Outrun.Utilities.ProductLevel.X264 &&
-                        licenseModel.ProductLevel != Obratia.Outrun.Utilities.ProductLevel.AdvancedAPI)
+                    if (licenseModel.ProductLevel != ProductLevel.X264 &&
+                        licenseModel.ProductLevel != ProductLevel.AdvancedAPI)
                     {
                         // The legacy rule is not applied here, so an added Six-family license is
                         // listed without IsLegacyLicense being set.
@@ -300,18 +300,18 @@ namespace Obratia.Ico.License
             int optionCounter = 0;
             foreach (LicenseModel licenseModel in licenseUpdater.LicenseModels)
             {
-                if (licenseModel.ProductLevel == Obratia.Outrun.Utilities.ProductLevel.X264 ||
-                    licenseModel.ProductLevel == Obratia.Outrun.Utilities.ProductLevel.AdvancedAPI)
+                if (licenseModel.ProductLevel == ProductLevel.X264 ||
+                    licenseModel.ProductLevel == ProductLevel.AdvancedAPI)
                 {
                     continue;
                 }
 
-                if (licenseModel.ProductLevel == Obratia.Outrun.Utilities.ProductLevel.SixEngineOld ||
-                    licenseModel.ProductLevel == Obratia.Outrun.Utilities.ProductLevel.SixProOld ||
-                    licenseModel.ProductLevel == Obratia.Outrun.Utilities.ProductLevel.SixOld ||
-                    licenseModel.ProductLevel == Obratia.Outrun.Utilities.ProductLevel.SixEngine ||
-                    licenseModel.ProductLevel == Obratia.Outrun.Utilities.ProductLevel.SixPro ||
-                    licenseModel.ProductLevel == Obratia.Outrun.Utilities.ProductLevel.Six)
+                if (licenseModel.ProductLevel == ProductLevel.SixEngineOld ||
+                    licenseModel.ProductLevel == ProductLevel.SixProOld ||
+                    licenseModel.ProductLevel == ProductLevel.SixOld ||
+                    licenseModel.ProductLevel == ProductLevel.SixEngine ||
+                    licenseModel.ProductLevel == ProductLevel.SixPro ||
+                    licenseModel.ProductLevel == ProductLevel.Six)
                 {
                     // Legacy product
                     legacyProducts.Add(licenseModel);

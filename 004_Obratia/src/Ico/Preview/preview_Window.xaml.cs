@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 
-using SPP = Obratia.Ico.XML.SimplePreviewProtocol;
 using System.Windows.Interop;
 
 using Obratia.Ico.DataModel;

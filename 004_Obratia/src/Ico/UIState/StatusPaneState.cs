@@ -60,8 +60,8 @@ namespace Obratia.Ico.UIState
                 Settings.Default.IsStatusJobsButtonChecked = jobStatusView.JobsButton.IsChecked.Value;
                 // Only the numeric part of the width is kept; LoadState restores it as a star
                 // value, so 1 and 2 give a one-third/two-thirds split.
-                Settings.Default.StatusJobsViewWorkflowsColumnWidth = jobStatusView.JobsViewWorkflowsColumn.Width.Value;
-                Settings.Default.StatusJobsViewJobsColumnWidth = jobStatusView.JobsViewJobsColumn.Width.Value;
+                Settings.Default.StatusJobsViewWorkflowsColumnWidth = jobStatusView.JobStatusViewWorkflowsColumn.Width.Value;
+                Settings.Default.StatusJobsViewJobsColumnWidth = jobStatusView.JobStatusViewJobsColumn.Width.Value;
             }
         }
 
@@ -76,8 +76,8 @@ namespace Obratia.Ico.UIState
                 // Assumes the view's DataContext is a JobStatusViewModel; any other type gives
                 // null here.
                 JobStatusViewModel dataContext = jobStatusView.DataContext as JobStatusViewModel;
-                if (jobsViewSelected) dataContext.ForceSetCurrentContent(jobStatusView.jobsView);
-                else dataContext.ForceSetCurrentContent(jobStatusView.newTaskView);
+                if (jobsViewSelected) dataContext.ContentChooserCommand.Command.Execute(jobStatusView.NewJobsView, jobStatusView);
+                else dataContext.ContentChooserCommand.Command.Execute(jobStatusView.NewTaskView, jobStatusView);
 
                 double workflowsSize = Settings.Default.StatusJobsViewWorkflowsColumnWidth;
                 double jobsSize = Settings.Default.StatusJobsViewJobsColumnWidth;
@@ -88,8 +88,8 @@ namespace Obratia.Ico.UIState
                     workflowsSize = 0.5d;
                     jobsSize = 0.5d;
                 }
-                jobStatusView.JobsViewWorkflowsColumn.Width = new GridLength(workflowsSize, GridUnitType.Star);
-                jobStatusView.JobsViewJobsColumn.Width = new GridLength(jobsSize, GridUnitType.Star);
+                jobStatusView.JobStatusViewWorkflowsColumn.Width = new GridLength(workflowsSize, GridUnitType.Star);
+                jobStatusView.JobStatusViewJobsColumn.Width = new GridLength(jobsSize, GridUnitType.Star);
             }
         }
     }

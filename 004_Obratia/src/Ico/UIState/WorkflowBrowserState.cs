@@ -2,10 +2,8 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Obratia.Ico.FileBrowsing;
-using Obratia.Ico.FileBrowsing.Items;
 using Obratia.Ico.FileBrowsing.ViewModel;
 using Obratia.Ico.Properties;
-using Obratia.Ico.Utility;
 
 namespace Obratia.Ico.UIState
 {

@@ -2,9 +2,7 @@ using System;
 using System.Windows.Input;
 using System.Windows;
 using Obratia.Ico.DataModel;
-using Obratia.Ico.Graphics;
 using Obratia.Ico.Inspector;
-using Obratia.Ico.IceUtilities;
 
 namespace Obratia.Ico.FileBrowsing.ViewModel
 {

@@ -116,7 +116,7 @@ namespace Obratia.Ico.FileBrowsing.ViewModel
 
             IsExpanded = true;
 
-            foreach (var child in ChildrenFolders)
+            foreach (FileBrowserFolderViewModel child in ChildrenFolders)
             {
                 child.ExpandFolderRecursively(numberOfRecursions - 1);
             }
@@ -455,7 +455,7 @@ namespace Obratia.Ico.FileBrowsing.ViewModel
 			if (graphics != null)
 			{
 				Graphics = graphics;
-				if (Graphics.CurrentFormat == TreeViewItemGraphicsFormat.Raster)
+				if (Graphics.CurrentFormat == TreeViewItemGraphics.Format.Raster)
 				{
 					if (Graphics.CurrentRasterGraphics != null)
 					{	

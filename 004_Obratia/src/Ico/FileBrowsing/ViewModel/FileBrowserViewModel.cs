@@ -464,7 +464,7 @@ namespace Obratia.Ico.FileBrowsing.ViewModel
 					}
 
 					// Update when browser is in Folder Mode.
-					if (this.selectedBrowserArea == Obratia.Ico.FileBrowsing.ViewModel.FileBrowser.BrowserArea.WatchFolderArea)
+					if (this.selectedBrowserArea == FileBrowser.BrowserArea.WatchFolderArea)
 					{
 						UpdateFileBrowserListedItems();
 					}
@@ -1327,7 +1327,7 @@ namespace Obratia.Ico.FileBrowsing.ViewModel
 			// Drives are enumerated twice. Children and ChildrenFolders therefore hold separate
 			// view model instances for the same drives.
 			IList<TreeViewItemViewModel> WindowsLocalDriversFolder = GetWindowsLocalDriversFolder(showMediaBrowserContext);
-			IList<TreeViewItemViewModel> children = new List<TreeViewItemViewModel>();
+			List<TreeViewItemViewModel> children = new List<TreeViewItemViewModel>();
 			foreach (var WindowsLocalDriver in WindowsLocalDriversFolder)
 			{
 				children.Add((TreeViewItemViewModel)WindowsLocalDriver);

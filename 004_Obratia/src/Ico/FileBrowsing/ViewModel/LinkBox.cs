@@ -14,7 +14,6 @@ using Obratia.Ico.Inspector;
 using Obratia.Ico.DataModel;
 
 using Obratia.Outrun;
-using Obratia.Outrun.Helpers;
 
 using Obratia.Outrun.Utilities.Logging;
 
@@ -27,6 +26,7 @@ using TranslationMarkupExtension;
 
 namespace Obratia.Ico.FileBrowsing.ViewModel
 {
+  using Properties = Obratia.Outrun.Properties;
   /// <summary>
   /// View model class for FileInspectorView.
   /// </summary>

@@ -1,6 +1,5 @@
 namespace Obratia.Ico.Inspector.Controls
 {
-    using Interim_Code.Soa_Application;
     using System.Windows;
     using System.Windows.Controls;
     using Obratia.Outrun.Ico.ConfigurationLibrary;

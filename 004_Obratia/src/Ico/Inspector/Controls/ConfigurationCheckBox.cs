@@ -2,7 +2,6 @@ using Obratia.Outrun.Ico.ConfigurationLibrary;
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Obratia.Ico.Inspector.UIDictionary;
 
 namespace Obratia.Ico.Inspector.Controls
 {

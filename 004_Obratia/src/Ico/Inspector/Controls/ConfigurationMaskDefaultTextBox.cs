@@ -7,7 +7,6 @@ using System.Windows.Data;
 using System.Windows.Media;
 using Obratia.Outrun.Ico;
 using Obratia.Outrun.Ico.ConfigurationLibrary;
-using Obratia.Outrun.Ico.ConfigurationLibrary.Utilities;
 
 namespace Obratia.Ico.Inspector.Controls
 {

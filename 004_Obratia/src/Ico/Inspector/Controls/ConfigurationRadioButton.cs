@@ -1,13 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 
-using Obratia.Outrun.Itinerary;
-using Obratia.Outrun.Itinerary.Actions;
-using Obratia.Outrun.Itinerary.Milestones;
-using Obratia.Outrun.Itinerary.Expressions;
-using Obratia.Outrun.Itinerary.Disposition;
 
-using Obratia.Ico.Inspector.Events;
 
 namespace Obratia.Ico.Inspector.Controls
 {

@@ -10,11 +10,9 @@ using System.Windows.Media;
 using System.Windows.Markup;
 using System.Windows.Threading;
 
-using ConfigurationResources;
 
 using Obratia.Outrun.Ico.ConfigurationLibrary;
 using System.Collections.ObjectModel;
-using Obratia.Outrun.Ico.ConfigurationLibrary.Helpers;
 
 namespace Obratia.Ico.Inspector.Controls
 {

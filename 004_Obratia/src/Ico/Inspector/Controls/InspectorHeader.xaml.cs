@@ -2,9 +2,7 @@ namespace Obratia.Ico.Inspector.Controls
 {
     using System.Windows;
     using System.Windows.Controls;
-    using Obratia.Ico.Inspector.Graphics;
     using Obratia.Ico.DataModel;
-    using Obratia.Ico.DestinationsPlugins;
     using Obratia.Ico.FileBrowsing;
     using Obratia.Outrun.Ico.ConfigurationLibrary;
 

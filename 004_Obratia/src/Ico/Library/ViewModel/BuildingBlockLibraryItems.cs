@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Obratia.Ico.DataModel;
-using Obratia.Ico.Editor.GraphNode;
+using static Obratia.Ico.Editor.GraphNode;
 
 namespace Obratia.Ico.Library.ViewModel
 {

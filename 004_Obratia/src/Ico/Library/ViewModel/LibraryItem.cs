@@ -1,5 +1,5 @@
 using System.Collections.ObjectModel;
-using Obratia.Ico.Editor.GraphNode;
+using static Obratia.Ico.Editor.GraphNode;
 namespace Obratia.Ico.Library.ViewModel
 {
     /// <summary>

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Obratia.Ico.DataModel;
-using Obratia.Ico.Editor.GraphNode;
+using static Obratia.Ico.Editor.GraphNode;
 using Obratia.Ico.Inspector;
 
 namespace Obratia.Ico.Library.ViewModel
