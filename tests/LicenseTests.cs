@@ -21,6 +21,7 @@ namespace Obratia.Tests
     /// AppState (ApplicationData is XDG_CONFIG_HOME under Mono); LicenseUpdater lives on its own
     /// dispatcher thread, as on the GUI's.
     /// </summary>
+    [Collection("ControlInterfaceManager")]
     public class LicenseTests : IClassFixture<LicenseTests.Node>
     {
         const string Key = "PE7S0000000000000000000000000000";    // 32 characters: PE7 + Standard, a Seven product

@@ -253,7 +253,7 @@ namespace ClusterServer
                 bool met = false;
                 foreach (IProperty licence in Items("licenses").Values)
                     met |= requirement.Value.Key.is_valid(new PropertyString(licence.ToString()));
-                if (met || requirement.Value.Value)
+                if (met || !requirement.Value.Value)
                     continue;
                 AddNeededLicences(requirement.Value.Key, summaries, details, requirement.Key);
             }

@@ -1,11 +1,11 @@
 // Stands in for the client proxy's control of jobs and monitors, as the GUI's job status monitor
 // (004 EnvironmentMonitor) sends it: proxy.node.job.pause/resume/cancel/requeue on a submission
 // ("parent-id"), a job ("workflow-id", or the list "workflow-ids") or a task ("workflow-id" and
-// "wtid"), proxy.node.monitor.start/stop/remove ("id"), proxy.node.history.remove-workflow. Each
+// "wtid"), proxy.node.monitor.start/stop/remove ("id"), proxy.node.history.remove-workflow,
+// proxy.node.submission.recall (the stored submission, as the apphelper stand-in's file form). Each
 // command changes the stored state of what it names (the jobs in Store "workflows", each kept in
-// the form the status stream carries it; the monitors in Store "monitors") and, as the real proxy
-// does, sends the asking connection the status update of what changed ("status.workflows",
-// "status.monitors").
+// the form the status stream carries it; the monitors in Store "monitors"); Program.Serve then
+// pushes the change to the status stream's subscribers, as the real proxy does.
 using System.Collections.Generic;
 using Obratia.Outrun;
 
@@ -17,7 +17,7 @@ namespace ClusterServer
         const int TaskQueued = 1, TaskRunning = 4, TaskCancelled = 5, TaskSucceeded = 6, TaskFailed = 7, TaskInvalidPreReqs = 8;
         const int WorkflowRunning = 1, WorkflowFailed = 3;
         // The monitor's running flag as the status stream carries it (004 DataModel MonitorState).
-        const string MonitorRunningKey = "is-running";
+        const string MonitorRunningKey = "running";
 
         static partial void AddMonitorCommands()
         {
@@ -29,11 +29,26 @@ namespace ClusterServer
             Commands.Add("proxy.node.monitor.start", MonitorCommand(true));
             Commands.Add("proxy.node.monitor.stop", MonitorCommand(false));
             Commands.Add("proxy.node.monitor.remove", MonitorCommand(null));
+            Commands.Add("proxy.node.submission.recall", Recall);
+        }
+
+        // The submission "parent-id" as it was added, encoded as the apphelper stand-in's
+        // read.config-file reads a file (the Properties codec, whatever "format" asks).
+        static Properties Recall(Session aSession, Properties aArgs)
+        {
+            string id = aArgs.getString("parent-id", "");
+            if (!Items("submissions").ContainsKey(id))
+                return Error("no submission " + id);
+            System.IO.MemoryStream file = new System.IO.MemoryStream();
+            ((Properties)Items("submissions")[id]).encode(file);
+            Properties reply = new Properties();
+            reply.set("file-content", new PropertyBinary(file.ToArray()));
+            return reply;
         }
 
         /// <summary>
-        /// Runs aChange on each task the request names (all tasks of the named jobs when it names
-        /// no task); replies with an error when it names nothing stored, else pushes the changed jobs.
+        /// Runs aChange on each task the request names (all tasks of the named jobs, and the jobs,
+        /// when it names no task); replies with an error when it names nothing stored.
         /// </summary>
         static Command JobCommand(System.Func<Properties, Properties, bool> aChange)
         {
@@ -42,24 +57,19 @@ namespace ClusterServer
                 List<string> jobIds = NamedJobs(a);
                 if (jobIds.Count == 0)
                     return Error("no stored job for " + a.ToString());
-                Properties update = new Properties();
                 string wtid = a.getString("wtid", null);
                 foreach (string id in jobIds)
                 {
                     Properties job = Items("workflows")[id] as Properties;
                     Properties tasks = job.getProperties("tasks") ?? new Properties();
-                    bool changed = false;
-                    foreach (KeyValuePair<string, IProperty> t in tasks.getDict())
-                        if (wtid == null || t.Key == wtid)
-                            changed |= aChange(job, t.Value as Properties);
                     if (wtid != null && !tasks.hasProperty(wtid))
                         return Error("no task " + wtid + " in job " + id);
+                    foreach (KeyValuePair<string, IProperty> t in tasks.getDict())
+                        if (wtid == null || t.Key == wtid)
+                            aChange(job, t.Value as Properties);
                     if (wtid == null)
-                        changed |= aChange(job, null);
-                    if (changed)
-                        update.set(id, job);
+                        aChange(job, null);
                 }
-                PushJobs(s, update);
                 return new Properties();
             };
         }
@@ -125,16 +135,11 @@ namespace ClusterServer
             return true;
         }
 
-        // Drops the named jobs from the history; the status update names each with no state (removed).
+        // Drops the named jobs from the history.
         static Properties RemoveWorkflows(Session aSession, Properties aArgs)
         {
-            Properties update = new Properties();
             foreach (string id in NamedJobs(aArgs))
-            {
                 Items("workflows").Remove(id);
-                update.set(id, new Properties());
-            }
-            PushJobs(aSession, update);
             return new Properties();
         }
 
@@ -144,42 +149,14 @@ namespace ClusterServer
             return (s, a) =>
             {
                 string id = a.getString("id", "");
-                Properties monitor;
                 if (!Items("monitors").ContainsKey(id))
                     return Error("no monitor " + id);
                 if (aRunning == null)
-                {
                     Items("monitors").Remove(id);
-                    monitor = new Properties();
-                }
                 else
-                {
-                    monitor = (Properties)Items("monitors")[id];
-                    monitor.set(MonitorRunningKey, aRunning.Value);
-                }
-                Properties monitors = new Properties();
-                monitors.set(id, monitor);
-                Properties update = new Properties();
-                update.set("monitors", monitors);
-                Push(s, "status.monitors", update);
+                    ((Properties)Items("monitors")[id]).set(MonitorRunningKey, aRunning.Value);
                 return new Properties();
             };
-        }
-
-        // A status update to the asking connection, written before the command's reply on the same thread.
-        static void Push(Session aSession, string aName, Properties aUpdate)
-        {
-            if (aSession.Stream != null)
-                ClusterConnection.WritePacket(aSession.Stream, PacketType.Notification, 0, aName, aUpdate);
-        }
-
-        static void PushJobs(Session aSession, Properties aJobs)
-        {
-            if (aJobs.getDict().Count == 0)
-                return;
-            Properties update = new Properties();
-            update.set("workflows", aJobs);
-            Push(aSession, "status.workflows", update);
         }
     }
 }

@@ -3,6 +3,9 @@
 // (008_EpisodeJSONRPCService). The build copies this program beside each service under those names.
 // It listens on 127.0.0.1, speaks the cluster framing through Obratia.Outrun.ClusterConnection's frame
 // functions, answers admin.login and admin.shutdown, and keeps in memory what the commands store.
+// Connections that asked for the status stream get each change of the stored jobs and monitors
+// pushed to them. Started as EpisodeAppHelper it stands in for the apphelper on its port; the
+// cluster's login is the same admin.login, on whatever port it is started with.
 // Beside itself it writes <name>.log: its pid and command line, the port, each command, its exit.
 using System;
 using System.Collections.Generic;
@@ -23,12 +26,17 @@ namespace ClusterServer
         {
             public bool LoggedIn;
             public Stream Stream; // where status updates to this connection go
+            public bool ReceivesStatus; // asked for the status stream ("receive-updates")
         }
+
+        // The open connections; the status stream goes to those that asked for it.
+        static readonly List<Session> Sessions = new List<Session>();
 
         // Port per program name when no "--port N" is given (0: any free port).
         static readonly Dictionary<string, int> DefaultPorts = new Dictionary<string, int>
         {
-            { "EpisodeNode", 40410 }, { "EpisodeClientProxy", 40411 }, { "EpisodeJSONRPCServer", 40412 }
+            { "EpisodeNode", 40410 }, { "EpisodeClientProxy", 40411 }, { "EpisodeJSONRPCServer", 40412 },
+            { "EpisodeAppHelper", 40413 }
         };
 
         // The commands this server answers. Commands that keep data use the store helpers below;
@@ -108,6 +116,8 @@ namespace ClusterServer
                 {
                     NetworkStream stream = aClient.GetStream();
                     session.Stream = stream;
+                    lock (Store)
+                        Sessions.Add(session);
                     while (ClusterConnection.ReadPacket(stream, out type, out id, out name, out args))
                     {
                         if (type == PacketType.Reply)
@@ -118,13 +128,19 @@ namespace ClusterServer
                         try
                         {
                             lock (Store)
+                            {
+                                Dictionary<string, string> jobs = Snapshot("workflows"), monitors = Snapshot("monitors");
                                 reply = Commands.TryGetValue(name, out command) ? command(session, args) : Error("unknown command " + name);
+                                PushChanges("workflows", jobs, "status.workflows");
+                                PushChanges("monitors", monitors, "status.monitors");
+                            }
                         }
                         catch (Exception e)
                         {
                             reply = Error(e.Message);
                         }
-                        ClusterConnection.WritePacket(stream, PacketType.Reply, id, name, reply);
+                        lock (session)
+                            ClusterConnection.WritePacket(stream, PacketType.Reply, id, name, reply);
                         if (exiting)
                         {
                             Record("exit");
@@ -133,6 +149,53 @@ namespace ClusterServer
                     }
                 }
                 catch (IOException)
+                {
+                }
+                lock (Store)
+                    Sessions.Remove(session);
+            }
+        }
+
+        // The text of each stored job or monitor, to see what a command changed.
+        static Dictionary<string, string> Snapshot(string aCollection)
+        {
+            Dictionary<string, string> texts = new Dictionary<string, string>();
+            foreach (KeyValuePair<string, IProperty> item in Items(aCollection))
+                texts[item.Key] = item.Value.ToString();
+            return texts;
+        }
+
+        // Sends the status subscribers what changed in aCollection since aBefore: the changed and new
+        // items, and an empty entry for each one that went (the stream's "removed").
+        static void PushChanges(string aCollection, Dictionary<string, string> aBefore, string aName)
+        {
+            Properties changed = new Properties();
+            foreach (KeyValuePair<string, IProperty> item in Items(aCollection))
+            {
+                string before;
+                if (!aBefore.TryGetValue(item.Key, out before) || before != item.Value.ToString())
+                    changed.set(item.Key, ((Properties)item.Value).DeepClone());
+            }
+            foreach (string id in aBefore.Keys)
+                if (!Items(aCollection).ContainsKey(id))
+                    changed.set(id, new Properties());
+            if (changed.getDict().Count == 0)
+                return;
+            Properties update = new Properties();
+            update.set(aCollection, changed);
+            foreach (Session s in Sessions)
+            {
+                if (!s.ReceivesStatus)
+                    continue;
+                try
+                {
+                    lock (s)
+                        ClusterConnection.WritePacket(s.Stream, PacketType.Notification, 0, aName, update);
+                }
+                catch (IOException)
+                {
+                }
+                catch (ObjectDisposedException)
                 {
                 }
             }

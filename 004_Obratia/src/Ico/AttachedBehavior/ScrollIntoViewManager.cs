@@ -4,45 +4,28 @@ namespace Obratia.Ico.AttachedBehavior {
     using System.Windows.Controls.Primitives;
 
     /// <summary>
-    /// Code that selects an item and wants it shown sets DoScrollIntoView first; an item container
-    /// with ScrollIntoViewManager.Enabled set brings itself into view when it becomes selected while
-    /// the flag is set, and clears the flag.
+    /// Code that selects an item and wants it shown sets DoScrollIntoView first: the list, grid or
+    /// tree item that becomes selected next brings itself into view, and the flag is cleared.
     /// </summary>
     public static class ScrollIntoViewManager {
-        public static bool DoScrollIntoView;
+        private static bool doScrollIntoView;
 
-        public static readonly DependencyProperty EnabledProperty =
-            DependencyProperty.RegisterAttached("Enabled",
-                typeof (bool),
-                typeof (ScrollIntoViewManager),
-                new UIPropertyMetadata(false, OnEnabledChanged));
-
-        public static bool GetEnabled(DependencyObject obj) {
-            return (bool) obj.GetValue(EnabledProperty);
+        static ScrollIntoViewManager() {
+            EventManager.RegisterClassHandler(typeof(ListBoxItem), Selector.SelectedEvent, new RoutedEventHandler(OnSelected));
+            EventManager.RegisterClassHandler(typeof(DataGridRow), Selector.SelectedEvent, new RoutedEventHandler(OnSelected));
+            EventManager.RegisterClassHandler(typeof(TreeViewItem), TreeViewItem.SelectedEvent, new RoutedEventHandler(OnSelected));
         }
 
-        public static void SetEnabled(DependencyObject obj, bool value) {
-            obj.SetValue(EnabledProperty, value);
-        }
-
-        private static void OnEnabledChanged(DependencyObject depObj, DependencyPropertyChangedEventArgs e) {
-            var owner = depObj as FrameworkElement;
-            if (owner == null) {
-                return;
-            }
-            if ((bool) e.NewValue) {
-                owner.AddHandler(Selector.SelectedEvent, new RoutedEventHandler(OnSelected));
-            }
-            else {
-                owner.RemoveHandler(Selector.SelectedEvent, new RoutedEventHandler(OnSelected));
-            }
+        public static bool DoScrollIntoView {
+            get { return doScrollIntoView; }
+            set { doScrollIntoView = value; }
         }
 
         private static void OnSelected(object sender, RoutedEventArgs e) {
-            if (!DoScrollIntoView) {
+            if (!doScrollIntoView) {
                 return;
             }
-            DoScrollIntoView = false;
+            doScrollIntoView = false;
             (sender as FrameworkElement).BringIntoView();
         }
     }

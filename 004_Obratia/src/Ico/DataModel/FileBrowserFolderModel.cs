@@ -263,6 +263,7 @@ namespace Obratia.Ico.DataModel
             FtpWebRequest request = (FtpWebRequest)WebRequest.Create(address);
             request.Method = WebRequestMethods.Ftp.ListDirectoryDetails;
             request.EnableSsl = url.SslMode > 1;
+            request.KeepAlive = false;
             string user = UrlModel.UrlUser(url.Url);
             if (user.Length != 0)
                 request.Credentials = new NetworkCredential(user, UrlModel.UrlPassword(url.Url), UrlModel.UrlDomain(url.Url));

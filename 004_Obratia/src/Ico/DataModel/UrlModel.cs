@@ -123,7 +123,8 @@ namespace Obratia.Ico.DataModel
 
         /// <summary>
         /// C:\dir\file -> file:///C%3a/dir/file, \\host\share\x -> file://host/share/x, /tmp/x ->
-        /// file:///tmp/x. A string that already is a URL is returned as it is.
+        /// file:///tmp/x (the platform's separator becomes '/'). A string that already is a URL is
+        /// returned as it is.
         /// </summary>
         public static string FileUrlFromPath(string path)
         {
@@ -131,7 +132,7 @@ namespace Obratia.Ico.DataModel
             {
                 return path ?? string.Empty;
             }
-            string p = path.Replace('\\', '/');
+            string p = path.Replace(Path.DirectorySeparatorChar, '/');
             if (p.StartsWith("//"))
             {
                 p = p.Substring(2);

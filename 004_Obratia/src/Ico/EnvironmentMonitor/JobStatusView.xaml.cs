@@ -152,7 +152,7 @@ namespace Obratia.Ico.EnvironmentMonitor
         private void ShowTaskMessageMenuItem_Click(object sender, RoutedEventArgs e)
         {
             // The window shows what the binding gives: the selected task's message
-            IcoCommands.ShowMessageWindowCommand.Execute(new System.Windows.Data.Binding("Message") { Source = TaskDataModelGridView.SelectedItem }, this);
+            IcoCommands.ShowMessageWindowCommand.Execute(new System.Windows.Data.Binding("StatusMessage") { Source = TaskDataModelGridView.SelectedItem }, this);
         }
 
         private void MonitorStateControl_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)

@@ -73,6 +73,7 @@ namespace Obratia.Ico.FileBrowsing
 
         private bool showFiles = true;
         private Point dragStart;
+        private TextBox renameTextBox;
 
         public FileBrowser()
         {
@@ -140,6 +141,7 @@ namespace Obratia.Ico.FileBrowsing
         {
             if (SelectedFileViewModel == null)
                 return;
+            fileDataGrid.IsReadOnly = false;
             fileDataGrid.Focus();
             fileDataGrid.CurrentCell = new DataGridCellInfo(SelectedFileViewModel, fileDataGrid.Columns[0]);
             fileDataGrid.BeginEdit();
@@ -233,14 +235,16 @@ namespace Obratia.Ico.FileBrowsing
 
         private void renameTextBox_Loaded(object sender, RoutedEventArgs e)
         {
-            TextBox textBox = (TextBox)sender;
-            textBox.Focus();
-            textBox.SelectAll();
+            renameTextBox = (TextBox)sender;
+            renameTextBox.Focus();
+            renameTextBox.SelectAll();
         }
 
         private void fileDataGrid_CellEditEnding(object sender, DataGridCellEditEndingEventArgs e)
         {
-            TextBox textBox = e.EditingElement as TextBox;
+            Dispatcher.BeginInvoke(new Action(() => fileDataGrid.IsReadOnly = true));
+            TextBox textBox = renameTextBox;
+            renameTextBox = null;
             FileBrowserFileViewModel file = e.Row.Item as FileBrowserFileViewModel;
             if (e.EditAction == DataGridEditAction.Commit && textBox != null && file != null && FileNameChangeRequested != null)
             {

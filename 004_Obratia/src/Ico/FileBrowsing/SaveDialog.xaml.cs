@@ -23,8 +23,8 @@ namespace Obratia.Ico.FileBrowsing
             this.mode = mode;
             viewModel = new SaveDialogViewModel(this, saveFileBrowser);
             DataContext = viewModel;
-            CommandBindings.Add(viewModel.OkCommand.Register(typeof(SaveDialog)));
-            CommandBindings.Add(viewModel.CancelCommand.Register(typeof(SaveDialog)));
+            CommandBindings.Add(viewModel.OkCommand.Register(typeof(SaveDialogViewModel)));
+            CommandBindings.Add(viewModel.CancelCommand.Register(typeof(SaveDialogViewModel)));
             if (mode == DialogMode.organize)
             {
                 saveNameRow.Height = new GridLength(0);

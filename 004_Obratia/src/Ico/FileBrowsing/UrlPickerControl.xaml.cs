@@ -114,6 +114,10 @@ namespace Obratia.Ico.FileBrowsing
             model = new UrlPickerModel(this.browseFormatsComboBox, this.browseName, this.fullUrl);
             model.BrowseFormats = this.browseFormats;
             urlPicker.DataContext = new UrlPickerViewModel(model, bookmarkFileBrowser, window);
+            UrlPickerViewModel pickerViewModel = (UrlPickerViewModel)urlPicker.DataContext;
+            CommandBindings.Add(pickerViewModel.AddBookmarkCommand.Register(typeof(UrlPickerViewModel)));
+            CommandBindings.Add(pickerViewModel.BrowseCommand.Register(typeof(UrlPickerViewModel)));
+            CommandBindings.Add(pickerViewModel.CancelBookmarkCommand.Register(typeof(UrlPickerViewModel)));
             bookmarkFileBrowserRow.DataContext = urlPicker.DataContext;
             this.urlPickerBottom.DataContext = urlPicker.DataContext;
 

@@ -1,0 +1,180 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Obratia.Ico.DataModel;
+using Obratia.Ico.Editor;
+using Obratia.Outrun;
+using Obratia.Outrun.Utilities;
+using Xunit;
+
+namespace Obratia.Tests
+{
+    /// <summary>
+    /// The editor's submission against the stand-in cluster (stubs/ClusterServer). What can run
+    /// under Mono is NodeHelper's part that talks to the cluster: SubmitSubmissionPacket and the
+    /// licence check before it. Building the packet from the graph (CreateSubmissionPacket,
+    /// CreatePreviewSubmissionPacket) and the graph from a workflow file (BuildGraphFromSubmission)
+    /// take GraphNode/EditorCanvas (WPF controls); finalizing, saving and opening go through
+    /// AppHelperDataProvider.SendCommand and the preview's cancel through
+    /// ClientProxyDataProvider.SendCommandSync, which name MessageBox: none of them runs here. The
+    /// packets below are therefore built by sending the apphelper the commands CreateSubmissionPacket
+    /// sends, in its order.
+    /// Shares ControlInterfaceManager's admin connection with LicenseTests, hence one collection.
+    /// </summary>
+    [Collection("ControlInterfaceManager")]
+    public class EditorTests : IClassFixture<EditorTests.Server>
+    {
+        readonly Server server;
+
+        public EditorTests(Server server)
+        {
+            this.server = server;
+        }
+
+        [Fact]
+        public void ASubmissionReachesTheClusterAndItsJobsCanBeCancelledByTheSubmissionId()
+        {
+            Properties packet = server.Packet(2);
+
+            Properties reply = NodeHelper.SubmitSubmissionPacket(packet);
+
+            Assert.Equal(packet.getString("id", null), reply.getString("submission-state-id", null));
+            Properties args = new Properties();
+            args.set("parent-id", packet.getString("id", ""));
+            Assert.False(server.Send("proxy.node.job.cancel", args).hasProperty("error"));
+        }
+
+        [Fact]
+        public void ASubmissionWhoseLicencesTheClusterLacksFailsTheCheckAndIsRefusedUnlessItIsADemo()
+        {
+            Properties packet = server.Packet(0);
+            object[] args = { packet, null };
+
+            Assert.False((bool)CheckLicenses.Invoke(null, args));
+            Assert.Contains("A license for Episode", (string)args[1]);
+            Exception e = Assert.Throws<Exception>(() => NodeHelper.SubmitSubmissionPacket(packet));
+            Assert.Contains("holds no licence", e.Message);
+
+            Properties demo = server.Packet(2);
+            args = new object[] { demo, null };
+            Assert.True((bool)CheckLicenses.Invoke(null, args));
+            Assert.Equal(string.Empty, args[1]);
+        }
+
+        static readonly MethodInfo CheckLicenses = typeof(NodeHelper).GetMethod("CheckLicensesSubmissionPacket", BindingFlags.NonPublic | BindingFlags.Static);
+
+        /// <summary>
+        /// The stand-in on a free port, with the apphelper's, the admin interface's and the current
+        /// cluster's connections to it.
+        /// </summary>
+        public sealed class Server : IDisposable
+        {
+            readonly string dir = Path.Combine(Path.GetTempPath(), "ed-" + Guid.NewGuid().ToString("N"));
+            readonly Process process;
+            readonly string port;
+            readonly List<ClusterConnection> connections = new List<ClusterConnection>();
+            readonly ClusterConnection apphelper;
+            readonly ClusterDataModel previous = ClusterManagerModel.Instance.CurrentCluster;
+            static readonly FieldInfo CurrentCluster = typeof(ClusterManagerModel).GetField("_currentCluster", BindingFlags.NonPublic | BindingFlags.Instance);
+
+            public Server()
+            {
+                Directory.CreateDirectory(dir);
+                string bin = Path.GetDirectoryName(new Uri(typeof(Server).Assembly.CodeBase).LocalPath);
+                foreach (string file in new[] { "ClusterServer.exe", "Obratia.Outrun.dll" })
+                    File.Copy(Path.Combine(bin, file), Path.Combine(dir, file));
+                process = Process.Start(new ProcessStartInfo("mono", Path.Combine(dir, "ClusterServer.exe") + " --port 0") { UseShellExecute = false });
+                string log = Path.Combine(dir, "ClusterServer.log");
+                string listen = null;
+                for (int i = 0; i < 300 && listen == null; i++, Thread.Sleep(100))
+                    listen = File.Exists(log) ? File.ReadAllLines(log).FirstOrDefault(l => l.StartsWith("listen ")) : null;
+                port = listen.Substring(7);
+
+                apphelper = Connect();
+                ControlInterfaceManager.Instance.AdminControlInterface = Connect();
+                ClusterDataModel cluster = new ClusterDataModel();
+                cluster.ClusterConnection = Connect();
+                CurrentCluster.SetValue(ClusterManagerModel.Instance, cluster);
+            }
+
+            ClusterConnection Connect()
+            {
+                ClusterConnection connection = new ClusterConnection(false);
+                connection.Connect("127.0.0.1", port);
+                connection.Start();
+                connections.Add(connection);
+                return connection;
+            }
+
+            public Properties Send(string command, Properties args)
+            {
+                return apphelper.SendSync(PacketType.Command, command, args, 10000);
+            }
+
+            /// <summary>
+            /// A finalized packet of one source file, an encoder and a deployment under it, built
+            /// as CreateSubmissionPacket builds it; demo as it writes into the encoder.
+            /// </summary>
+            public Properties Packet(int demo)
+            {
+                Properties encoder = Task("task/regular/encoder/1.0", "H.264");
+                encoder.getProperties("configuration").set("demo", demo);
+                Properties request = new Properties();
+                request.set("workflow", new Properties());
+                request.set("task", encoder);
+                Properties reply = Send("workflow.add.encoder-task", request);
+
+                request = new Properties();
+                request.set("workflow", reply.getProperties("workflow"));
+                request.set("task", Task("task/regular/upload/1.0", "Desktop"));
+                request.set("connect-from", reply.getString("wtid", ""));
+                reply = Send("workflow.add.destination-task", request);
+
+                Properties name = new Properties();
+                name.set("name", "Workflow");
+                request = new Properties();
+                request.set("submission", name);
+                request.set("workflow", reply.getProperties("workflow"));
+                reply = Send("submission.set.workflow", request);
+
+                Properties file = new Properties();
+                file.set("url", "file:///tmp/source.mov");
+                Properties source = new Properties();
+                source.set("files", new PropertyList(new List<IProperty> { file }));
+                request = new Properties();
+                request.set("submission", reply.getProperties("submission"));
+                request.set("file-source", source);
+                reply = Send("submission.set.file-source", request);
+
+                request = new Properties();
+                request.set("submission", reply.getProperties("submission"));
+                request.set("client-id", UserDataHelper.Instance.ClientID);
+                return Send("submission.finalize", request);
+            }
+
+            static Properties Task(string pluginId, string name)
+            {
+                Properties task = new Properties();
+                task.set("plugin-id", pluginId);
+                task.set("name", name);
+                task.set("configuration", new Properties());
+                return task;
+            }
+
+            public void Dispose()
+            {
+                ControlInterfaceManager.Instance.AdminControlInterface = null;
+                CurrentCluster.SetValue(ClusterManagerModel.Instance, previous);
+                foreach (ClusterConnection connection in connections)
+                    connection.Dispose();
+                if (!process.HasExited)
+                    process.Kill();
+                Directory.Delete(dir, true);
+            }
+        }
+    }
+}

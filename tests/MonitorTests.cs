@@ -1,0 +1,154 @@
+using System;
+using System.Linq;
+using Obratia.Ico.DataModel;
+using Obratia.Outrun;
+using Xunit;
+
+namespace Obratia.Tests
+{
+    /// <summary>
+    /// The job status monitor's side of the status stream and its commands, against the stand-in
+    /// client proxy (stubs/ClusterServer, Commands.Monitor.cs). The monitor's command classes
+    /// (JobStatusViewModel) set the WPF wait cursor around their send and its views are WPF
+    /// collection views, so they do not run here: the tests send the requests those commands build
+    /// for a selected task or job, through the same ClientProxyDataProvider, and read the result in
+    /// the models the monitor's views show (ClusterDataModel's task, workflow and submission models).
+    /// </summary>
+    [Collection("ControlInterfaceManager")]
+    public class MonitorTests : IClassFixture<DataModelTests.Server>
+    {
+        readonly DataModelTests.Server server;
+
+        public MonitorTests(DataModelTests.Server server)
+        {
+            this.server = server;
+        }
+
+        [Fact]
+        public void PauseOnASelectedTaskAndResumeOnItsJobReachTheProxyAndComeBackAsTheTasksState()
+        {
+            ClusterDataModel cluster = Open("MON-PAUSE");
+            try
+            {
+                TaskDataModel task = TaskOf(cluster, "MON-PAUSE");
+                server.OnUi(() => task.IsSelected = true);
+                Assert.True(server.OnUi(() => task.CanBePaused));
+
+                // What PauseTaskCommand sends for each selected task that can be paused.
+                Properties pause = new Properties();
+                pause.set("target-node-info", cluster.TargetNodeInfo);
+                pause.set("workflow-id", task.WorkflowDataModel.ID);
+                pause.set("wtid", task.JobID);
+                Assert.False(ClientProxyDataProvider.Instance.SendCommandSync("proxy.node.job.pause", pause).hasProperty("error"));
+                Assert.True(server.WaitOnUi(() => task.SchedulingState == 1 && task.CanBeResumed && !task.CanBePaused));
+
+                // What ResumeJobCommand sends for a selected job: every task of it resumes.
+                Properties resume = new Properties();
+                resume.set("target-node-info", cluster.TargetNodeInfo);
+                resume.set("workflow-id", task.WorkflowDataModel.ID);
+                Assert.False(ClientProxyDataProvider.Instance.SendCommandSync("proxy.node.job.resume", resume).hasProperty("error"));
+                Assert.True(server.WaitOnUi(() => task.SchedulingState == 0 && task.CanBePaused));
+            }
+            finally
+            {
+                Close(cluster);
+            }
+        }
+
+        [Fact]
+        public void StopThenRequeueOnASelectedTaskEndItAndQueueItAgain()
+        {
+            ClusterDataModel cluster = Open("MON-REQUEUE");
+            try
+            {
+                TaskDataModel task = TaskOf(cluster, "MON-REQUEUE");
+                server.OnUi(() => task.IsSelected = true);
+
+                // What StopTaskCommand and RequeueTaskCommand send for the selected task.
+                Properties request = new Properties();
+                request.set("target-node-info", cluster.TargetNodeInfo);
+                request.set("workflow-id", task.WorkflowDataModel.ID);
+                request.set("wtid", task.JobID);
+                Assert.False(ClientProxyDataProvider.Instance.SendCommandSync("proxy.node.job.cancel", request).hasProperty("error"));
+                Assert.True(server.WaitOnUi(() => task.JobStatus == TaskStatus.Cancelled && task.IsCompleted && !task.CanBePaused));
+
+                Assert.False(ClientProxyDataProvider.Instance.SendCommandSync("proxy.node.job.requeue", request).hasProperty("error"));
+                Assert.True(server.WaitOnUi(() => task.JobStatus == TaskStatus.Queued && !task.IsCompleted && task.ProgressObject is ProgressObjectPending));
+            }
+            finally
+            {
+                Close(cluster);
+            }
+        }
+
+        [Fact]
+        public void AStatusUpdateMovesTheTasksProgressAndStateAndItsJobAndSubmissionFollow()
+        {
+            ClusterDataModel cluster = Open("MON-PROGRESS");
+            try
+            {
+                TaskDataModel task = TaskOf(cluster, "MON-PROGRESS");
+                WorkflowDataModel workflow = server.OnUi(() => task.WorkflowDataModel);
+
+                // The update as the status stream hands it on (ClusterDataModel's status handlers).
+                cluster.DataSource.EnqueueStatusUpdate(Update(workflow.ID, task.JobID, TaskStatus.Running, 0.4));
+                Assert.True(server.WaitOnUi(() => task.JobStatus == TaskStatus.Running && task.ProgressObject is ProgressObjectRunning));
+                Assert.Equal(40, server.OnUi(() => task.Progress), 6);
+                Assert.True(server.WaitOnUi(() => workflow.ProgressObject is ProgressObjectRunning && Math.Abs(workflow.Progress - 40) < 1e-6));
+
+                cluster.DataSource.EnqueueStatusUpdate(Update(workflow.ID, task.JobID, TaskStatus.Succeeded, 1.0));
+                Assert.True(server.WaitOnUi(() => task.IsCompleted && task.ProgressObject is ProgressObjectSuccess && task.Progress == 100));
+                Assert.True(server.WaitOnUi(() => workflow.ProgressObject is ProgressObjectSuccess && workflow.Submission.ProgressObject is ProgressObjectSuccess));
+            }
+            finally
+            {
+                Close(cluster);
+            }
+        }
+
+        /// <summary>Submits a one-task job as aSubmission and opens the cluster's status stream.</summary>
+        ClusterDataModel Open(string aSubmission)
+        {
+            server.Connect();
+            ClientProxyDataProvider.Instance.Connection = ControlInterfaceManager.Instance.AdminControlInterface;
+            server.Submit(aSubmission);
+            return server.OnUi(() =>
+            {
+                ClusterDataModel c = new ClusterDataModel() { ClusterAddress = "127.0.0.1", ClusterPort = server.Port, Name = "stand-in" };
+                Assert.True(c.Connect());
+                c.Activate();
+                return c;
+            });
+        }
+
+        TaskDataModel TaskOf(ClusterDataModel aCluster, string aSubmission)
+        {
+            Func<TaskDataModel> find = () => aCluster.TaskDataModels.FirstOrDefault(t => t.WorkflowDataModel != null && t.WorkflowDataModel.Submission.ID == aSubmission);
+            Assert.True(server.WaitOnUi(() => find() != null));
+            return server.OnUi(find);
+        }
+
+        void Close(ClusterDataModel aCluster)
+        {
+            server.OnUi(() => { aCluster.Deactivate(); aCluster.Disconnect(); return 0; });
+        }
+
+        static Properties Update(string aWorkflow, string aTask, TaskStatus aStatus, double aFraction)
+        {
+            Properties progress = new Properties();
+            progress.set("fraction", aFraction);
+            Properties task = new Properties();
+            task.set("status", (int)aStatus);
+            task.set("progress", progress);
+            Properties tasks = new Properties();
+            tasks.set(aTask, task);
+            Properties workflow = new Properties();
+            workflow.set("tasks", tasks);
+            Properties workflows = new Properties();
+            workflows.set(aWorkflow, workflow);
+            Properties update = new Properties();
+            update.set("workflows", workflows);
+            return update;
+        }
+    }
+}
