@@ -191,34 +191,40 @@ namespace Obratia.Tests
             string listing = "drwxr-xr-x 1 ftp ftp 0 Jan 01 00:00 clips\r\n-rw-r--r-- 1 ftp ftp 1234 Jan 01 00:00 my file.mov\r\n";
             Thread server = new Thread(() =>
             {
-                using (TcpClient client = control.AcceptTcpClient())
+                while (true)
                 {
-                    NetworkStream stream = client.GetStream();
-                    StreamReader reader = new StreamReader(stream, Encoding.ASCII);
-                    Action<string> reply = line => { byte[] b = Encoding.ASCII.GetBytes(line + "\r\n"); stream.Write(b, 0, b.Length); };
-                    reply("220 ready");
-                    string command;
-                    while ((command = reader.ReadLine()) != null)
+                    TcpClient client;
+                    try { client = control.AcceptTcpClient(); }
+                    catch (Exception) { return; }
+                    using (client)
                     {
-                        lock (received) received.Add(command);
-                        string verb = command.Split(' ')[0].ToUpperInvariant();
-                        int port = ((IPEndPoint)data.LocalEndpoint).Port;
-                        if (verb == "USER") reply("331 password");
-                        else if (verb == "PASS") reply("230 in");
-                        else if (verb == "PWD") reply("257 \"/\"");
-                        else if (verb == "PASV") reply(string.Format("227 Entering Passive Mode (127,0,0,1,{0},{1})", port / 256, port % 256));
-                        else if (verb == "LIST" || verb == "NLST")
+                        NetworkStream stream = client.GetStream();
+                        StreamReader reader = new StreamReader(stream, Encoding.ASCII);
+                        Action<string> reply = line => { byte[] b = Encoding.ASCII.GetBytes(line + "\r\n"); stream.Write(b, 0, b.Length); };
+                        reply("220 ready");
+                        string command;
+                        while ((command = reader.ReadLine()) != null)
                         {
-                            reply("150 listing");
-                            using (TcpClient d = data.AcceptTcpClient())
+                            lock (received) received.Add(command);
+                            string verb = command.Split(' ')[0].ToUpperInvariant();
+                            int port = ((IPEndPoint)data.LocalEndpoint).Port;
+                            if (verb == "USER") reply("331 password");
+                            else if (verb == "PASS") reply("230 in");
+                            else if (verb == "PWD") reply("257 \"/\"");
+                            else if (verb == "PASV") reply(string.Format("227 Entering Passive Mode (127,0,0,1,{0},{1})", port / 256, port % 256));
+                            else if (verb == "LIST" || verb == "NLST")
                             {
-                                byte[] b = Encoding.ASCII.GetBytes(listing);
-                                d.GetStream().Write(b, 0, b.Length);
+                                reply("150 listing");
+                                using (TcpClient d = data.AcceptTcpClient())
+                                {
+                                    byte[] b = Encoding.ASCII.GetBytes(listing);
+                                    d.GetStream().Write(b, 0, b.Length);
+                                }
+                                reply("226 done");
                             }
-                            reply("226 done");
+                            else if (verb == "QUIT") { reply("221 bye"); break; }
+                            else reply("200 ok");
                         }
-                        else if (verb == "QUIT") { reply("221 bye"); break; }
-                        else reply("200 ok");
                     }
                 }
             });
@@ -230,8 +236,12 @@ namespace Obratia.Tests
                 FileBrowserFolderModel folder = new FileBrowserFolderModel("FTP", new UrlModel { Url = "ftp://bob:s3cr%40t@127.0.0.1:" + controlPort + "/up" });
 
                 folder.LoadChildren(false);
+                folder.LoadChildrenFiles(false);
 
                 Assert.Null(folder.LoadError);
+                Assert.Equal("my file.mov", folder.ChildFiles.Single().FileName);
+                Assert.Equal(1234, folder.ChildFiles.Single().Size);
+                Assert.Equal("/up/my file.mov", UrlModel.UrlPath(folder.ChildFiles.Single().Url.Url));
                 Assert.Equal(new[] { "clips" }, folder.ChildFolders.Select(f => f.FolderName).ToArray());
                 Assert.Equal("ftp://bob:s3cr%40t@127.0.0.1:" + controlPort + "/up/clips", folder.ChildFolders[0].Url.Url);
                 lock (received)

@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
-using System.Windows.Threading;
 using Obratia.Ico;
 using Obratia.Ico.DataModel;
 using Obratia.Ico.License;
@@ -18,8 +15,9 @@ namespace Obratia.Tests
     /// <summary>
     /// The GUI's licence logic against the stand-ins: the eSellerate engine refuses every key, the
     /// node (stubs/ClusterServer) keeps the keys it is given. The saved lists go to a temporary
-    /// AppState (ApplicationData is XDG_CONFIG_HOME under Mono); LicenseUpdater lives on its own
-    /// dispatcher thread, as on the GUI's.
+    /// AppState (ApplicationData is XDG_CONFIG_HOME under Mono). The daily check runs the same
+    /// check as the start one, RefreshLicenseModels, on a timer thread whose return to the UI
+    /// thread (Dispatcher.Invoke) Mono's WindowsBase does not implement, so the start check is run.
     /// </summary>
     [Collection("ControlInterfaceManager")]
     public class LicenseTests : IClassFixture<LicenseTests.Node>
@@ -53,52 +51,54 @@ namespace Obratia.Tests
         }
 
         [Fact]
-        public void TheDailyCheckFindsAStoredKeyNotActivatedAndMovesItToTheDisabledList()
+        public void TheLicenceCheckFindsAStoredKeyNotActivatedAndMovesItToTheDisabledList()
         {
             LicenseManager.SerializeEnabledLicenses(new List<string> { Key });
-            LicenseUpdaterErrorArgs error = null;
+            bool reported = false;
+            BlacklistedLicensesFound blacklisted = (s, a) => reported = true;
+            ExpiredLicensesFound expired = (s, a) => reported = true;
+            LicenseUpdater.Instance.BlacklistedLicensesFound += blacklisted;
+            LicenseUpdater.Instance.ExpiredLicensesFound += expired;
+            try
+            {
+                LicenseUpdater.Instance.RefreshLicenseModels();
+            }
+            finally
+            {
+                LicenseUpdater.Instance.BlacklistedLicensesFound -= blacklisted;
+                LicenseUpdater.Instance.ExpiredLicensesFound -= expired;
+            }
 
-            node.RunDailyCheck(updater => updater.BackgroundUpdateError += (s, a) => error = a);
-
-            Assert.Null(error);
+            Assert.False(reported);
             Assert.Empty(LicenseManager.DeserializeEnabledLicenses());
             Assert.Equal(new[] { Key }, LicenseManager.DeserializeDisabledLicenses());
-            Assert.Equal(LicenseModel.ActivationStatus.Deactivated, node.OnUi(() => LicenseUpdater.Instance.LicenseModels.Single().CurrentActivationStatus));
             Assert.Empty(node.Licenses());
         }
 
         [Fact]
-        public void TheDailyCheckOnATrialTheEngineCannotDateReportsTheRefusedDeactivation()
+        public void TheLicenceCheckOnATrialTheEngineCannotDateFailsOnTheRefusedDeactivation()
         {
             // With no date from the engine the trial counts as expired; removing it deactivates it,
-            // which the engine refuses since it was never activated: the check reports the error
-            // and the saved list keeps the key.
+            // which the engine refuses since it was never activated: the check fails with that
+            // error (the daily check reports it as BackgroundUpdateError) and the saved list keeps
+            // the key.
             LicenseManager.SerializeEnabledLicenses(new List<string> { Trial });
-            LicenseUpdaterErrorArgs error = null;
-            bool expired = false;
 
-            node.RunDailyCheck(updater =>
-            {
-                updater.BackgroundUpdateError += (s, a) => error = a;
-                updater.ExpiredLicensesFound += (s, a) => expired = true;
-            });
+            LicenseUpdaterException e = Assert.Throws<LicenseUpdaterException>(() => LicenseUpdater.Instance.RefreshLicenseModels());
 
-            Assert.NotNull(error);
-            Assert.Contains("The serial number was not activated on the current machine.", error.Error.Message);
-            Assert.False(expired);
+            Assert.Contains("The serial number was not activated on the current machine.", e.Message);
             Assert.Equal(new[] { Trial }, LicenseManager.DeserializeEnabledLicenses());
         }
 
         /// <summary>
-        /// The node stand-in on a free port, ControlInterfaceManager's connection to it, the
-        /// temporary AppState and the dispatcher thread LicenseUpdater is made on.
+        /// The node stand-in on a free port, ControlInterfaceManager's connection to it and the
+        /// temporary AppState.
         /// </summary>
         public sealed class Node : IDisposable
         {
             readonly string dir = Path.Combine(Path.GetTempPath(), "lic-" + Guid.NewGuid().ToString("N"));
             readonly Process server;
             readonly ClusterConnection connection = new ClusterConnection(false);
-            readonly Dispatcher ui;
 
             public Node()
             {
@@ -117,54 +117,6 @@ namespace Obratia.Tests
                 connection.Connect("127.0.0.1", listen.Substring(7));
                 connection.Start();
                 ControlInterfaceManager.Instance.AdminControlInterface = connection;
-
-                ManualResetEvent ready = new ManualResetEvent(false);
-                Dispatcher made = null;
-                Thread thread = new Thread(() =>
-                {
-                    made = Dispatcher.CurrentDispatcher;
-                    LicenseUpdater unused = LicenseUpdater.Instance;
-                    ready.Set();
-                    Dispatcher.Run();
-                });
-                thread.IsBackground = true;
-                thread.SetApartmentState(ApartmentState.STA);
-                thread.Start();
-                ready.WaitOne();
-                ui = made;
-            }
-
-            public T OnUi<T>(Func<T> f)
-            {
-                return (T)ui.Invoke(DispatcherPriority.Normal, f);
-            }
-
-            /// <summary>
-            /// Starts the updater's periodic checks with the day shortened, waits for the check that
-            /// ticks, and stops them again.
-            /// </summary>
-            public void RunDailyCheck(Action<LicenseUpdater> subscribe)
-            {
-                DispatcherTimer timer = (DispatcherTimer)typeof(LicenseUpdater).GetField("timer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(LicenseUpdater.Instance);
-                ManualResetEvent finished = new ManualResetEvent(false);
-                OnUi(() =>
-                {
-                    subscribe(LicenseUpdater.Instance);
-                    LicenseUpdater.Instance.PropertyChanged += (s, a) =>
-                    {
-                        if (a.PropertyName == "IsBusy")
-                        {
-                            LicenseUpdater.Instance.StopPeriodicChecks();
-                            finished.Set();
-                        }
-                    };
-                    timer.Interval = TimeSpan.FromMilliseconds(50);
-                    LicenseUpdater.Instance.StartPeriodicChecks();
-                    return 0;
-                });
-                Assert.True(finished.WaitOne(30000));
-                // Queued behind the rest of the finished check, so its events have been raised.
-                OnUi(() => timer.Interval = TimeSpan.FromHours(24));
             }
 
             public Properties Send(string command, string field, string value)
@@ -190,7 +142,6 @@ namespace Obratia.Tests
 
             public void Dispose()
             {
-                ui.InvokeShutdown();
                 ControlInterfaceManager.Instance.AdminControlInterface = null;
                 connection.Dispose();
                 if (!server.HasExited)

@@ -106,12 +106,37 @@ namespace Obratia.Tests
             }
         }
 
-        /// <summary>Submits a one-task job as aSubmission and opens the cluster's status stream.</summary>
+        /// <summary>
+        /// Submits a one-task job as aSubmission to the stand-in, makes a connection to it the
+        /// client proxy's, and opens the cluster's status stream.
+        /// </summary>
         ClusterDataModel Open(string aSubmission)
         {
-            server.Connect();
-            ClientProxyDataProvider.Instance.Connection = ControlInterfaceManager.Instance.AdminControlInterface;
-            server.Submit(aSubmission);
+            ClusterConnection proxy = new ClusterConnection();
+            proxy.Connect("127.0.0.1", server.Port);
+            proxy.Start();
+            Assert.False(proxy.LoginSync("monitor", "", 0, "monitor-tests", 10).hasProperty("error"));
+            ClientProxyDataProvider.Instance.Connection = proxy;
+
+            Properties task = new Properties();
+            task.set("plugin-id", "task/encoder/h264");
+            task.set("name", "Encode");
+            task.set("wtid", "task/encoder/h264#Encode-1");
+            Properties workflow = new Properties();
+            workflow.set("tasks", new PropertyList(new System.Collections.Generic.List<IProperty> { task }));
+            Properties file = new Properties();
+            file.set("url", "file:///clip.mov");
+            Properties source = new Properties();
+            source.set("files", new PropertyList(new System.Collections.Generic.List<IProperty> { file }));
+            Properties submission = new Properties();
+            submission.set("name", aSubmission);
+            submission.set("workflow", workflow);
+            submission.set("file-source", source);
+            Properties args = new Properties();
+            args.set("id", aSubmission);
+            args.set("submission", submission);
+            Assert.False(proxy.SendSync(PacketType.Command, "cluster.submission.add", args, 10000).hasProperty("error"));
+
             return server.OnUi(() =>
             {
                 ClusterDataModel c = new ClusterDataModel() { ClusterAddress = "127.0.0.1", ClusterPort = server.Port, Name = "stand-in" };
@@ -131,6 +156,7 @@ namespace Obratia.Tests
         void Close(ClusterDataModel aCluster)
         {
             server.OnUi(() => { aCluster.Deactivate(); aCluster.Disconnect(); return 0; });
+            ClientProxyDataProvider.Instance.Connection.Stop();
         }
 
         static Properties Update(string aWorkflow, string aTask, TaskStatus aStatus, double aFraction)

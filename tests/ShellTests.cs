@@ -1,16 +1,29 @@
 using System;
+using System.IO;
+using Obratia.Ico.DataModel;
+using Obratia.Outrun;
+using Obratia.Outrun.Utilities;
 using Obratia.Outrun.Utilities.LocalSystem;
 using Xunit;
 
 namespace Obratia.Tests
 {
     /// <summary>
-    /// The GUI's start-up (App, a WPF Application) and its preferences and cluster commands
-    /// (ControlInterfaceManager.SendCommand, ClientProxyDataProvider.SendCommandSync name MessageBox)
-    /// cannot run under Mono; what App's single-instance check rests on can.
+    /// The shell's jobs that run without WPF: the single-instance hand-over App's start-up rests
+    /// on, and the calls the preferences and the cluster window make through ControlInterfaceManager
+    /// and ClientProxyDataProvider, against the stand-in server (DataModelTests.Server). App itself
+    /// (a WPF Application, its argument rules included) cannot run under Mono.
     /// </summary>
-    public class ShellTests
+    [Collection("ControlInterfaceManager")]
+    public class ShellTests : IClassFixture<DataModelTests.Server>
     {
+        readonly DataModelTests.Server proxy;
+
+        public ShellTests(DataModelTests.Server proxy)
+        {
+            this.proxy = proxy;
+        }
+
         [Fact]
         public void ASecondCopyFindsTheFirstRunningAndReadsTheWindowHandleItLeft()
         {
@@ -29,6 +42,71 @@ namespace Obratia.Tests
             var third = new RunOnce();
             Assert.Equal(RunOnce.Result.AppNotRunning, third.Start(name));
             third.Stop();
+        }
+
+        /// <summary>What PreferencesWindow's OK and its storage list send, as App joins them (ClientProxyDataProvider on the admin connection).</summary>
+        [Fact]
+        public void PreferencesReachTheClientProxyAndTheNodeReportsThem()
+        {
+            proxy.Connect();
+            ClientProxyDataProvider.Instance.Connection = ControlInterfaceManager.Instance.AdminControlInterface;
+            string error;
+            string cache = Path.Combine(proxy.Dir, "cache");
+
+            Assert.True(ControlInterfaceManager.Instance.SetJobScheduling("Round-Robin", out error));
+            Assert.True(ControlInterfaceManager.Instance.SetHistoryKeepTime(604800, out error));
+            Assert.True(ClientProxyDataProvider.Instance.SetCacheResourcePath(cache));
+            var share = new Properties();
+            share.set("node{storages}{media}", "file:///media/");
+            ClientProxyDataProvider.Instance.SendCommandSync("admin.set.configuration-value", share);
+
+            ControlInterfaceManager.Instance.GetLocalNodeInfo();
+            Properties node = UserDataHelper.Instance.LocalNodeInfo;
+            Assert.Equal("Round-Robin", node.getString("scheduling-policy", ""));
+            Assert.Equal(604800, node.getInt("history-keep-time", 0));
+            Assert.Equal(cache, node.getString("resource-base-path", ""));
+            Assert.True(Directory.Exists(cache));
+            var list = new Properties();
+            list.set("property-ref", "node{storages}");
+            Properties storages = ClientProxyDataProvider.Instance.SendCommandSync("admin.get.configuration-value", list).getProperties("configuration").getProperties("node{storages}");
+            Assert.Equal("file:///media/", storages.getString("media", ""));
+
+            // A policy the node does not know comes back as an error and changes nothing.
+            Assert.False(ControlInterfaceManager.Instance.SetJobScheduling("Fastest", out error));
+            Assert.NotEmpty(error);
+            ControlInterfaceManager.Instance.GetLocalNodeInfo();
+            Assert.Equal("Round-Robin", UserDataHelper.Instance.LocalNodeInfo.getString("scheduling-policy", ""));
+        }
+
+        /// <summary>The cluster window's join by address and leave, against a second node that made a workgroup.</summary>
+        [Fact]
+        public void JoiningAWorkgroupByAddressAndLeavingItChangeTheNode()
+        {
+            using (var other = new DataModelTests.Server())
+            using (var master = new ClusterConnection(false))
+            {
+                master.Connect("127.0.0.1", other.Port);
+                master.Start();
+                master.LoginSync("test", "", AppDefines.TspVersion, "test", 5);
+                var create = new Properties();
+                create.set("name", "render");
+                create.set("backup", true);
+                Assert.False(master.SendSync(PacketType.Command, "admin.join-cluster", create, 5000).hasProperty("error"));
+
+                proxy.Connect();
+                ClusterDataModel cluster = proxy.OnUi(() => ControlInterfaceManager.Instance.JoinClusterViaIpAddress("127.0.0.1:" + other.Port));
+                Assert.Equal("render", cluster.Name);
+                Assert.True(cluster.NodeModels[0].IsBackup);
+                ControlInterfaceManager.Instance.GetLocalNodeInfo();
+                Assert.False(UserDataHelper.Instance.LocalNodeInfo.getBoolean("private", true));
+                Assert.Equal("render", UserDataHelper.Instance.LocalNodeInfo.getString("cluster-name", ""));
+
+                string error;
+                Assert.True(ControlInterfaceManager.Instance.MakePrivateNode(out error));
+                ControlInterfaceManager.Instance.GetLocalNodeInfo();
+                Assert.True(UserDataHelper.Instance.LocalNodeInfo.getBoolean("private", false));
+                Assert.Equal("", UserDataHelper.Instance.LocalNodeInfo.getString("cluster-name", ""));
+            }
         }
     }
 }

@@ -104,7 +104,8 @@ namespace Obratia.Ico.DataModel
                 // Status command failure errors are handled elsewhere.
                 if (command != "proxy.node.status.tasks2")
                 {
-                    MessageBox.Show("SendSync error: command = '" + command + "' error = '" + error + "'", "System Communication Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                    // In a delegate of its own, so that SendCommandSync itself runs where WPF can't be loaded.
+                    new System.Action(() => MessageBox.Show("SendSync error: command = '" + command + "' error = '" + error + "'", "System Communication Error", MessageBoxButton.OK, MessageBoxImage.Hand))();
                 }
             }
 

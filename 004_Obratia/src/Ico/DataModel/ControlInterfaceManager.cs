@@ -142,10 +142,13 @@ namespace Obratia.Ico.DataModel
 
       // Reached when all three attempts fail or the service is disabled; the application is shut
       // down and false is still returned to the caller.
+      // The WPF calls sit in a delegate of their own, so that Connect itself runs where WPF can't be loaded.
+      new Action(() => {
       MessageBox.Show("Unable to connect to Episode Node or ClientProxy, Episode must exit. Please contact Obratia Customer Service to report this error.", "Error", 
         MessageBoxButton.OK, MessageBoxImage.Error);
 
       Application.Current.Shutdown();
+      })();
       return false;
     }
 

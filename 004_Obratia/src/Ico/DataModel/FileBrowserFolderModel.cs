@@ -183,7 +183,11 @@ namespace Obratia.Ico.DataModel
                 foreach (string[] entry in entries)
                 {
                     UrlModel childUrl = new UrlModel { Url = entry[1], FileType = UrlModel.FileTypes.File, SslMode = url.SslMode };
-                    FileBrowserFileModel file = new FileBrowserFileModel(entry[0], childUrl, long.Parse(entry[2]), int.Parse(entry[3]));
+                    long size;
+                    int time;
+                    long.TryParse(entry[2], out size);
+                    int.TryParse(entry[3], out time);
+                    FileBrowserFileModel file = new FileBrowserFileModel(entry[0], childUrl, size, time);
                     file.IsEditable = IsChildrenEditable;
                     file.IsSystemDeleteEnabled = IsChildrenSystemDeleteEnabled;
                     files.Add(file);
@@ -216,7 +220,7 @@ namespace Obratia.Ico.DataModel
                         Array.Sort(dirs, (a, b) => string.Compare(a.Name, b.Name, StringComparison.CurrentCultureIgnoreCase));
                         foreach (DirectoryInfo d in dirs)
                         {
-                            if ((d.Attributes & (FileAttributes.Hidden | FileAttributes.System)) == 0 && !d.Name.StartsWith("."))
+                            if ((d.Attributes & (FileAttributes.Hidden | FileAttributes.System)) == 0)
                                 result.Add(new string[] { d.Name, UrlModel.UrlNewPath(url.Url, UrlModel.UrlPath(url.Url).TrimEnd('/') + "/" + d.Name), "0", "0" });
                         }
                     }
@@ -226,7 +230,7 @@ namespace Obratia.Ico.DataModel
                         Array.Sort(files, (a, b) => string.Compare(a.Name, b.Name, StringComparison.CurrentCultureIgnoreCase));
                         foreach (FileInfo f in files)
                         {
-                            if ((f.Attributes & (FileAttributes.Hidden | FileAttributes.System)) == 0 && !f.Name.StartsWith("."))
+                            if ((f.Attributes & (FileAttributes.Hidden | FileAttributes.System)) == 0)
                                 result.Add(new string[] { f.Name, UrlModel.UrlNewPath(url.Url, UrlModel.UrlPath(url.Url).TrimEnd('/') + "/" + f.Name), f.Length.ToString(),
                                     ((int)(f.LastWriteTimeUtc - new DateTime(1970, 1, 1)).TotalSeconds).ToString() });
                         }
