@@ -232,11 +232,11 @@ namespace Obratia.Tests
 
             public void Dispose()
             {
-                ControlInterfaceManager.Instance.Disconnect();
-                AppHelperDataProvider.Instance.Disconnect();
                 if (!process.HasExited)
                     process.Kill();
                 process.WaitForExit();
+                ControlInterfaceManager.Instance.Disconnect();
+                AppHelperDataProvider.Instance.Disconnect();
                 ui.InvokeShutdown();
                 try { Directory.Delete(Dir, true); } catch (IOException) { }
             }

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Windows.Threading;
 using Obratia.Ico;
 using Obratia.Ico.DataModel;
 using Obratia.Ico.License;
@@ -36,18 +37,19 @@ namespace Obratia.Tests
         [Fact]
         public void AddingALicenseIsRefusedAndLeavesTheSavedListsAndTheNodeUnchanged()
         {
-            node.Send("admin.add.license", "activation-key", "PE7P0000000000000000000000000000");
-            LicenseManager.SerializeEnabledLicenses(new List<string> { "PE7P0000000000000000000000000000" });
-            LicenseManager.SerializeDisabledLicenses(new List<string>());
+            const string Held = "PE6A0000000000000000000000000000"; // 32 characters: PE6 + ProAudio, an option
+            LicenseManager.SerializeEnabledLicenses(new List<string> { Held });
+            node.OnUi(() => LicenseUpdater.Instance.RefreshLicenseModels());
+            node.Send("admin.add.license", "activation-key", Held);
             byte[] enabled = File.ReadAllBytes(FileManager.Instance.EnabledLicensesPath);
             byte[] disabled = File.ReadAllBytes(FileManager.Instance.DisabledLicensesPath);
 
-            LicenseManagerException e = Assert.Throws<LicenseManagerException>(() => LicenseManager.AddLicenseCheckActivation(Key, false));
+            LicenseUpdaterException e = Assert.Throws<LicenseUpdaterException>(() => node.OnUi(() => LicenseUpdater.Instance.AddLicense(Key)));
 
-            Assert.Equal("Activation not valid", e.Message);
+            Assert.Equal("Activation not valid", e.InnerException.Message);
             Assert.Equal(enabled, File.ReadAllBytes(FileManager.Instance.EnabledLicensesPath));
             Assert.Equal(disabled, File.ReadAllBytes(FileManager.Instance.DisabledLicensesPath));
-            Assert.Equal(new[] { "PE7P0000000000000000000000000000" }, node.Licenses());
+            Assert.Equal(new[] { Held }, node.Licenses());
         }
 
         [Fact]
@@ -61,7 +63,7 @@ namespace Obratia.Tests
             LicenseUpdater.Instance.ExpiredLicensesFound += expired;
             try
             {
-                LicenseUpdater.Instance.RefreshLicenseModels();
+                node.OnUi(() => LicenseUpdater.Instance.RefreshLicenseModels());
             }
             finally
             {
@@ -84,21 +86,22 @@ namespace Obratia.Tests
             // the key.
             LicenseManager.SerializeEnabledLicenses(new List<string> { Trial });
 
-            LicenseUpdaterException e = Assert.Throws<LicenseUpdaterException>(() => LicenseUpdater.Instance.RefreshLicenseModels());
+            LicenseUpdaterException e = Assert.Throws<LicenseUpdaterException>(() => node.OnUi(() => LicenseUpdater.Instance.RefreshLicenseModels()));
 
             Assert.Contains("The serial number was not activated on the current machine.", e.Message);
             Assert.Equal(new[] { Trial }, LicenseManager.DeserializeEnabledLicenses());
         }
 
         /// <summary>
-        /// The node stand-in on a free port, ControlInterfaceManager's connection to it and the
-        /// temporary AppState.
+        /// The node stand-in on a free port, ControlInterfaceManager's connection to it, the
+        /// temporary AppState and the thread LicenseUpdater is made on.
         /// </summary>
         public sealed class Node : IDisposable
         {
             readonly string dir = Path.Combine(Path.GetTempPath(), "lic-" + Guid.NewGuid().ToString("N"));
             readonly Process server;
             readonly ClusterConnection connection = new ClusterConnection(false);
+            readonly Dispatcher ui;
 
             public Node()
             {
@@ -117,6 +120,45 @@ namespace Obratia.Tests
                 connection.Connect("127.0.0.1", listen.Substring(7));
                 connection.Start();
                 ControlInterfaceManager.Instance.AdminControlInterface = connection;
+
+                // LicenseUpdater belongs to the thread that first uses it, as to the GUI's.
+                ManualResetEvent ready = new ManualResetEvent(false);
+                Dispatcher made = null;
+                Thread thread = new Thread(() =>
+                {
+                    made = Dispatcher.CurrentDispatcher;
+                    LicenseUpdater unused = LicenseUpdater.Instance;
+                    ready.Set();
+                    Dispatcher.Run();
+                });
+                thread.IsBackground = true;
+                thread.Start();
+                ready.WaitOne();
+                ui = made;
+            }
+
+            /// <summary>
+            /// Runs on the updater's thread (BeginInvoke: Mono's Dispatcher.Invoke is not implemented).
+            /// </summary>
+            public void OnUi(Action action)
+            {
+                Exception error = null;
+                ManualResetEvent done = new ManualResetEvent(false);
+                ui.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+                {
+                    try
+                    {
+                        action();
+                    }
+                    catch (Exception e)
+                    {
+                        error = e;
+                    }
+                    done.Set();
+                }));
+                Assert.True(done.WaitOne(30000));
+                if (error != null)
+                    throw error;
             }
 
             public Properties Send(string command, string field, string value)
@@ -142,6 +184,7 @@ namespace Obratia.Tests
 
             public void Dispose()
             {
+                ui.BeginInvoke(DispatcherPriority.Normal, new Action(() => Dispatcher.CurrentDispatcher.InvokeShutdown()));
                 ControlInterfaceManager.Instance.AdminControlInterface = null;
                 connection.Dispose();
                 if (!server.HasExited)

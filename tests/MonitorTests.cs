@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Threading;
+using System.Windows.Threading;
 using Obratia.Ico.DataModel;
 using Obratia.Outrun;
 using Xunit;
@@ -15,13 +17,32 @@ namespace Obratia.Tests
     /// the models the monitor's views show (ClusterDataModel's task, workflow and submission models).
     /// </summary>
     [Collection("ControlInterfaceManager")]
-    public class MonitorTests : IClassFixture<DataModelTests.Server>
+    public class MonitorTests : IClassFixture<DataModelTests.Server>, IDisposable
     {
         readonly DataModelTests.Server server;
+        readonly Dispatcher ui;
 
+        /// <summary>The stand-in (DataModelTests.Server) and a dispatcher thread the models are made on.</summary>
         public MonitorTests(DataModelTests.Server server)
         {
             this.server = server;
+            ManualResetEvent ready = new ManualResetEvent(false);
+            Dispatcher made = null;
+            Thread thread = new Thread(() =>
+            {
+                made = Dispatcher.CurrentDispatcher;
+                ready.Set();
+                Dispatcher.Run();
+            });
+            thread.IsBackground = true;
+            thread.Start();
+            ready.WaitOne();
+            ui = made;
+        }
+
+        public void Dispose()
+        {
+            ui.InvokeShutdown();
         }
 
         [Fact]
@@ -31,8 +52,8 @@ namespace Obratia.Tests
             try
             {
                 TaskDataModel task = TaskOf(cluster, "MON-PAUSE");
-                server.OnUi(() => task.IsSelected = true);
-                Assert.True(server.OnUi(() => task.CanBePaused));
+                OnUi(() => task.IsSelected = true);
+                Assert.True(OnUi(() => task.CanBePaused));
 
                 // What PauseTaskCommand sends for each selected task that can be paused.
                 Properties pause = new Properties();
@@ -40,14 +61,14 @@ namespace Obratia.Tests
                 pause.set("workflow-id", task.WorkflowDataModel.ID);
                 pause.set("wtid", task.JobID);
                 Assert.False(ClientProxyDataProvider.Instance.SendCommandSync("proxy.node.job.pause", pause).hasProperty("error"));
-                Assert.True(server.WaitOnUi(() => task.SchedulingState == 1 && task.CanBeResumed && !task.CanBePaused));
+                Assert.True(WaitOnUi(() => task.SchedulingState == 1 && task.CanBeResumed && !task.CanBePaused));
 
                 // What ResumeJobCommand sends for a selected job: every task of it resumes.
                 Properties resume = new Properties();
                 resume.set("target-node-info", cluster.TargetNodeInfo);
                 resume.set("workflow-id", task.WorkflowDataModel.ID);
                 Assert.False(ClientProxyDataProvider.Instance.SendCommandSync("proxy.node.job.resume", resume).hasProperty("error"));
-                Assert.True(server.WaitOnUi(() => task.SchedulingState == 0 && task.CanBePaused));
+                Assert.True(WaitOnUi(() => task.SchedulingState == 0 && task.CanBePaused));
             }
             finally
             {
@@ -62,7 +83,7 @@ namespace Obratia.Tests
             try
             {
                 TaskDataModel task = TaskOf(cluster, "MON-REQUEUE");
-                server.OnUi(() => task.IsSelected = true);
+                OnUi(() => task.IsSelected = true);
 
                 // What StopTaskCommand and RequeueTaskCommand send for the selected task.
                 Properties request = new Properties();
@@ -70,10 +91,10 @@ namespace Obratia.Tests
                 request.set("workflow-id", task.WorkflowDataModel.ID);
                 request.set("wtid", task.JobID);
                 Assert.False(ClientProxyDataProvider.Instance.SendCommandSync("proxy.node.job.cancel", request).hasProperty("error"));
-                Assert.True(server.WaitOnUi(() => task.JobStatus == TaskStatus.Cancelled && task.IsCompleted && !task.CanBePaused));
+                Assert.True(WaitOnUi(() => task.JobStatus == TaskStatus.Cancelled && task.IsCompleted && !task.CanBePaused));
 
                 Assert.False(ClientProxyDataProvider.Instance.SendCommandSync("proxy.node.job.requeue", request).hasProperty("error"));
-                Assert.True(server.WaitOnUi(() => task.JobStatus == TaskStatus.Queued && !task.IsCompleted && task.ProgressObject is ProgressObjectPending));
+                Assert.True(WaitOnUi(() => task.JobStatus == TaskStatus.Queued && !task.IsCompleted && task.ProgressObject is ProgressObjectPending));
             }
             finally
             {
@@ -88,17 +109,17 @@ namespace Obratia.Tests
             try
             {
                 TaskDataModel task = TaskOf(cluster, "MON-PROGRESS");
-                WorkflowDataModel workflow = server.OnUi(() => task.WorkflowDataModel);
+                WorkflowDataModel workflow = OnUi(() => task.WorkflowDataModel);
 
                 // The update as the status stream hands it on (ClusterDataModel's status handlers).
                 cluster.DataSource.EnqueueStatusUpdate(Update(workflow.ID, task.JobID, TaskStatus.Running, 0.4));
-                Assert.True(server.WaitOnUi(() => task.JobStatus == TaskStatus.Running && task.ProgressObject is ProgressObjectRunning));
-                Assert.Equal(40, server.OnUi(() => task.Progress), 6);
-                Assert.True(server.WaitOnUi(() => workflow.ProgressObject is ProgressObjectRunning && Math.Abs(workflow.Progress - 40) < 1e-6));
+                Assert.True(WaitOnUi(() => task.JobStatus == TaskStatus.Running && task.ProgressObject is ProgressObjectRunning));
+                Assert.Equal(40, OnUi(() => task.Progress), 6);
+                Assert.True(WaitOnUi(() => workflow.ProgressObject is ProgressObjectRunning && Math.Abs(workflow.Progress - 40) < 1e-6));
 
                 cluster.DataSource.EnqueueStatusUpdate(Update(workflow.ID, task.JobID, TaskStatus.Succeeded, 1.0));
-                Assert.True(server.WaitOnUi(() => task.IsCompleted && task.ProgressObject is ProgressObjectSuccess && task.Progress == 100));
-                Assert.True(server.WaitOnUi(() => workflow.ProgressObject is ProgressObjectSuccess && workflow.Submission.ProgressObject is ProgressObjectSuccess));
+                Assert.True(WaitOnUi(() => task.IsCompleted && task.ProgressObject is ProgressObjectSuccess && task.Progress == 100));
+                Assert.True(WaitOnUi(() => workflow.ProgressObject is ProgressObjectSuccess && workflow.Submission.ProgressObject is ProgressObjectSuccess));
             }
             finally
             {
@@ -137,9 +158,11 @@ namespace Obratia.Tests
             args.set("submission", submission);
             Assert.False(proxy.SendSync(PacketType.Command, "cluster.submission.add", args, 10000).hasProperty("error"));
 
-            return server.OnUi(() =>
+            // "localhost": the cluster on this machine, for which ClusterDataModel reads no settings
+            // (Settings, with its WPF-typed window state, cannot be built under Mono).
+            return OnUi(() =>
             {
-                ClusterDataModel c = new ClusterDataModel() { ClusterAddress = "127.0.0.1", ClusterPort = server.Port, Name = "stand-in" };
+                ClusterDataModel c = new ClusterDataModel() { ClusterAddress = "localhost", ClusterPort = server.Port, Name = "stand-in" };
                 Assert.True(c.Connect());
                 c.Activate();
                 return c;
@@ -149,14 +172,41 @@ namespace Obratia.Tests
         TaskDataModel TaskOf(ClusterDataModel aCluster, string aSubmission)
         {
             Func<TaskDataModel> find = () => aCluster.TaskDataModels.FirstOrDefault(t => t.WorkflowDataModel != null && t.WorkflowDataModel.Submission.ID == aSubmission);
-            Assert.True(server.WaitOnUi(() => find() != null));
-            return server.OnUi(find);
+            Assert.True(WaitOnUi(() => find() != null));
+            return OnUi(find);
         }
 
         void Close(ClusterDataModel aCluster)
         {
-            server.OnUi(() => { aCluster.Deactivate(); aCluster.Disconnect(); return 0; });
+            OnUi(() => { aCluster.Deactivate(); aCluster.Disconnect(); return 0; });
             ClientProxyDataProvider.Instance.Connection.Stop();
+        }
+
+        /// <summary>Runs f on the dispatcher thread (Mono's Dispatcher.Invoke from another thread does not return).</summary>
+        T OnUi<T>(Func<T> f)
+        {
+            T result = default(T);
+            Exception error = null;
+            ManualResetEvent done = new ManualResetEvent(false);
+            ui.BeginInvoke(DispatcherPriority.Background, (Action)(() =>
+            {
+                try { result = f(); }
+                catch (Exception e) { error = e; }
+                done.Set();
+            }));
+            Assert.True(done.WaitOne(30000));
+            if (error != null)
+                throw error;
+            return result;
+        }
+
+        /// <summary>Polls aCondition on the dispatcher, after what it has queued, for up to 10 s.</summary>
+        bool WaitOnUi(Func<bool> aCondition)
+        {
+            for (int i = 0; i < 100; i++, Thread.Sleep(100))
+                if (OnUi(aCondition))
+                    return true;
+            return false;
         }
 
         static Properties Update(string aWorkflow, string aTask, TaskStatus aStatus, double aFraction)

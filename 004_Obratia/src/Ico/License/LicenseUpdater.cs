@@ -723,9 +723,10 @@ namespace Obratia.Ico.License
 
             if (!licenseIsValidDowngrade)
             {
-                MessageBoxResult overwriteResult = MessageBox.Show("A higher level product license alreday exists for Episode. Overwrite the higher license with this lower one?", "Overwrite Higher License", MessageBoxButton.YesNo);
+                // The prompt sits in a delegate of its own, so that this method runs where WPF can't be loaded.
+                bool overwriteResult = new Func<bool>(() => MessageBox.Show("A higher level product license alreday exists for Episode. Overwrite the higher license with this lower one?", "Overwrite Higher License", MessageBoxButton.YesNo) == MessageBoxResult.Yes)();
 
-                if (overwriteResult == MessageBoxResult.Yes)
+                if (overwriteResult)
                 {
                     overwriteHigherLicense = true;
                 }
