@@ -53,9 +53,10 @@ namespace Obratia.Tests
         }
 
         [Fact]
-        public void TheLicenceCheckFindsAStoredKeyNotActivatedAndMovesItToTheDisabledList()
+        public void TheLicenceCheckFindsAStoredKeyNotActivatedMovesItToTheDisabledListAndTakesItOffTheNode()
         {
             LicenseManager.SerializeEnabledLicenses(new List<string> { Key });
+            node.Send("admin.add.license", "activation-key", Key);
             bool reported = false;
             BlacklistedLicensesFound blacklisted = (s, a) => reported = true;
             ExpiredLicensesFound expired = (s, a) => reported = true;

@@ -21,8 +21,12 @@ namespace Obratia.Tests
     {
         readonly DataModelTests.Server server;
         readonly Dispatcher ui;
+        readonly DispatcherFrame frame = new DispatcherFrame();
 
-        /// <summary>The stand-in (DataModelTests.Server) and a dispatcher thread the models are made on.</summary>
+        /// <summary>
+        /// The stand-in (DataModelTests.Server) and a dispatcher thread the models are made on. It
+        /// runs a frame of its own: Mono lets only one thread in a process use Dispatcher.Run.
+        /// </summary>
         public MonitorTests(DataModelTests.Server server)
         {
             this.server = server;
@@ -32,7 +36,7 @@ namespace Obratia.Tests
             {
                 made = Dispatcher.CurrentDispatcher;
                 ready.Set();
-                Dispatcher.Run();
+                try { Dispatcher.PushFrame(frame); } catch (Exception e) { System.IO.File.WriteAllText("/tmp/monprobe/ui-error.txt", e.ToString()); }
             });
             thread.IsBackground = true;
             thread.Start();
@@ -42,7 +46,7 @@ namespace Obratia.Tests
 
         public void Dispose()
         {
-            ui.InvokeShutdown();
+            ui.BeginInvoke(DispatcherPriority.Background, (Action)(() => frame.Continue = false));
         }
 
         [Fact]
