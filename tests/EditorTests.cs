@@ -65,6 +65,26 @@ namespace Obratia.Tests
             Assert.Equal(string.Empty, args[1]);
         }
 
+        [Fact]
+        public void TheLicencesATaskLacksAreListedWithTheirOptionsAndTheTaskThatNeedsThem()
+        {
+            ConstraintDb requirements = new ConstraintDb();
+            requirements.Add("MPEG-2 Encoder", new ConstraintEnumString("Pro|Dolby|DTS"));
+            Properties task = new Properties();
+            task.set("license-requirements", new PropertyConstraint(requirements));
+            Properties workflow = new Properties();
+            workflow.set("tasks", new PropertyList(new List<IProperty> { task }));
+            Properties submission = new Properties();
+            submission.set("workflow", workflow);
+            Properties packet = new Properties();
+            packet.set("submission", submission);
+            object[] args = { packet, null };
+
+            Assert.False((bool)CheckLicenses.Invoke(null, args));
+            Assert.Contains("• A license for Pro with the Dolby and DTS options.", (string)args[1]);
+            Assert.Contains("• The MPEG-2 Encoder requires the Pro or Dolby or DTS license.", (string)args[1]);
+        }
+
         static readonly MethodInfo CheckLicenses = typeof(NodeHelper).GetMethod("CheckLicensesSubmissionPacket", BindingFlags.NonPublic | BindingFlags.Static);
 
         /// <summary>

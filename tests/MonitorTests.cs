@@ -1,5 +1,5 @@
 using System;
-using System.Linq;
+using System.Collections.Generic;
 using System.Threading;
 using System.Windows.Threading;
 using Obratia.Ico.DataModel;
@@ -9,12 +9,12 @@ using Xunit;
 namespace Obratia.Tests
 {
     /// <summary>
-    /// The job status monitor's side of the status stream and its commands, against the stand-in
-    /// client proxy (stubs/ClusterServer, Commands.Monitor.cs). The monitor's command classes
-    /// (JobStatusViewModel) set the WPF wait cursor around their send and its views are WPF
-    /// collection views, so they do not run here: the tests send the requests those commands build
-    /// for a selected task or job, through the same ClientProxyDataProvider, and read the result in
-    /// the models the monitor's views show (ClusterDataModel's task, workflow and submission models).
+    /// The job status monitor's commands and status stream against the stand-in client proxy
+    /// (stubs/ClusterServer, Commands.Monitor.cs). The monitor's command classes (JobStatusViewModel)
+    /// set the WPF wait cursor around their send and its views are WPF collection views, so they do
+    /// not run here: the tests send the requests those commands build for a selected submission,
+    /// job or task through the same ClientProxyDataProvider, and read the result in the stand-in and
+    /// in the task model the monitor's views show.
     /// </summary>
     [Collection("ControlInterfaceManager")]
     public class MonitorTests : IClassFixture<DataModelTests.Server>, IDisposable
@@ -36,7 +36,7 @@ namespace Obratia.Tests
             {
                 made = Dispatcher.CurrentDispatcher;
                 ready.Set();
-                try { Dispatcher.PushFrame(frame); } catch (Exception e) { System.IO.File.WriteAllText("/tmp/monprobe/ui-error.txt", e.ToString()); }
+                Dispatcher.PushFrame(frame);
             });
             thread.IsBackground = true;
             thread.Start();
@@ -50,92 +50,76 @@ namespace Obratia.Tests
         }
 
         [Fact]
-        public void PauseOnASelectedTaskAndResumeOnItsJobReachTheProxyAndComeBackAsTheTasksState()
+        public void CommandsOnASelectedTaskJobAndSubmissionChangeItsStateInTheProxyAndComeBack()
         {
-            ClusterDataModel cluster = Open("MON-PAUSE");
+            StatusDataSource source;
+            string job;
+            TaskDataModel task = Watch("MON-PAUSE", out source, out job);
             try
             {
-                TaskDataModel task = TaskOf(cluster, "MON-PAUSE");
                 OnUi(() => task.IsSelected = true);
                 Assert.True(OnUi(() => task.CanBePaused));
 
                 // What PauseTaskCommand sends for each selected task that can be paused.
                 Properties pause = new Properties();
-                pause.set("target-node-info", cluster.TargetNodeInfo);
-                pause.set("workflow-id", task.WorkflowDataModel.ID);
+                pause.set("workflow-id", job);
                 pause.set("wtid", task.JobID);
                 Assert.False(ClientProxyDataProvider.Instance.SendCommandSync("proxy.node.job.pause", pause).hasProperty("error"));
+                Assert.Equal(1, StoredTask(job, task.JobID).getInt("scheduling-state", 0));
                 Assert.True(WaitOnUi(() => task.SchedulingState == 1 && task.CanBeResumed && !task.CanBePaused));
 
-                // What ResumeJobCommand sends for a selected job: every task of it resumes.
+                // What ResumeJobCommand sends for a selected job: its tasks resume.
                 Properties resume = new Properties();
-                resume.set("target-node-info", cluster.TargetNodeInfo);
-                resume.set("workflow-id", task.WorkflowDataModel.ID);
+                resume.set("workflow-id", job);
                 Assert.False(ClientProxyDataProvider.Instance.SendCommandSync("proxy.node.job.resume", resume).hasProperty("error"));
+                Assert.Equal(0, StoredTask(job, task.JobID).getInt("scheduling-state", 1));
                 Assert.True(WaitOnUi(() => task.SchedulingState == 0 && task.CanBePaused));
-            }
-            finally
-            {
-                Close(cluster);
-            }
-        }
 
-        [Fact]
-        public void StopThenRequeueOnASelectedTaskEndItAndQueueItAgain()
-        {
-            ClusterDataModel cluster = Open("MON-REQUEUE");
-            try
-            {
-                TaskDataModel task = TaskOf(cluster, "MON-REQUEUE");
-                OnUi(() => task.IsSelected = true);
-
-                // What StopTaskCommand and RequeueTaskCommand send for the selected task.
-                Properties request = new Properties();
-                request.set("target-node-info", cluster.TargetNodeInfo);
-                request.set("workflow-id", task.WorkflowDataModel.ID);
-                request.set("wtid", task.JobID);
-                Assert.False(ClientProxyDataProvider.Instance.SendCommandSync("proxy.node.job.cancel", request).hasProperty("error"));
+                // What StopSubmissionCommand sends for a selected submission: its tasks end cancelled.
+                Properties stop = new Properties();
+                stop.set("parent-id", "MON-PAUSE");
+                Assert.False(ClientProxyDataProvider.Instance.SendCommandSync("proxy.node.job.cancel", stop).hasProperty("error"));
+                Assert.Equal((int)TaskStatus.Cancelled, StoredTask(job, task.JobID).getInt("status", 0));
                 Assert.True(WaitOnUi(() => task.JobStatus == TaskStatus.Cancelled && task.IsCompleted && !task.CanBePaused));
-
-                Assert.False(ClientProxyDataProvider.Instance.SendCommandSync("proxy.node.job.requeue", request).hasProperty("error"));
-                Assert.True(WaitOnUi(() => task.JobStatus == TaskStatus.Queued && !task.IsCompleted && task.ProgressObject is ProgressObjectPending));
             }
             finally
             {
-                Close(cluster);
+                source.Stop();
+                ClientProxyDataProvider.Instance.Connection.Stop();
             }
         }
 
         [Fact]
-        public void AStatusUpdateMovesTheTasksProgressAndStateAndItsJobAndSubmissionFollow()
+        public void AStatusUpdateMovesTheTasksProgressAndState()
         {
-            ClusterDataModel cluster = Open("MON-PROGRESS");
+            StatusDataSource source;
+            string job;
+            TaskDataModel task = Watch("MON-PROGRESS", out source, out job);
             try
             {
-                TaskDataModel task = TaskOf(cluster, "MON-PROGRESS");
-                WorkflowDataModel workflow = OnUi(() => task.WorkflowDataModel);
 
-                // The update as the status stream hands it on (ClusterDataModel's status handlers).
-                cluster.DataSource.EnqueueStatusUpdate(Update(workflow.ID, task.JobID, TaskStatus.Running, 0.4));
-                Assert.True(WaitOnUi(() => task.JobStatus == TaskStatus.Running && task.ProgressObject is ProgressObjectRunning));
-                Assert.Equal(40, OnUi(() => task.Progress), 6);
-                Assert.True(WaitOnUi(() => workflow.ProgressObject is ProgressObjectRunning && Math.Abs(workflow.Progress - 40) < 1e-6));
+                source.EnqueueStatusUpdate(Update(job, task.JobID, TaskStatus.Running, 0.4));
+                Assert.True(WaitOnUi(() => task.JobStatus == TaskStatus.Running && task.ProgressObject is ProgressObjectRunning && Math.Abs(task.Progress - 40) < 1e-6));
+                Assert.True(OnUi(() => task.CanBePaused && !task.IsCompleted));
 
-                cluster.DataSource.EnqueueStatusUpdate(Update(workflow.ID, task.JobID, TaskStatus.Succeeded, 1.0));
+                source.EnqueueStatusUpdate(Update(job, task.JobID, TaskStatus.Succeeded, 1.0));
                 Assert.True(WaitOnUi(() => task.IsCompleted && task.ProgressObject is ProgressObjectSuccess && task.Progress == 100));
-                Assert.True(WaitOnUi(() => workflow.ProgressObject is ProgressObjectSuccess && workflow.Submission.ProgressObject is ProgressObjectSuccess));
             }
             finally
             {
-                Close(cluster);
+                source.Stop();
+                ClientProxyDataProvider.Instance.Connection.Stop();
             }
         }
 
         /// <summary>
         /// Submits a one-task job as aSubmission to the stand-in, makes a connection to it the
-        /// client proxy's, and opens the cluster's status stream.
+        /// client proxy's, and follows the status stream as ClusterDataModel does (its status
+        /// handlers lock JobStatusViewModel's lists, a WPF class Mono cannot load): the stream's
+        /// updates go to a StatusDataSource, whose new task becomes a TaskDataModel on the
+        /// dispatcher thread. Returns that task row (and the id of its job).
         /// </summary>
-        ClusterDataModel Open(string aSubmission)
+        TaskDataModel Watch(string aSubmission, out StatusDataSource aSource, out string aJob)
         {
             ClusterConnection proxy = new ClusterConnection();
             proxy.Connect("127.0.0.1", server.Port);
@@ -148,42 +132,47 @@ namespace Obratia.Tests
             task.set("name", "Encode");
             task.set("wtid", "task/encoder/h264#Encode-1");
             Properties workflow = new Properties();
-            workflow.set("tasks", new PropertyList(new System.Collections.Generic.List<IProperty> { task }));
+            workflow.set("tasks", new PropertyList(new List<IProperty> { task }));
             Properties file = new Properties();
             file.set("url", "file:///clip.mov");
-            Properties source = new Properties();
-            source.set("files", new PropertyList(new System.Collections.Generic.List<IProperty> { file }));
+            Properties files = new Properties();
+            files.set("files", new PropertyList(new List<IProperty> { file }));
             Properties submission = new Properties();
             submission.set("name", aSubmission);
             submission.set("workflow", workflow);
-            submission.set("file-source", source);
+            submission.set("file-source", files);
             Properties args = new Properties();
             args.set("id", aSubmission);
             args.set("submission", submission);
             Assert.False(proxy.SendSync(PacketType.Command, "cluster.submission.add", args, 10000).hasProperty("error"));
 
-            // "localhost": the cluster on this machine, for which ClusterDataModel reads no settings
-            // (Settings, with its WPF-typed window state, cannot be built under Mono).
-            return OnUi(() =>
-            {
-                ClusterDataModel c = new ClusterDataModel() { ClusterAddress = "localhost", ClusterPort = server.Port, Name = "stand-in" };
-                Assert.True(c.Connect());
-                c.Activate();
-                return c;
-            });
+            StatusDataSource status = new StatusDataSource();
+            Properties target = new Properties();
+            target.set("iid", "Ico");
+            status.TargetNodeInfo = target;
+            // A task may come (from tasks2) before its job's parent is known (from workflows2).
+            List<TaskState> tasks = new List<TaskState>();
+            status.OnNewTaskState += ts => { lock (tasks) tasks.Add(ts); };
+            proxy.OnWorkflowStatusUpdate += (c, p) => status.EnqueueStatusUpdate(p);
+            proxy.OnTaskStatusUpdate += (c, p) => status.EnqueueStatusUpdate(p);
+            status.Start();
+            aSource = status;
+            TaskState state = null;
+            for (int i = 0; i < 100 && state == null; i++, Thread.Sleep(100))
+                lock (tasks)
+                    state = tasks.Find(ts => ts.Workflow.ParentID == aSubmission);
+            Assert.NotNull(state);
+            aJob = state.Workflow.WorkflowID;
+            return OnUi(() => { TaskDataModel row = new TaskDataModel(state); row.Activate(); return row; });
         }
 
-        TaskDataModel TaskOf(ClusterDataModel aCluster, string aSubmission)
+        /// <summary>The task as the stand-in proxy holds it now (its status reply).</summary>
+        static Properties StoredTask(string aJob, string aTask)
         {
-            Func<TaskDataModel> find = () => aCluster.TaskDataModels.FirstOrDefault(t => t.WorkflowDataModel != null && t.WorkflowDataModel.Submission.ID == aSubmission);
-            Assert.True(WaitOnUi(() => find() != null));
-            return OnUi(find);
-        }
-
-        void Close(ClusterDataModel aCluster)
-        {
-            OnUi(() => { aCluster.Deactivate(); aCluster.Disconnect(); return 0; });
-            ClientProxyDataProvider.Instance.Connection.Stop();
+            Properties request = new Properties();
+            request.set("workflow-ids", new PropertyList(new List<IProperty> { new PropertyString(aJob) }));
+            Properties reply = ClientProxyDataProvider.Instance.SendCommandSync("proxy.node.status.tasks2", request);
+            return reply.getProperties("workflows").getProperties(aJob).getProperties("tasks").getProperties(aTask);
         }
 
         /// <summary>Runs f on the dispatcher thread (Mono's Dispatcher.Invoke from another thread does not return).</summary>

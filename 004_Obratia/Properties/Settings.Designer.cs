@@ -349,12 +349,12 @@ namespace Obratia.Ico.Properties {
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("Normal")]
-        public global::System.Windows.WindowState MainWindowState {
+        public string MainWindowStateName {
             get {
-                return ((global::System.Windows.WindowState)(this["MainWindowState"]));
+                return ((string)(this["MainWindowStateName"]));
             }
             set {
-                this["MainWindowState"] = value;
+                this["MainWindowStateName"] = value;
             }
         }
         

@@ -273,7 +273,7 @@ namespace ClusterServer
             return reply;
         }
 
-        // The licences that would meet a requirement, as "[a,b]" in the summaries and as a list
+        // The licences that would meet a requirement, as "[a, b]" in the summaries and as a list
         // under the requirement's name in the details.
         static void AddNeededLicences(Constraint aLicences, List<IProperty> aSummaries, Properties aDetails, string aName)
         {
@@ -282,7 +282,7 @@ namespace ClusterServer
             List<IProperty> licences = new List<IProperty>();
             foreach (string licence in encoded.ToString().Split('|'))
                 licences.Add(new PropertyString(Uri.UnescapeDataString(licence)));
-            aSummaries.Add(new PropertyString("[" + string.Join(",", licences.ConvertAll(l => l.ToString()).ToArray()) + "]"));
+            aSummaries.Add(new PropertyString("[" + string.Join(", ", licences.ConvertAll(l => l.ToString()).ToArray()) + "]"));
             aDetails.set(aName, new PropertyList(licences));
         }
 

@@ -212,7 +212,8 @@ namespace Obratia.Ico.EnvironmentMonitor
 
         private void PrioritySlider_NewValueReady(object tag, long value)
         {
-            string targetIDString = tag as string;
+            // A task's slider tag is its instance number (a long), a job's or workflow's its ID
+            string targetIDString = Convert.ToString(tag);
 
             // the tag contains a task ID, a job ID or a workflow ID
 
