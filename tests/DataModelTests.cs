@@ -15,7 +15,7 @@ namespace Obratia.Tests
     /// <summary>
     /// The GUI's data layer (004 DataModel) against the stand-in server (stubs/ClusterServer) on a
     /// free port of 127.0.0.1, acting as client proxy, apphelper and cluster at once. The models
-    /// live on a dispatcher thread, as on the GUI's.
+    /// are made on the test's thread, whose dispatcher the test runs while it waits.
     /// </summary>
     [Collection("ControlInterfaceManager")]
     public class DataModelTests : IClassFixture<DataModelTests.Server>
@@ -84,33 +84,68 @@ namespace Obratia.Tests
             Assert.True(AppHelperDataProvider.Instance.LoadSubmission(new Uri(file).AbsoluteUri, out read));
             Assert.Equal(values.ToString(), read.ToString());
 
-            Assert.False(AppHelperDataProvider.Instance.LoadSubmission(new Uri(file + ".missing").AbsoluteUri, out read) && !read.hasProperty("error"));
+            AppHelperDataProvider.Instance.LoadSubmission(new Uri(file + ".missing").AbsoluteUri, out read);
+            Assert.StartsWith("no such file", read.getString("error", ""));
         }
 
         [Fact]
-        public void ClusterDataModelLogsInAndAStatusUpdateReachesTheSubmissionWorkflowAndTaskModels()
+        public void ClusterDataModelLogsInToTheCluster()
+        {
+            server.Connect();
+            ClientProxyDataProvider.Instance.Connection = ControlInterfaceManager.Instance.AdminControlInterface;
+            ClusterDataModel cluster = new ClusterDataModel() { ClusterAddress = "127.0.0.1", ClusterPort = server.Port, Name = "stand-in" };
+
+            Assert.True(cluster.Connect());
+            Assert.True(cluster.IsConnected);
+            Assert.Contains(":" + server.Port, cluster.ClusterConnection.ToString());
+            // Its disconnect handler and its status handlers lock on the job monitor's lists
+            // (JobStatusViewModel, a WPF view model) and open WPF windows: they can't run under Mono.
+        }
+
+        [Fact]
+        public void AStatusUpdateOnTheStreamReachesTheSubmissionWorkflowAndTaskModels()
         {
             server.Connect();
             ClientProxyDataProvider.Instance.Connection = ControlInterfaceManager.Instance.AdminControlInterface;
             server.Submit("SUB-1");
 
-            ClusterDataModel cluster = server.OnUi(() =>
+            // Wired as ClusterDataModel.OnActivated wires it: the proxy connection's status events
+            // feed the StatusDataSource, whose new states become rows on this thread's dispatcher.
+            Dispatcher ui = Dispatcher.CurrentDispatcher;
+            var submissions = new Dictionary<string, SubmissionDataModel>();
+            var workflows = new Dictionary<string, WorkflowDataModel>();
+            var tasks = new List<TaskDataModel>();
+            StatusDataSource source = new StatusDataSource();
+            ClusterConnection.StatusUpdateHandler enqueue = (c, p) => source.EnqueueStatusUpdate(p);
+            ClientProxyDataProvider.Instance.Connection.OnWorkflowStatusUpdate += enqueue;
+            source.OnNewWorkflowState += ws => ui.BeginInvoke(DispatcherPriority.Background, (Action)(() =>
             {
-                ClusterDataModel c = new ClusterDataModel() { ClusterAddress = "127.0.0.1", ClusterPort = server.Port, Name = "stand-in" };
-                Assert.True(c.Connect());
-                c.Activate();
-                return c;
-            });
+                if (!submissions.ContainsKey(ws.ParentID))
+                {
+                    submissions[ws.ParentID] = new SubmissionDataModel(ws.ParentID, ws.SubmissionName);
+                    submissions[ws.ParentID].Activate();
+                }
+                workflows[ws.WorkflowID] = new WorkflowDataModel(ws.WorkflowID, ws.WorkflowName, submissions[ws.ParentID]);
+                workflows[ws.WorkflowID].Activate();
+            }));
+            source.OnNewTaskState += ts => ui.BeginInvoke(DispatcherPriority.Background, (Action)(() =>
+            {
+                TaskDataModel tdm = new TaskDataModel(ts);
+                tdm.WorkflowDataModel = workflows[ts.Workflow.WorkflowID];
+                tasks.Add(tdm);
+                tdm.Activate();
+            }));
+            source.Start();
             try
             {
-                Assert.True(server.WaitOnUi(() => cluster.TaskDataModels.Count == 1 && cluster.SubmissionDataModels.Count == 1));
-                TaskDataModel task = server.OnUi(() => cluster.TaskDataModels[0]);
-                WorkflowDataModel workflow = server.OnUi(() => cluster.WorkflowDataModels.Single());
-                SubmissionDataModel submission = server.OnUi(() => cluster.SubmissionDataModels[0]);
-                Assert.Equal("SUB-1", submission.ID);
-                Assert.Same(workflow, task.WorkflowDataModel);
+                Assert.True(server.WaitOnUi(() => tasks.Count == 1));
+                TaskDataModel task = tasks[0];
+                WorkflowDataModel workflow = task.WorkflowDataModel;
+                SubmissionDataModel submission = submissions["SUB-1"];
                 Assert.Same(submission, workflow.Submission);
-                Assert.IsType<ProgressObjectPending>(server.OnUi(() => submission.ProgressObject));
+                Assert.Same(workflow, submission.Children.Single());
+                Assert.Equal(TaskStatus.Queued, task.JobStatus);
+                Assert.IsType<ProgressObjectPending>(submission.ProgressObject);
 
                 // The task is cancelled on the node; the change comes back on the status stream.
                 Properties cancel = new Properties();
@@ -118,12 +153,15 @@ namespace Obratia.Tests
                 Assert.False(ClientProxyDataProvider.Instance.SendCommandSync("proxy.node.job.cancel", cancel).hasProperty("error"));
 
                 Assert.True(server.WaitOnUi(() => task.JobStatus == TaskStatus.Cancelled));
-                Assert.True(server.WaitOnUi(() => workflow.ProgressObject is ProgressObjectFailed && submission.ProgressObject is ProgressObjectFailed));
-                Assert.Equal(100, server.OnUi(() => submission.Progress));
+                Assert.IsType<ProgressObjectNotExecuted>(task.ProgressObject);
+                Assert.IsType<ProgressObjectFailed>(workflow.ProgressObject);
+                Assert.IsType<ProgressObjectFailed>(submission.ProgressObject);
+                Assert.Equal(100, submission.Progress);
             }
             finally
             {
-                server.OnUi(() => { cluster.Deactivate(); cluster.Disconnect(); return 0; });
+                source.Stop();
+                ClientProxyDataProvider.Instance.Connection.OnWorkflowStatusUpdate -= enqueue;
             }
         }
 
@@ -131,22 +169,20 @@ namespace Obratia.Tests
         public void ClusterDataModelReportsAClusterNobodyListensOnAsNotConnected()
         {
             string port = Server.FreePort();
-            ClusterDataModel cluster = server.OnUi(() => new ClusterDataModel() { ClusterAddress = "127.0.0.1", ClusterPort = port });
+            ClusterDataModel cluster = new ClusterDataModel() { ClusterAddress = "127.0.0.1", ClusterPort = port };
 
-            Assert.False(server.OnUi(() => cluster.Connect()));
+            Assert.False(cluster.Connect());
             Assert.False(cluster.IsConnected);
         }
 
         /// <summary>
-        /// The stand-in server in a temporary folder, started on a free port and killed at the end,
-        /// and the dispatcher thread the models are made on.
+        /// The stand-in server in a temporary folder, started on a free port and killed at the end.
         /// </summary>
         public sealed class Server : IDisposable
         {
             public readonly string Dir = Path.Combine(Path.GetTempPath(), "dm-" + Guid.NewGuid().ToString("N"));
             public readonly string Port;
             readonly Process process;
-            readonly Dispatcher ui;
 
             public Server()
             {
@@ -160,19 +196,8 @@ namespace Obratia.Tests
                 for (int i = 0; i < 300 && listen == null; i++, Thread.Sleep(100))
                     listen = File.Exists(log) ? File.ReadAllLines(log).FirstOrDefault(l => l.StartsWith("listen ")) : null;
                 Port = listen.Substring(7);
-
-                ManualResetEvent ready = new ManualResetEvent(false);
-                Dispatcher made = null;
-                Thread thread = new Thread(() =>
-                {
-                    made = Dispatcher.CurrentDispatcher;
-                    ready.Set();
-                    Dispatcher.Run();
-                });
-                thread.IsBackground = true;
-                thread.Start();
-                ready.WaitOne();
-                ui = made;
+                // Also when the test run ends without disposing the fixture.
+                AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { if (!process.HasExited) process.Kill(); } catch (InvalidOperationException) { } };
             }
 
             /// <summary>ControlInterfaceManager on this server (others in the collection point it elsewhere).</summary>
@@ -207,17 +232,23 @@ namespace Obratia.Tests
                 Assert.False(reply.hasProperty("error"), reply.ToString());
             }
 
+            /// <summary>Runs f on this thread (the models made there use its dispatcher).</summary>
             public T OnUi<T>(Func<T> f)
             {
-                return (T)ui.Invoke(DispatcherPriority.Normal, f);
+                return f();
             }
 
-            /// <summary>Polls aCondition on the dispatcher (after what it has queued) for up to 10 s.</summary>
+            /// <summary>Runs what has been queued on this thread's dispatcher, then tests aCondition; for up to 10 s.</summary>
             public bool WaitOnUi(Func<bool> aCondition)
             {
                 for (int i = 0; i < 100; i++, Thread.Sleep(100))
-                    if ((bool)ui.Invoke(DispatcherPriority.ApplicationIdle, aCondition))
+                {
+                    DispatcherFrame frame = new DispatcherFrame();
+                    Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, (Action)(() => frame.Continue = false));
+                    Dispatcher.PushFrame(frame);
+                    if (aCondition())
                         return true;
+                }
                 return false;
             }
 
@@ -237,7 +268,6 @@ namespace Obratia.Tests
                 process.WaitForExit();
                 ControlInterfaceManager.Instance.Disconnect();
                 AppHelperDataProvider.Instance.Disconnect();
-                ui.InvokeShutdown();
                 try { Directory.Delete(Dir, true); } catch (IOException) { }
             }
         }

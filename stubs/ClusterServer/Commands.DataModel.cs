@@ -2,7 +2,8 @@
 // GUI's data layer (004 DataModel: ControlInterfaceManager, AppHelperDataProvider, ClusterDataModel,
 // StatusDataSource):
 // - the status stream: proxy.node.status.monitors / workflows2 / tasks2 answer from the stored
-//   monitors and jobs (Store "monitors", "workflows", in the form the stream carries them); a request
+//   monitors and jobs (Store "monitors", "workflows", in the form the stream carries them, a job
+//   with its tasks); a request
 //   with "receive-updates" subscribes its connection, and from then on every command (of any
 //   connection) that changes a stored job or monitor pushes the change to the subscribers as
 //   "status.workflows" / "status.monitors" (see Program.Serve);
@@ -32,9 +33,9 @@ namespace ClusterServer
 
         static partial void AddDataModelCommands()
         {
-            Commands.Add("proxy.node.status.monitors", (s, a) => Status(s, a, "monitors", null));
-            Commands.Add("proxy.node.status.workflows2", (s, a) => Status(s, a, "workflows", null));
-            Commands.Add("proxy.node.status.tasks2", (s, a) => Status(s, a, "workflows", "tasks"));
+            Commands.Add("proxy.node.status.monitors", (s, a) => Status(s, a, "monitors"));
+            Commands.Add("proxy.node.status.workflows2", (s, a) => Status(s, a, "workflows"));
+            Commands.Add("proxy.node.status.tasks2", (s, a) => Status(s, a, "workflows"));
             Commands.Add("cluster.workflow.set-priority", SetPriority);
             Commands.Add("cluster.monitor.remove", (s, a) => Items("monitors").Remove(a.getString("state-id", "")) ? new Properties() : Error("no monitor " + a.getString("state-id", "")));
             Commands.Add("admin.clean.history", CleanHistory);
@@ -54,8 +55,9 @@ namespace ClusterServer
         }
 
         // The stored monitors or jobs: "workflow-ids" picks jobs, "only-running" / "only-finished" filter
-        // them by state, aField keeps only that part of each job (with "tasks": the task states).
-        static Properties Status(Session aSession, Properties aArgs, string aCollection, string aField)
+        // them by state. A job goes whole, its task states with it (tasks2 too: a job first met
+        // there comes with its submission).
+        static Properties Status(Session aSession, Properties aArgs, string aCollection)
         {
             if (aArgs.getBoolean("receive-updates", false))
                 aSession.ReceivesStatus = true;
@@ -72,12 +74,6 @@ namespace ClusterServer
                 bool finished = Array.IndexOf(FinishedWorkflowStates, (int)value.getInt("status", 0)) >= 0;
                 if ((aArgs.getBoolean("only-running", false) && finished) || (aArgs.getBoolean("only-finished", false) && !finished))
                     continue;
-                if (aField != null)
-                {
-                    Properties part = new Properties();
-                    part.set(aField, value.getProperties(aField) ?? new Properties());
-                    value = part;
-                }
                 items.set(item.Key, value.DeepClone());
             }
             Properties reply = new Properties();

@@ -9,6 +9,7 @@ namespace Obratia.Ico.CustomControls
         // Constructor
         public MulitiselectTreeview()
         {
+            InitializeComponent();
         }
         #endregion // Constructor
     }

@@ -49,7 +49,7 @@ namespace Obratia.Ico.DataModel
 
             if (responseProperties.hasProperty("error"))
             {
-                MessageBox.Show("Failed to set resource path: " + responseProperties.getString("error", string.Empty) + ". Resouce path will be reset to last working path.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                new System.Action(() => MessageBox.Show("Failed to set resource path: " + responseProperties.getString("error", string.Empty) + ". Resouce path will be reset to last working path.", "Error", MessageBoxButton.OK, MessageBoxImage.Error))();
                 return false;
             }
 

@@ -260,13 +260,13 @@ namespace Obratia.Ico.DataModel
 
         if (cResponse == null)
         {
-            MessageBox.Show("Unable to locate the specified cluster.", "Cluster Infromation Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            new Action(() => MessageBox.Show("Unable to locate the specified cluster.", "Cluster Infromation Error", MessageBoxButton.OK, MessageBoxImage.Error))();
             return null;
         }
 
         if (cResponse.hasProperty("error"))
         {
-            MessageBox.Show("Unable to query the specified cluster: " + cResponse.getString("error", ""), "Cluster Infromation Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            new Action(() => MessageBox.Show("Unable to query the specified cluster: " + cResponse.getString("error", ""), "Cluster Infromation Error", MessageBoxButton.OK, MessageBoxImage.Error))();
             return null;
         }
 
@@ -274,7 +274,7 @@ namespace Obratia.Ico.DataModel
         // lookup through.
         if (cResponse.getBoolean("private", true))
         {
-            MessageBox.Show("The specified cluster is private.", "Cluster Unavailable Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            new Action(() => MessageBox.Show("The specified cluster is private.", "Cluster Unavailable Error", MessageBoxButton.OK, MessageBoxImage.Error))();
             return null;
         }
 
@@ -350,19 +350,19 @@ namespace Obratia.Ico.DataModel
 
         if (cResponse == null)
         {
-            MessageBox.Show("Unable to locate the specified cluster.", "Cluster Infromation Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            new Action(() => MessageBox.Show("Unable to locate the specified cluster.", "Cluster Infromation Error", MessageBoxButton.OK, MessageBoxImage.Error))();
             return null;
         }
 
         if (cResponse.hasProperty("error"))
         {
-            MessageBox.Show("Unable to query the specified cluster: " + cResponse.getString("error", ""), "Cluster Infromation Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            new Action(() => MessageBox.Show("Unable to query the specified cluster: " + cResponse.getString("error", ""), "Cluster Infromation Error", MessageBoxButton.OK, MessageBoxImage.Error))();
             return null;
         }
 
         if (cResponse.getBoolean("private", true))
         {
-            MessageBox.Show("The specified cluster is private.", "Cluster Unavailable Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            new Action(() => MessageBox.Show("The specified cluster is private.", "Cluster Unavailable Error", MessageBoxButton.OK, MessageBoxImage.Error))();
             return null;
         }
 
@@ -427,19 +427,19 @@ namespace Obratia.Ico.DataModel
 
         if (cResponse == null)
         {
-            MessageBox.Show("Unable to locate the specified cluster.", "Cluster Infromation Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            new Action(() => MessageBox.Show("Unable to locate the specified cluster.", "Cluster Infromation Error", MessageBoxButton.OK, MessageBoxImage.Error))();
             return null;
         }
 
         if (cResponse.hasProperty("error"))
         {
-            MessageBox.Show("Unable to query the specified cluster: " + cResponse.getString("error", ""), "Cluster Infromation Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            new Action(() => MessageBox.Show("Unable to query the specified cluster: " + cResponse.getString("error", ""), "Cluster Infromation Error", MessageBoxButton.OK, MessageBoxImage.Error))();
             return null;
         }
 
         if (cResponse.getBoolean("private", true))
         {
-            MessageBox.Show("The specified cluster is private.", "Cluster Unavailable Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            new Action(() => MessageBox.Show("The specified cluster is private.", "Cluster Unavailable Error", MessageBoxButton.OK, MessageBoxImage.Error))();
             return null;
         }
 
@@ -465,7 +465,7 @@ namespace Obratia.Ico.DataModel
         // a successful join.
         if (!String.IsNullOrEmpty(errorMessage))
         {
-            MessageBox.Show(errorMessage, "Failed To Join Cluster", MessageBoxButton.OK, MessageBoxImage.Error);
+            new Action(() => MessageBox.Show(errorMessage, "Failed To Join Cluster", MessageBoxButton.OK, MessageBoxImage.Error))();
             return null;
         }
 
@@ -1062,7 +1062,7 @@ namespace Obratia.Ico.DataModel
             {
                 // The WPF calls sit in a delegate of their own, so that SendCommand itself runs where WPF can't be loaded.
                 new Action(() => {
-                MessageBox.Show("Unable to connect to Episode Node, Episode must exit. Please contact Obratia Customer Service to report this error.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                new Action(() => MessageBox.Show("Unable to connect to Episode Node, Episode must exit. Please contact Obratia Customer Service to report this error.", "Error", MessageBoxButton.OK, MessageBoxImage.Error))();
                 // After shutdown is requested, response is still null and is returned to the
                 // caller.
                 Application.Current.Shutdown();
