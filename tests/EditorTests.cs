@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Threading;
 using Obratia.Ico.DataModel;
 using Obratia.Ico.Editor;
+using Obratia.Ico.Library;
 using Obratia.Outrun;
 using Obratia.Outrun.Utilities;
 using Xunit;
@@ -18,11 +19,10 @@ namespace Obratia.Tests
     /// under Mono is NodeHelper's part that talks to the cluster: SubmitSubmissionPacket and the
     /// licence check before it. Building the packet from the graph (CreateSubmissionPacket,
     /// CreatePreviewSubmissionPacket) and the graph from a workflow file (BuildGraphFromSubmission)
-    /// take GraphNode/EditorCanvas (WPF controls); finalizing, saving and opening go through
-    /// AppHelperDataProvider.SendCommand and the preview's cancel through
-    /// ClientProxyDataProvider.SendCommandSync, which name MessageBox: none of them runs here. The
-    /// packets below are therefore built by sending the apphelper the commands CreateSubmissionPacket
-    /// sends, in its order.
+    /// take GraphNode/EditorCanvas (WPF controls), and so does saving or opening a workflow: none of
+    /// them runs here. The packets below are therefore built by sending the apphelper the commands
+    /// CreateSubmissionPacket sends, in its order. A task is saved and opened through
+    /// LibraryManager and AppHelperDataProvider.
     /// Shares ControlInterfaceManager's admin connection with LicenseTests, hence one collection.
     /// </summary>
     [Collection("ControlInterfaceManager")]
@@ -85,6 +85,40 @@ namespace Obratia.Tests
             Assert.Contains("• The MPEG-2 Encoder requires the Pro or Dolby or DTS license.", (string)args[1]);
         }
 
+        /// <summary>
+        /// Opening reads the file as AppHelperDataProvider.CreatePluginConfigurationModelFromUrl
+        /// does (LoadPluginConfiguration); the model it then makes calls LibraryViewModel (a WPF
+        /// view model) for its graphics, which Mono cannot load.
+        /// </summary>
+        [Fact]
+        public void ATaskIsSavedAndOpened()
+        {
+            AppHelperDataProvider.Instance.Connect("127.0.0.1", server.Port);
+            string file = Path.Combine(server.Dir, "H264.epitask");
+            Properties task = new Properties();
+            task.set("plugin-id", "task/regular/encoder/1.0");
+            task.set("name", "Untitled");
+            task.set("configuration", new Properties());
+            task.getProperties("configuration").set("bitrate", 5000);
+            Properties values = new Properties();
+            values.set("configuration", task);
+            try
+            {
+                LibraryManager.Instance.SavePluginConfiguration(new PluginConfigurationModel { PluginType = PluginTypes.encoder, ValuesProperty = values }, "H264", file);
+                object[] args = { new UrlModel { LocalPath = file }.Url, null, null };
+
+                Assert.True((bool)typeof(AppHelperDataProvider).GetMethod("LoadPluginConfiguration", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(AppHelperDataProvider.Instance, args));
+                Properties read = ((Properties)args[2]).getProperties("task");
+                Assert.Equal("H264", read.getString("name", ""));
+                Assert.Equal(task.ToString(), read.ToString());
+                Assert.False(((Properties)args[1]).hasProperty("error"));
+            }
+            finally
+            {
+                AppHelperDataProvider.Instance.Disconnect();
+            }
+        }
+
         static readonly MethodInfo CheckLicenses = typeof(NodeHelper).GetMethod("CheckLicensesSubmissionPacket", BindingFlags.NonPublic | BindingFlags.Static);
 
         /// <summary>
@@ -129,6 +163,10 @@ namespace Obratia.Tests
                 connections.Add(connection);
                 return connection;
             }
+
+            public string Port { get { return port; } }
+
+            public string Dir { get { return dir; } }
 
             public Properties Send(string command, Properties args)
             {

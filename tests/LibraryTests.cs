@@ -8,6 +8,7 @@ using System.Text;
 using System.Threading;
 using System.Runtime.Serialization.Formatters.Binary;
 using Obratia.Ico.DataModel;
+using Obratia.Ico.Library;
 using Obratia.Outrun.Utilities.FileManagement;
 using Xunit;
 
@@ -284,11 +285,6 @@ namespace Obratia.Tests
             Assert.Null(back.ChildFolders);
         }
 
-        /// <summary>
-        /// LibraryManager's rename, remove and copy show a MessageBox on failure, so Mono cannot
-        /// compile them (no PresentationFramework); the listing, the editable flags those commands
-        /// test, and the duplicate's name run here.
-        /// </summary>
         [Fact]
         public void TheTaskLibraryListsTheTasksInItsFoldersAndADuplicateBesideOne()
         {
@@ -309,7 +305,7 @@ namespace Obratia.Tests
             // TaskLibrary.OnDuplicateTask: the copy goes beside the task under a free name.
             string h264 = user.ChildFilesRecurse.Single(f => f.FileName == "H264.epitask").Url.LocalPath;
             string copy = FileUtilities.Instance.GenerateUniquePath(h264);
-            File.Copy(h264, copy);
+            LibraryManager.Instance.Copy(h264, copy);
             user.LoadChildrenFiles(false);
             Assert.Equal(2, user.ChildFilesRecurse.Count);
             user.ResetLoadedStatus();
@@ -317,6 +313,33 @@ namespace Obratia.Tests
 
             Assert.Equal(Path.Combine(encodings, "H264 (1).epitask"), copy);
             Assert.Equal(new[] { "H264 (1).epitask", "H264.epitask", "Small.epitask" }, Names(user.ChildFilesRecurse));
+        }
+
+        [Fact]
+        public void TheTaskLibraryRenamesAndRemovesAUserTaskButNoSystemOne()
+        {
+            Make("Encodings/H264.epitask", "templates/File List.epitask");
+            FileBrowserFolderModel user = new FileBrowserFolderModel("User Encoders", new UrlModel { LocalPath = Path.Combine(dir, "Encodings") }, true, true) { LoadChildrenRecurse = true };
+            FileBrowserFolderModel system = new FileBrowserFolderModel("System Encoders", new UrlModel { LocalPath = Path.Combine(dir, "templates") }, false) { LoadChildrenRecurse = true };
+            user.LoadChildrenFiles(false);
+            system.LoadChildrenFiles(false);
+            FileBrowserFileModel fileList = system.ChildFilesRecurse.Single();
+
+            // As TaskLibrary's rename (name without extension) and remove commands call them.
+            LibraryManager.Instance.RenameUserFileModel(user.ChildFilesRecurse.Single(), "H264 720p");
+            LibraryManager.Instance.RenameUserFileModel(fileList, "Mine");
+            LibraryManager.Instance.DeleteUserFileModel(fileList);
+            user.ResetLoadedStatus();
+            user.LoadChildrenFiles(false);
+
+            Assert.Equal(new[] { "H264 720p.epitask" }, Names(user.ChildFilesRecurse));
+            Assert.Equal("Encodings/H264.epitask", File.ReadAllText(user.ChildFilesRecurse.Single().Url.LocalPath));
+            Assert.True(File.Exists(fileList.Url.LocalPath));
+            Assert.False(File.Exists(Path.Combine(dir, "templates", "Mine.epitask")));
+
+            LibraryManager.Instance.DeleteUserFileModel(user.ChildFilesRecurse.Single());
+
+            Assert.Empty(Directory.GetFiles(Path.Combine(dir, "Encodings")));
         }
     }
 }

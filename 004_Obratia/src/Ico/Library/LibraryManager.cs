@@ -417,7 +417,7 @@ namespace Obratia.Ico.Library
 			catch (Exception e)
 			{
 				Logger.Log(Logger.LogLevel.error, this, "Unable to save Task: " + results + System.Environment.NewLine + e);
-				MessageBox.Show("Unable to save Task", "Error");
+				new Action(() => MessageBox.Show("Unable to save Task", "Error"))();
 			}
 			finally
 			{
@@ -446,7 +446,7 @@ namespace Obratia.Ico.Library
 					catch (Exception e)
 					{
 						Obratia.Outrun.Utilities.Logging.Logger.Log(Obratia.Outrun.Utilities.Logging.Logger.LogLevel.error, this, string.Format("Unable to delete Task: {0}. Error: {1}", urlString, e.Message));
-						MessageBox.Show(e.Message, "Error Deleting Task");
+						new Action(() => MessageBox.Show(e.Message, "Error Deleting Task"))();
 					}
 				}
 			}
@@ -472,7 +472,7 @@ namespace Obratia.Ico.Library
 				catch (Exception e)
 				{
 					Obratia.Outrun.Utilities.Logging.Logger.Log(Obratia.Outrun.Utilities.Logging.Logger.LogLevel.error, this, string.Format("Unable to rename task: {0} to {1}", fileModelToRename.Url.LocalPath, newFileName));
-					MessageBox.Show(e.Message, "Error Renaming Task");
+					new Action(() => MessageBox.Show(e.Message, "Error Renaming Task"))();
 				}
 			}
 		}
@@ -488,7 +488,7 @@ namespace Obratia.Ico.Library
 			catch (Exception e)
 			{
 				Obratia.Outrun.Utilities.Logging.Logger.Log(Obratia.Outrun.Utilities.Logging.Logger.LogLevel.error, this, string.Format("Unable to copy {0} to {1}", sourceFile, destinationFile));
-				MessageBox.Show(e.Message, "Error Copying File");
+				new Action(() => MessageBox.Show(e.Message, "Error Copying File"))();
 			}
 		}
 		#endregion
