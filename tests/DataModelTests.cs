@@ -135,10 +135,13 @@ namespace Obratia.Tests
                 tasks.Add(tdm);
                 tdm.Activate();
             }));
+            // A change that comes in before the source's first replies are handled is overwritten by them.
+            ManualResetEvent initialized = new ManualResetEvent(false);
+            source.OnStatusInitialized += () => initialized.Set();
             source.Start();
             try
             {
-                Assert.True(server.WaitOnUi(() => tasks.Count == 1));
+                Assert.True(server.WaitOnUi(() => tasks.Count == 1 && initialized.WaitOne(0)));
                 TaskDataModel task = tasks[0];
                 WorkflowDataModel workflow = task.WorkflowDataModel;
                 SubmissionDataModel submission = submissions["SUB-1"];

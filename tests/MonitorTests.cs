@@ -98,12 +98,14 @@ namespace Obratia.Tests
             try
             {
 
-                source.EnqueueStatusUpdate(Update(job, task.JobID, TaskStatus.Running, 0.4));
-                Assert.True(WaitOnUi(() => task.JobStatus == TaskStatus.Running && task.ProgressObject is ProgressObjectRunning && Math.Abs(task.Progress - 40) < 1e-6));
+                // Sent again on each poll: a task refresh the source started on its own may still
+                // bring the proxy's stored (queued) state after the first one.
+                Assert.True(WaitOnUi(() => task.JobStatus == TaskStatus.Running && task.ProgressObject is ProgressObjectRunning && Math.Abs(task.Progress - 40) < 1e-6,
+                    () => source.EnqueueStatusUpdate(Update(job, task.JobID, TaskStatus.Running, 0.4))));
                 Assert.True(OnUi(() => task.CanBePaused && !task.IsCompleted));
 
-                source.EnqueueStatusUpdate(Update(job, task.JobID, TaskStatus.Succeeded, 1.0));
-                Assert.True(WaitOnUi(() => task.IsCompleted && task.ProgressObject is ProgressObjectSuccess && task.Progress == 100));
+                Assert.True(WaitOnUi(() => task.IsCompleted && task.ProgressObject is ProgressObjectSuccess && task.Progress == 100,
+                    () => source.EnqueueStatusUpdate(Update(job, task.JobID, TaskStatus.Succeeded, 1.0))));
             }
             finally
             {
@@ -153,6 +155,10 @@ namespace Obratia.Tests
             // A task may come (from tasks2) before its job's parent is known (from workflows2).
             List<TaskState> tasks = new List<TaskState>();
             status.OnNewTaskState += ts => { lock (tasks) tasks.Add(ts); };
+            // Its first replies carry the proxy's state as it was asked for: a change that comes in
+            // before they are handled is overwritten by them.
+            ManualResetEvent initialized = new ManualResetEvent(false);
+            status.OnStatusInitialized += () => initialized.Set();
             proxy.OnWorkflowStatusUpdate += (c, p) => status.EnqueueStatusUpdate(p);
             proxy.OnTaskStatusUpdate += (c, p) => status.EnqueueStatusUpdate(p);
             status.Start();
@@ -162,6 +168,7 @@ namespace Obratia.Tests
                 lock (tasks)
                     state = tasks.Find(ts => ts.Workflow.ParentID == aSubmission);
             Assert.NotNull(state);
+            Assert.True(initialized.WaitOne(10000));
             aJob = state.Workflow.WorkflowID;
             return OnUi(() => { TaskDataModel row = new TaskDataModel(state); row.Activate(); return row; });
         }
@@ -193,12 +200,15 @@ namespace Obratia.Tests
             return result;
         }
 
-        /// <summary>Polls aCondition on the dispatcher, after what it has queued, for up to 10 s.</summary>
-        bool WaitOnUi(Func<bool> aCondition)
+        /// <summary>Polls aCondition on the dispatcher, after what it has queued (and aBefore each time), for up to 10 s.</summary>
+        bool WaitOnUi(Func<bool> aCondition, Action aBefore = null)
         {
             for (int i = 0; i < 100; i++, Thread.Sleep(100))
+            {
+                aBefore?.Invoke();
                 if (OnUi(aCondition))
                     return true;
+            }
             return false;
         }
 
