@@ -189,18 +189,24 @@ namespace Obratia.Tests
 
             public Server()
             {
-                Directory.CreateDirectory(Dir);
+                Port = Start(Dir, out process);
+                // Also when the test run ends without disposing the fixture.
+                AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { if (!process.HasExited) process.Kill(); } catch (InvalidOperationException) { } };
+            }
+
+            /// <summary>Starts the stand-in from aDir (made here) on a free port, and returns the port.</summary>
+            public static string Start(string aDir, out Process aProcess)
+            {
+                Directory.CreateDirectory(aDir);
                 string bin = Path.GetDirectoryName(new Uri(typeof(Server).Assembly.CodeBase).LocalPath);
                 foreach (string file in new[] { "ClusterServer.exe", "Obratia.Outrun.dll" })
-                    File.Copy(Path.Combine(bin, file), Path.Combine(Dir, file));
-                process = Process.Start(new ProcessStartInfo("mono", Path.Combine(Dir, "ClusterServer.exe") + " --port 0") { UseShellExecute = false });
-                string log = Path.Combine(Dir, "ClusterServer.log");
+                    File.Copy(Path.Combine(bin, file), Path.Combine(aDir, file));
+                aProcess = Process.Start(new ProcessStartInfo("mono", Path.Combine(aDir, "ClusterServer.exe") + " --port 0") { UseShellExecute = false });
+                string log = Path.Combine(aDir, "ClusterServer.log");
                 string listen = null;
                 for (int i = 0; i < 300 && listen == null; i++, Thread.Sleep(100))
                     listen = File.Exists(log) ? File.ReadAllLines(log).FirstOrDefault(l => l.StartsWith("listen ")) : null;
-                Port = listen.Substring(7);
-                // Also when the test run ends without disposing the fixture.
-                AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { if (!process.HasExited) process.Kill(); } catch (InvalidOperationException) { } };
+                return listen.Substring(7);
             }
 
             /// <summary>ControlInterfaceManager on this server (others in the collection point it elsewhere).</summary>
@@ -233,12 +239,6 @@ namespace Obratia.Tests
                 args.set("submission", submission);
                 Properties reply = ControlInterfaceManager.Instance.SendCommand("cluster.submission.add", args);
                 Assert.False(reply.hasProperty("error"), reply.ToString());
-            }
-
-            /// <summary>Runs f on this thread (the models made there use its dispatcher).</summary>
-            public T OnUi<T>(Func<T> f)
-            {
-                return f();
             }
 
             /// <summary>Runs what has been queued on this thread's dispatcher, then tests aCondition; for up to 10 s.</summary>

@@ -137,16 +137,7 @@ namespace Obratia.Tests
 
             public Server()
             {
-                Directory.CreateDirectory(dir);
-                string bin = Path.GetDirectoryName(new Uri(typeof(Server).Assembly.CodeBase).LocalPath);
-                foreach (string file in new[] { "ClusterServer.exe", "Obratia.Outrun.dll" })
-                    File.Copy(Path.Combine(bin, file), Path.Combine(dir, file));
-                process = Process.Start(new ProcessStartInfo("mono", Path.Combine(dir, "ClusterServer.exe") + " --port 0") { UseShellExecute = false });
-                string log = Path.Combine(dir, "ClusterServer.log");
-                string listen = null;
-                for (int i = 0; i < 300 && listen == null; i++, Thread.Sleep(100))
-                    listen = File.Exists(log) ? File.ReadAllLines(log).FirstOrDefault(l => l.StartsWith("listen ")) : null;
-                port = listen.Substring(7);
+                port = DataModelTests.Server.Start(dir, out process);
 
                 apphelper = Connect();
                 ControlInterfaceManager.Instance.AdminControlInterface = Connect();

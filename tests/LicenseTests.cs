@@ -110,15 +110,7 @@ namespace Obratia.Tests
                 Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(dir, "config"));
                 Assert.StartsWith(dir, FileManager.Instance.AppStatePath);
 
-                string bin = Path.GetDirectoryName(new Uri(typeof(Node).Assembly.CodeBase).LocalPath);
-                foreach (string file in new[] { "ClusterServer.exe", "Obratia.Outrun.dll" })
-                    File.Copy(Path.Combine(bin, file), Path.Combine(dir, file));
-                server = Process.Start(new ProcessStartInfo("mono", Path.Combine(dir, "ClusterServer.exe") + " --port 0") { UseShellExecute = false });
-                string log = Path.Combine(dir, "ClusterServer.log");
-                string listen = null;
-                for (int i = 0; i < 300 && listen == null; i++, Thread.Sleep(100))
-                    listen = File.Exists(log) ? File.ReadAllLines(log).FirstOrDefault(l => l.StartsWith("listen ")) : null;
-                connection.Connect("127.0.0.1", listen.Substring(7));
+                connection.Connect("127.0.0.1", DataModelTests.Server.Start(dir, out server));
                 connection.Start();
                 ControlInterfaceManager.Instance.AdminControlInterface = connection;
 

@@ -128,25 +128,8 @@ namespace Obratia.Tests
             proxy.Start();
             Assert.False(proxy.LoginSync("monitor", "", 0, "monitor-tests", 10).hasProperty("error"));
             ClientProxyDataProvider.Instance.Connection = proxy;
-
-            Properties task = new Properties();
-            task.set("plugin-id", "task/encoder/h264");
-            task.set("name", "Encode");
-            task.set("wtid", "task/encoder/h264#Encode-1");
-            Properties workflow = new Properties();
-            workflow.set("tasks", new PropertyList(new List<IProperty> { task }));
-            Properties file = new Properties();
-            file.set("url", "file:///clip.mov");
-            Properties files = new Properties();
-            files.set("files", new PropertyList(new List<IProperty> { file }));
-            Properties submission = new Properties();
-            submission.set("name", aSubmission);
-            submission.set("workflow", workflow);
-            submission.set("file-source", files);
-            Properties args = new Properties();
-            args.set("id", aSubmission);
-            args.set("submission", submission);
-            Assert.False(proxy.SendSync(PacketType.Command, "cluster.submission.add", args, 10000).hasProperty("error"));
+            server.Connect();
+            server.Submit(aSubmission);
 
             StatusDataSource status = new StatusDataSource();
             Properties target = new Properties();

@@ -94,7 +94,7 @@ namespace Obratia.Tests
                 Assert.False(master.SendSync(PacketType.Command, "admin.join-cluster", create, 5000).hasProperty("error"));
 
                 proxy.Connect();
-                ClusterDataModel cluster = proxy.OnUi(() => ControlInterfaceManager.Instance.JoinClusterViaIpAddress("127.0.0.1:" + other.Port));
+                ClusterDataModel cluster = ControlInterfaceManager.Instance.JoinClusterViaIpAddress("127.0.0.1:" + other.Port);
                 Assert.Equal("render", cluster.Name);
                 Assert.True(cluster.NodeModels[0].IsBackup);
                 ControlInterfaceManager.Instance.GetLocalNodeInfo();

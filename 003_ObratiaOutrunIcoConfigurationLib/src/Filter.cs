@@ -20,7 +20,6 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary
         public List<OptionValue> Values
         {
             get { return values; }
-            set { values = value; }
         }
     }
 }

@@ -23,7 +23,6 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary
 
         public enum TitlePositionTypes { left, right, top, bottom }
 
-        private Option option;
         private ControlType type;
         private ControlOrientationTypes controlOrientation = ControlOrientationTypes.horizontal;
         private TitleAlignTypes titleAlign = TitleAlignTypes.left;
@@ -35,7 +34,6 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary
 
         public OptionControl(Option _option)
         {
-            option = _option;
         }
 
         public ControlType Type

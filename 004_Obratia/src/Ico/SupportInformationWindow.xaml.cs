@@ -29,10 +29,5 @@ namespace Obratia.Ico
             text.AppendLine(UserDataHelper.Instance.LocalNodeInfo == null ? "" : UserDataHelper.Instance.LocalNodeInfo.ToString());
             InformationText.Text = text.ToString();
         }
-
-        private void Copy_Click(object sender, RoutedEventArgs e)
-        {
-            Clipboard.SetText(InformationText.Text);
-        }
     }
 }

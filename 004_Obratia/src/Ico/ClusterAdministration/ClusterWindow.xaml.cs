@@ -44,15 +44,13 @@ namespace Obratia.Ico.ClusterAdministration
             operationComboBox = dataTemplate.FindName("OperationCombo", presenter) as ComboBox;
             operationComboBox.SelectionChanged += new SelectionChangedEventHandler(operationComboBox_SelectionChanged);
 
-            // The cluster list's selection decides the operations offered; leave and delete are
-            // buttons of the same template and need their bindings here.
+            // The cluster list's selection decides the operations offered; delete is a button of
+            // the same template and needs its binding here.
             ClusterBrowserViewModel viewModel = this.DataContext as ClusterBrowserViewModel;
             ListBox clusterList = dataTemplate.FindName("ClusterList", presenter) as ListBox;
             clusterList.SelectionChanged += (s, args) => viewModel.SelectClusterCommandModel.Execute(clusterList.SelectedItem);
-            foreach (CommandModelBase model in new CommandModelBase[] { viewModel.LeaveWorkgroupCommandModel, viewModel.DeleteWorkgroupCommandModel })
-            {
-                this.CommandBindings.Add(new CommandBinding(model.Command, model.OnExecute, model.OnQueryEnabled));
-            }
+            CommandModelBase delete = viewModel.DeleteWorkgroupCommandModel;
+            this.CommandBindings.Add(new CommandBinding(delete.Command, delete.OnExecute, delete.OnQueryEnabled));
         }
 
         void operationComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -23,9 +23,6 @@ namespace Obratia.Ico.TaskbarIcon
             {
                 notifyIcon.Icon = SystemIcons.Application;
             }
-            // A click on the icon or its balloon brings the main window forward.
-            notifyIcon.Click += (s, e) => Activate();
-            notifyIcon.BalloonTipClicked += (s, e) => Activate();
         }
 
         /// <summary>
@@ -44,14 +41,6 @@ namespace Obratia.Ico.TaskbarIcon
         {
             notifyIcon.Visible = false;
             notifyIcon.Dispose();
-        }
-
-        private static void Activate()
-        {
-            if (MainApplicationWindow.Instance != null)
-            {
-                MainApplicationWindow.Instance.Activate();
-            }
         }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Linq;
 using System.Threading;
 
 namespace TranslationMarkupExtension
@@ -24,8 +23,6 @@ namespace TranslationMarkupExtension
         private static readonly TranslationManager instance = new TranslationManager();
         private static ITranslationProvider translationProvider;
 
-        public event EventHandler LanguageChanged;
-
         public static TranslationManager Instance
         {
             get { return instance; }
@@ -36,18 +33,13 @@ namespace TranslationMarkupExtension
             get { return Thread.CurrentThread.CurrentUICulture; }
             set
             {
-                if (value != Thread.CurrentThread.CurrentUICulture)
-                {
-                    Thread.CurrentThread.CurrentUICulture = value;
-                    if (LanguageChanged != null)
-                        LanguageChanged(this, EventArgs.Empty);
-                }
+                Thread.CurrentThread.CurrentUICulture = value;
             }
         }
 
         public IEnumerable<CultureInfo> Languages
         {
-            get { return translationProvider != null ? translationProvider.Languages : Enumerable.Empty<CultureInfo>(); }
+            get { return translationProvider.Languages; }
         }
 
         public ITranslationProvider TranslationProvider
