@@ -217,13 +217,16 @@ namespace Obratia.Tests
                     Assert.True(ControlInterfaceManager.Instance.Connect("127.0.0.1", Port));
             }
 
-            /// <summary>Submits aSubmission (one encoder task on one source file) to the node, which stores its job.</summary>
+            /// <summary>Submits aSubmission (one encoder task in demo mode, needing no licence, on one source file) to the node, which stores its job.</summary>
             public void Submit(string aSubmission)
             {
                 Properties task = new Properties();
                 task.set("plugin-id", "task/encoder/h264");
                 task.set("name", "Encode");
                 task.set("wtid", "task/encoder/h264#Encode-1");
+                Properties demo = new Properties();
+                demo.set("demo", 2);
+                task.set("configuration", demo);
                 Properties workflow = new Properties();
                 workflow.set("tasks", new PropertyList(new List<IProperty> { task }));
                 Properties file = new Properties();

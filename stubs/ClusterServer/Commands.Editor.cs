@@ -4,9 +4,8 @@
 // its source into a submission (submission.set.workflow, submission.set.file-source|iseq-source|
 // monitor-source), taking a submission apart again (submission.get.*, workflow.get.*), finalizing it
 // (submission.finalize: an id, the shares its sources need, and the licence requirements of its
-// encoder tasks), answering the cluster's licence query (cluster.license.query: from the licences the
-// node holds, Store "licenses", which stay empty while the licence stand-in refuses every
-// activation), taking a submission (cluster.submission.add: kept in Store "submissions", one job per
+// encoder tasks), answering the cluster's licence query (cluster.license.query: as a licence check
+// stand-in it finds every required licence missing, whatever the node holds), taking a submission (cluster.submission.add: kept in Store "submissions", one job per
 // source file in Store "workflows" in the form the status stream carries it, so the job commands of
 // Commands.Monitor.cs reach it) and the shares the node grants it (ioserver.add-id-shares).
 //
@@ -21,8 +20,6 @@ namespace ClusterServer
 {
     static partial class Program
     {
-        // The task that takes each source file into the workflow; sources send their files to it.
-        const string LocalizerWtid = "task/regular/localize/1.0#localizer";
         static readonly string[] SourceKinds = { "file-source", "iseq-source", "monitor-source" };
         static int lastWtid;
 
@@ -222,13 +219,9 @@ namespace ClusterServer
 
             foreach (Properties task in submission.getProperties("workflow").getList("tasks") ?? new List<IProperty>())
             {
-                Properties configuration = task.getProperties("configuration");
-                bool demo = configuration != null && configuration.getInt("demo", 0) != 0;
-                if (!task.getString("plugin-id", "").Contains("encoder") || demo)
-                    continue;
-                ConstraintDb requirements = new ConstraintDb();
-                requirements.Add(task.getString("name", task.getString("plugin-id", "")), new ConstraintEnumString("Episode"));
-                task.set("license-requirements", new PropertyConstraint(requirements));
+                ConstraintDb requirements = Requirements(task);
+                if (requirements != null)
+                    task.set("license-requirements", new PropertyConstraint(requirements));
             }
 
             List<IProperty> shares = new List<IProperty>();
@@ -239,8 +232,21 @@ namespace ClusterServer
             return packet;
         }
 
-        // For each requirement (name: the licences that meet it) whether a licence the node holds
-        // meets it; the node can run the workflow "later" when all are met.
+        // The licence an encoder task that does not run in demo mode needs (one of the product
+        // licences), or null.
+        static ConstraintDb Requirements(Properties aTask)
+        {
+            Properties configuration = aTask.getProperties("configuration");
+            bool demo = configuration != null && configuration.getInt("demo", 0) != 0;
+            if (!aTask.getString("plugin-id", "").Contains("encoder") || demo)
+                return null;
+            ConstraintDb requirements = new ConstraintDb();
+            requirements.Add(aTask.getString("name", aTask.getString("plugin-id", "")), new ConstraintEnumString("Episode"));
+            return requirements;
+        }
+
+        // Each required licence of the query is missing (a licence check stand-in refuses); the
+        // node can run the workflow "later" when nothing is required.
         static Properties LicenseQuery(Session aSession, Properties aArgs)
         {
             ConstraintDb query = aArgs.getConstraint("query") as ConstraintDb;
@@ -250,12 +256,8 @@ namespace ClusterServer
             Properties details = new Properties();
             foreach (KeyValuePair<string, KeyValuePair<Constraint, bool>> requirement in query.getConstraintMap())
             {
-                bool met = false;
-                foreach (IProperty licence in Items("licenses").Values)
-                    met |= requirement.Value.Key.is_valid(new PropertyString(licence.ToString()));
-                if (met || !requirement.Value.Value)
-                    continue;
-                AddNeededLicences(requirement.Value.Key, summaries, details, requirement.Key);
+                if (requirement.Value.Value)
+                    AddNeededLicences(requirement.Value.Key, summaries, details, requirement.Key);
             }
             Properties later = new Properties();
             later.set("able", summaries.Count == 0);
@@ -305,7 +307,7 @@ namespace ClusterServer
 
             foreach (Properties task in submission.getProperties("workflow").getList("tasks") ?? new List<IProperty>())
             {
-                ConstraintDb requirements = task.hasProperty("license-requirements") ? task.getConstraint("license-requirements") as ConstraintDb : null;
+                ConstraintDb requirements = Requirements(task);
                 if (requirements == null)
                     continue;
                 Properties query = new Properties();

@@ -38,11 +38,7 @@ namespace Obratia.Outrun.Utilities.FileManagement
 
         public void DeleteFile(string path)
         {
-            if (File.Exists(path))
-            {
-                File.SetAttributes(path, FileAttributes.Normal);
-                File.Delete(path);
-            }
+            File.Delete(path);
         }
     }
 }

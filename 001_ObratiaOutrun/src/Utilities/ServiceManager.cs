@@ -12,35 +12,18 @@ namespace Obratia.Outrun.Utilities.LocalSystem
     /// </summary>
     public static class ServiceManager
     {
-        /// <summary>The codes of the Win32_Service methods, plus the names callers use.</summary>
+        /// <summary>The codes of the Win32_Service methods that this class and its callers name.</summary>
         public enum ServiceReturnCode
         {
             Success = 0,
             ServiceSuccessful = Success,
             NotSupported = 1,
             AccessDenied = 2,
-            DependentServicesRunning = 3,
-            InvalidServiceControl = 4,
-            ServiceCannotAcceptControl = 5,
             ServiceNotActive = 6,
             ServiceRequestTimeout = 7,
             UnknownError = 8,
-            PathNotFound = 9,
             ServiceAlreadyRunning = 10,
-            ServiceDatabaseLocked = 11,
-            ServiceDependencyDeleted = 12,
-            ServiceDependencyFailure = 13,
-            ServiceDisabled = 14,
-            ServiceLogonFailed = 15,
-            ServiceMarkedForDeletion = 16,
-            ServiceNoThread = 17,
-            StatusCircularDependency = 18,
-            StatusDuplicateName = 19,
-            StatusInvalidName = 20,
-            StatusInvalidParameter = 21,
-            StatusInvalidServiceAccount = 22,
-            StatusServiceExists = 23,
-            ServiceAlreadyPaused = 24
+            ServiceDisabled = 14
         }
 
         public enum ServiceStartupMode
@@ -176,8 +159,6 @@ namespace Obratia.Outrun.Utilities.LocalSystem
 
         public static ServiceReturnCode SetServiceStartupMode(string aService, ServiceStartupMode aMode)
         {
-            if (aMode == ServiceStartupMode.Unknown)
-                return ServiceReturnCode.StatusInvalidParameter;
             return InvokeWmi(aService, "ChangeStartMode", new object[] { aMode.ToString() });
         }
 

@@ -1062,7 +1062,7 @@ namespace Obratia.Ico.DataModel
             {
                 // The WPF calls sit in a delegate of their own, so that SendCommand itself runs where WPF can't be loaded.
                 new Action(() => {
-                new Action(() => MessageBox.Show("Unable to connect to Episode Node, Episode must exit. Please contact Obratia Customer Service to report this error.", "Error", MessageBoxButton.OK, MessageBoxImage.Error))();
+                MessageBox.Show("Unable to connect to Episode Node, Episode must exit. Please contact Obratia Customer Service to report this error.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 // After shutdown is requested, response is still null and is returned to the
                 // caller.
                 Application.Current.Shutdown();

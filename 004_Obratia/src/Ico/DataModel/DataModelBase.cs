@@ -47,35 +47,22 @@ namespace Obratia.Ico.DataModel
             }
         }
 
-        public bool IsActive
-        {
-            get { return activationCount > 0; }
-        }
-
         /// <summary>
         /// The first activation calls OnActivated.
         /// </summary>
         public void Activate()
         {
             if (++activationCount == 1)
-            {
-                SendPropertyChanged("IsActive");
                 OnActivated();
-            }
         }
 
         /// <summary>
-        /// The last deactivation calls OnDeactivated; more deactivations than activations do nothing.
+        /// The last deactivation calls OnDeactivated.
         /// </summary>
         public void Deactivate()
         {
-            if (activationCount == 0)
-                return;
             if (--activationCount == 0)
-            {
-                SendPropertyChanged("IsActive");
                 OnDeactivated();
-            }
         }
 
         protected virtual void OnActivated()

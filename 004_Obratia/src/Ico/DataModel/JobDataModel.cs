@@ -5,7 +5,7 @@ namespace Obratia.Ico.DataModel
 {
     /// <summary>
     /// Row of one job in the older job list: follows the job's updates from its JobStatusProvider
-    /// ("progress" in percent, "priority", "scheduling-state", "input-file", "history"/"msg") and
+    /// ("progress" in percent, "priority", "scheduling-state", "input-file") and
     /// reports to its RunningWorkflowModel while active.
     /// </summary>
     public class JobDataModel : DataModelBase
@@ -18,7 +18,6 @@ namespace Obratia.Ico.DataModel
         private long priority;
         private long schedulingState;
         private string inputFile = string.Empty;
-        private string statusMessage = string.Empty;
 
         public JobDataModel(string jobID, JobStatusProvider jobStatusProvider, RunningWorkflowModel workflow)
         {
@@ -56,30 +55,19 @@ namespace Obratia.Ico.DataModel
             get { return inputFile; }
         }
 
-        public string StatusMessage
-        {
-            get { return statusMessage; }
-        }
-
         public string SubmitterClient { get; set; }
 
         protected override void OnActivated()
         {
             base.OnActivated();
             jobStatusProvider.AddJobUpdatedHandler(ID, jobUpdated);
-            if (workflow != null)
-            {
-                workflow.RegisterChild(this);
-            }
+            workflow.RegisterChild(this);
         }
 
         protected override void OnDeactivated()
         {
             jobStatusProvider.RemoveJobUpdatedHandler(ID, jobUpdated);
-            if (workflow != null)
-            {
-                workflow.UnregisterChild(this);
-            }
+            workflow.UnregisterChild(this);
             base.OnDeactivated();
         }
 
@@ -99,11 +87,6 @@ namespace Obratia.Ico.DataModel
             {
                 inputFile = properties.getString("input-file", string.Empty);
                 SendPropertyChanged("InputFile");
-            }
-            if (properties.hasProperty("history"))
-            {
-                statusMessage = properties.getProperties("history").getString("msg", statusMessage);
-                SendPropertyChanged("StatusMessage");
             }
             if (properties.hasProperty("progress"))
             {

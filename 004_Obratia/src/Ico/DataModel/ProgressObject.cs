@@ -1,17 +1,14 @@
 namespace Obratia.Ico.DataModel
 {
     /// <summary>
-    /// Progress markers of the monitor's rows: the type tells the state, Owner the row whose
-    /// progress it shows (the views pick a template by type).
+    /// Progress markers of the monitor's rows: the type tells the state (the views pick a
+    /// template by type); the row whose progress it shows is given.
     /// </summary>
     public abstract class ProgressObject
     {
         protected ProgressObject(object owner)
         {
-            Owner = owner;
         }
-
-        public object Owner { get; private set; }
     }
 
     public class ProgressObjectSuccess : ProgressObject

@@ -18,13 +18,11 @@ namespace Obratia.Ico.DataModel
 
         private readonly ObservableCollection<WorkflowDataModel> children = new ObservableCollection<WorkflowDataModel>();
         private string name;
-        private bool isExpanded;
         private bool isSelected;
         private bool isRunning;
         private long workflowPriority;
         private double progress;
         private object progressObject;
-        private string progressColor = "#00DD00";
         private MonitorLogDataSource monitorLog;
         private string submitterClient;
         private bool sourceIsHistorized;
@@ -139,19 +137,6 @@ namespace Obratia.Ico.DataModel
             }
         }
 
-        public bool IsExpanded
-        {
-            get { return isExpanded; }
-            set
-            {
-                if (isExpanded != value)
-                {
-                    isExpanded = value;
-                    SendPropertyChanged("IsExpanded");
-                }
-            }
-        }
-
         public bool IsSelected
         {
             get { return isSelected; }
@@ -168,19 +153,6 @@ namespace Obratia.Ico.DataModel
         public double Progress
         {
             get { return progress; }
-        }
-
-        public string ProgressColor
-        {
-            get { return progressColor; }
-            private set
-            {
-                if (progressColor != value)
-                {
-                    progressColor = value;
-                    SendPropertyChanged("ProgressColor");
-                }
-            }
         }
 
         public object ProgressObject
@@ -353,7 +325,6 @@ namespace Obratia.Ico.DataModel
                     ProgressObject = new ProgressObjectPending(this);
                 }
             }
-            ProgressColor = failed > 0 ? "#DD0000" : "#00DD00";
             SendPropertyChanged("Progress");
             SendPropertyChanged("HasRunningChildren");
         }

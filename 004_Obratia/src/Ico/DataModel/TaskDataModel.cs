@@ -54,12 +54,12 @@ namespace Obratia.Ico.DataModel
 
         public string InputFile
         {
-            get { return taskState.Workflow != null ? taskState.Workflow.InputFile ?? string.Empty : string.Empty; }
+            get { return taskState.Workflow.InputFile ?? string.Empty; }
         }
 
         public string SubmitterClient
         {
-            get { return taskState.Workflow != null ? taskState.Workflow.SubmissionClient : string.Empty; }
+            get { return taskState.Workflow.SubmissionClient; }
         }
 
         public string FailReason

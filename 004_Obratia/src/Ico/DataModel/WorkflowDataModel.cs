@@ -20,7 +20,6 @@ namespace Obratia.Ico.DataModel
         private string name;
         private double progress;
         private object progressObject;
-        private string progressColor = "#00DD00";
         private string targetFile = string.Empty;
 
         public WorkflowDataModel(string id, string woflName, SubmissionDataModel submission)
@@ -47,7 +46,7 @@ namespace Obratia.Ico.DataModel
 
         public string SubmitterClient
         {
-            get { return submission != null ? submission.SubmitterClient : string.Empty; }
+            get { return submission.SubmitterClient; }
         }
 
         public string Name
@@ -106,19 +105,6 @@ namespace Obratia.Ico.DataModel
         public double Progress
         {
             get { return progress; }
-        }
-
-        public string ProgressColor
-        {
-            get { return progressColor; }
-            private set
-            {
-                if (progressColor != value)
-                {
-                    progressColor = value;
-                    SendPropertyChanged("ProgressColor");
-                }
-            }
         }
 
         public object ProgressObject
@@ -186,28 +172,19 @@ namespace Obratia.Ico.DataModel
             {
                 task.PropertyChanged -= new PropertyChangedEventHandler(task_PropertyChanged);
             }
-            if (submission != null)
-            {
-                submission.UnregisterChild(this);
-            }
+            submission.UnregisterChild(this);
         }
 
         protected override void OnActivated()
         {
             base.OnActivated();
             Update();
-            if (submission != null)
-            {
-                submission.RegisterChild(this);
-            }
+            submission.RegisterChild(this);
         }
 
         protected override void OnDeactivated()
         {
-            if (submission != null)
-            {
-                submission.UnregisterChild(this);
-            }
+            submission.UnregisterChild(this);
             base.OnDeactivated();
         }
 
@@ -279,7 +256,6 @@ namespace Obratia.Ico.DataModel
                 newState = ProgressObject is ProgressObjectPending ? ProgressObject : new ProgressObjectPending(this);
                 progress = children.Count > 0 ? sum / children.Count : 0;
             }
-            ProgressColor = newState is ProgressObjectFailed ? "#DD0000" : "#00DD00";
             ProgressObject = newState;
             SendPropertyChanged("Progress");
         }

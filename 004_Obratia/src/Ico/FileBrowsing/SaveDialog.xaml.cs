@@ -14,13 +14,11 @@ namespace Obratia.Ico.FileBrowsing
         public enum DialogMode { save, organize }
 
         private readonly SaveDialogViewModel viewModel;
-        private readonly DialogMode mode;
         private FileBrowserFolderViewModel rootFolder;
 
         public SaveDialog(DialogMode mode)
         {
             InitializeComponent();
-            this.mode = mode;
             viewModel = new SaveDialogViewModel(this, saveFileBrowser);
             DataContext = viewModel;
             CommandBindings.Add(viewModel.OkCommand.Register(typeof(SaveDialogViewModel)));
@@ -43,11 +41,6 @@ namespace Obratia.Ico.FileBrowsing
         public string Extension { get; set; }
 
         public bool OkSelected { get; set; }
-
-        public DialogMode Mode
-        {
-            get { return mode; }
-        }
 
         /// <summary>Shows the folder as the only top folder and selects it.</summary>
         public void SetRootFolder(FileBrowserFolderViewModel folder)

@@ -47,10 +47,6 @@ namespace Obratia.Ico.Editor
     [Serializable]
     public class PreviewUrlViewModel : UrlViewModel
     {
-        public PreviewUrlViewModel()
-        {
-        }
-
         public PreviewUrlViewModel(UrlModel urlModel) : base(urlModel)
         {
         }

@@ -7,20 +7,11 @@ namespace Obratia.Outrun.Utilities.WpfUtilities
     public static class VisualTreeHelperExtensions
     {
         /// <summary>
-        /// Depth-first search that returns the first descendant of the given type, or null.
+        /// The first descendant of the given type, or null (HelperMethods.GetVisualChild).
         /// </summary>
-        public static T FindVisualChild<T>(this DependencyObject obj) where T : DependencyObject
+        public static T FindVisualChild<T>(this Visual obj) where T : Visual
         {
-            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(obj); i++)
-            {
-                DependencyObject child = VisualTreeHelper.GetChild(obj, i);
-                if (child is T)
-                    return (T)child;
-                T childOfChild = FindVisualChild<T>(child);
-                if (childOfChild != null)
-                    return childOfChild;
-            }
-            return null;
+            return Obratia.Ico.HelperMethods.GetVisualChild<T>(obj);
         }
     }
 

@@ -45,15 +45,8 @@ namespace Obratia.Episode.QuickTime.License
             IntPtr key = Marshal.AllocHGlobal(4);
             Marshal.WriteInt32(key, technology);
 
-            try
-            {
-                if (QTRequestLicensedTechnology(IntPtr.Zero, IntPtr.Zero, key, 4, 0) == OSErr.noErr)
-                    return key;
-            }
-            catch (DllNotFoundException)
-            {
-                // No QuickTime: nothing is granted.
-            }
+            if (QTRequestLicensedTechnology(IntPtr.Zero, IntPtr.Zero, key, 4, 0) == OSErr.noErr)
+                return key;
 
             Marshal.FreeHGlobal(key);
             return IntPtr.Zero;

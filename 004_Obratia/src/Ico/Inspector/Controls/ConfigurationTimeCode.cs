@@ -65,11 +65,6 @@ namespace Obratia.Ico.Inspector.Controls
             return timeCode;
         }
 
-        private double ToSeconds(TimeCode timeCode)
-        {
-            return timeCode.Hours * 3600.0 + timeCode.Minutes * 60.0 + timeCode.Seconds + timeCode.Frames / timeCode.FrameRate;
-        }
-
         private double OptionSeconds()
         {
             double seconds;
@@ -85,7 +80,7 @@ namespace Obratia.Ico.Inspector.Controls
 
         private void popup_Closed(object sender, EventArgs e)
         {
-            double seconds = ToSeconds(popup.Value);
+            double seconds = popup.Value.ToTimeSpan().TotalSeconds;
             if (Math.Abs(seconds - OptionSeconds()) > 0.0005)
             {
                 option.SetValue(seconds.ToString(CultureInfo.InvariantCulture), true);
