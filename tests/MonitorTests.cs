@@ -115,6 +115,56 @@ namespace Obratia.Tests
         }
 
         /// <summary>
+        /// A monitor-source submission becomes a running monitor; what StopMonitorCommand and
+        /// ResumeMonitorCommand send for it (its SourceID, the monitor's id) comes back on the stream.
+        /// </summary>
+        [Fact]
+        public void AMonitorIsStoppedAndStartedAgainThroughTheProxy()
+        {
+            server.Connect();
+            ClusterConnection admin = ControlInterfaceManager.Instance.AdminControlInterface;
+            ClientProxyDataProvider.Instance.Connection = admin;
+            Properties folder = new Properties();
+            folder.set("url", "file:///watch/");
+            Properties source = new Properties();
+            source.set("manager-configuration", folder);
+            Properties workflow = new Properties();
+            workflow.set("tasks", new PropertyList(new List<IProperty>()));
+            Properties submission = new Properties();
+            submission.set("name", "watch");
+            submission.set("workflow", workflow);
+            submission.set("monitor-source", source);
+            Properties args = new Properties();
+            args.set("id", "MON-WATCH");
+            args.set("submission", submission);
+            Assert.False(ControlInterfaceManager.Instance.SendCommand("cluster.submission.add", args).hasProperty("error"));
+
+            StatusDataSource status = new StatusDataSource();
+            MonitorState monitor = null;
+            status.OnNewMonitorState += ms => { if (ms.WorkflowID == "MON-WATCH") monitor = ms; };
+            ClusterConnection.StatusUpdateHandler enqueue = (c, p) => status.EnqueueStatusUpdate(p);
+            admin.OnMonitorStatusUpdate += enqueue;
+            status.Start();
+            try
+            {
+                Assert.True(WaitOnUi(() => monitor != null && monitor.IsRunning));
+                foreach (string command in new[] { "proxy.node.monitor.stop", "proxy.node.monitor.start" })
+                {
+                    Properties request = new Properties();
+                    request.set("id", monitor.MonitorID);
+                    Assert.False(ClientProxyDataProvider.Instance.SendCommandSync(command, request).hasProperty("error"));
+                    bool running = command.EndsWith("start");
+                    Assert.True(WaitOnUi(() => monitor.IsRunning == running));
+                }
+            }
+            finally
+            {
+                status.Stop();
+                admin.OnMonitorStatusUpdate -= enqueue;
+            }
+        }
+
+        /// <summary>
         /// Submits a one-task job as aSubmission to the stand-in, makes a connection to it the
         /// client proxy's, and follows the status stream as ClusterDataModel does (its status
         /// handlers lock JobStatusViewModel's lists, a WPF class Mono cannot load): the stream's

@@ -9,16 +9,16 @@
 //   "status.workflows" / "status.monitors" (see Program.Serve);
 // - cluster.workflow.set-priority (a job's or its tasks' "priority"), cluster.monitor.remove,
 //   admin.clean.history / proxy.admin.clean.history (drop the finished jobs), admin.nuke.state (drop
-//   all stored state), admin.set.resource-path;
+//   all stored state);
 // - the apphelper: write.config-file encodes the configuration it is given ({ kind: config }) as the
 //   file's content (the Properties binary codec, not the product's XML) and, with a "url", writes that
 //   file; read.config-file decodes a file (by "url", local path or file:// URL, with the tokens of
 //   resolve.add.directory replaced) or a "file-content" back; plugin.get-info and
 //   file-source/iseq-source/monitor-source.get-info describe the plugins the configurations seen so
 //   far name (each key with its kind), and refuse ones never seen; help.analyze-file reports what can
-//   be read without a media engine (name, size, no tracks), and refuses a missing file;
-//   bonjour.start-search records the search (no mDNS here: no service is ever found), and
-//   proxy.status.bonjour reports the (empty) result.
+//   be read without a media engine (no tracks), and refuses a missing file;
+//   bonjour.start-search is taken and proxy.status.bonjour reports no service (no mDNS here: none
+//   is ever found).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -41,7 +41,6 @@ namespace ClusterServer
             Commands.Add("admin.clean.history", CleanHistory);
             Commands.Add("proxy.admin.clean.history", CleanHistory);
             Commands.Add("admin.nuke.state", (s, a) => { Store.Clear(); return new Properties(); });
-            Commands.Add("admin.set.resource-path", SetResourcePath);
             Commands.Add("write.config-file", WriteConfigFile);
             Commands.Add("read.config-file", ReadConfigFile);
             Commands.Add("resolve.add.directory", (s, a) => { Items("resolve")[a.getString("token", "")] = new PropertyString(a.getString("path", "")); return new Properties(); });
@@ -50,7 +49,7 @@ namespace ClusterServer
             Commands.Add("iseq-source.get-info", (s, a) => PluginInfo("iseq-source"));
             Commands.Add("monitor-source.get-info", (s, a) => PluginInfo("monitor-source"));
             Commands.Add("help.analyze-file", AnalyzeFile);
-            Commands.Add("bonjour.start-search", (s, a) => { Items("bonjour-searches")[a.getString("service", "")] = new PropertyString(a.getString("service", "")); return new Properties(); });
+            Commands.Add("bonjour.start-search", (s, a) => new Properties());
             Commands.Add("proxy.status.bonjour", (s, a) => { Properties r = new Properties(); r.set("services", new Properties()); return r; });
         }
 
@@ -118,18 +117,6 @@ namespace ClusterServer
                     finished.Add(item.Key);
             foreach (string id in finished)
                 Items("workflows").Remove(id);
-            Properties reply = new Properties();
-            reply.set("removed", finished.Count);
-            return reply;
-        }
-
-        static Properties SetResourcePath(Session aSession, Properties aArgs)
-        {
-            string path = aArgs.getString("base", "");
-            if (!Directory.Exists(path))
-                return Error("no such folder: " + path);
-            Items("resource-path").Clear();
-            Items("resource-path")[path] = new PropertyString(path);
             return new Properties();
         }
 
@@ -221,10 +208,7 @@ namespace ClusterServer
             string path = LocalPath(aArgs.getString("url", ""));
             if (!File.Exists(path))
                 return Error("no such file: " + path);
-            FileInfo file = new FileInfo(path);
             Properties info = new Properties();
-            info.set("name", file.Name);
-            info.set("size", file.Length);
             info.set("tracks", new PropertyList());
             Properties reply = new Properties();
             reply.set("info", info);

@@ -7,7 +7,7 @@
 // encoder tasks), answering the cluster's licence query (cluster.license.query: as a licence check
 // stand-in it finds every required licence missing, whatever the node holds), taking a submission (cluster.submission.add: kept in Store "submissions", one job per
 // source file in Store "workflows" in the form the status stream carries it, so the job commands of
-// Commands.Monitor.cs reach it) and the shares the node grants it (ioserver.add-id-shares).
+// Commands.Monitor.cs reach it; a monitor source becomes a monitor in Store "monitors") and the shares the node grants it (ioserver.add-id-shares).
 //
 // A workflow is { tasks: [ task... ], configuration, capabilities }; each task is the task the GUI
 // gave ({ plugin-id, name, configuration }) with its "wtid" and, for a destination, "connected-from"
@@ -317,6 +317,24 @@ namespace ClusterServer
             }
 
             Items("submissions")[id] = aArgs.DeepClone();
+            Properties reply = new Properties();
+            reply.set("id", id);
+            reply.set("submission-state-id", id);
+            Properties monitorSource = submission.getProperties("monitor-source");
+            if (monitorSource != null)
+            {
+                // A monitor source becomes a running monitor (it queues no job here: nothing
+                // watches its folder).
+                Properties monitor = new Properties();
+                monitor.set("workflow-id", id);
+                monitor.set("name", submission.getString("name", ""));
+                monitor.set("submission-name", submission.getString("name", ""));
+                monitor.set("url", SourceUrls(submission).Count > 0 ? SourceUrls(submission)[0] : "file:///");
+                monitor.set("submission-time", (int)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds);
+                monitor.set(MonitorRunningKey, true);
+                Items("monitors")[Guid.NewGuid().ToString()] = monitor;
+                return reply;
+            }
             List<string> urls = SourceUrls(submission);
             if (urls.Count == 0)
                 urls.Add("");
@@ -339,10 +357,6 @@ namespace ClusterServer
                 job.set("tasks", tasks);
                 Items("workflows")[Guid.NewGuid().ToString()] = job;
             }
-
-            Properties reply = new Properties();
-            reply.set("id", id);
-            reply.set("submission-state-id", id);
             return reply;
         }
 
@@ -350,7 +364,6 @@ namespace ClusterServer
         {
             if (!aArgs.hasProperty("id") || aArgs.getList("shares") == null)
                 return Error("id and shares are needed");
-            Items("id-shares")[aArgs.getString("id", "")] = aArgs.DeepClone();
             return new Properties();
         }
     }

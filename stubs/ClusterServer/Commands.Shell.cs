@@ -35,7 +35,6 @@ namespace ClusterServer
             Commands.Add("admin.get.configuration-value", (s, a) => GetConfiguration(nodeConfiguration, a));
             Commands.Add("admin.set.configuration-value", (s, a) => SetConfiguration(nodeConfiguration, a, true));
             Commands.Add("admin.erase.configuration-value", (s, a) => EraseConfiguration(nodeConfiguration, a));
-            Commands.Add("proxy.admin.get.configuration-value", (s, a) => GetConfiguration(proxyConfiguration, a));
             Commands.Add("proxy.admin.set.configuration-value", (s, a) => SetConfiguration(proxyConfiguration, a, false));
             Commands.Add("proxy.admin.erase.configuration-value", (s, a) => EraseConfiguration(proxyConfiguration, a));
             Commands.Add("proxy.admin.cache.set", SetCachePath);

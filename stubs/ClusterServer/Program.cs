@@ -55,7 +55,6 @@ namespace ClusterServer
         static partial void AddShellCommands();
         static partial void AddMonitorCommands();
         static partial void AddEditorCommands();
-        static partial void AddLibraryCommands();
         static partial void AddLicenseCommands();
 
         // What the commands store: collection name -> (the value's text -> value).
@@ -75,7 +74,6 @@ namespace ClusterServer
             AddShellCommands();
             AddMonitorCommands();
             AddEditorCommands();
-            AddLibraryCommands();
             AddLicenseCommands();
 
             int port = DefaultPorts.ContainsKey(name) ? DefaultPorts[name] : 0;

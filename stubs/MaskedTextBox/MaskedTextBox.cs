@@ -17,14 +17,13 @@ namespace Obratia.Outrun.Ico
         /// </summary>
         public string Mask
         {
-            get { return mask; }
             set { mask = value; }
         }
 
         /// <summary>
         /// Whether text fits the mask as far as it goes (a prefix of a full entry).
         /// </summary>
-        public bool FitsMask(string text)
+        private bool FitsMask(string text)
         {
             if (string.IsNullOrEmpty(mask))
             {

@@ -53,11 +53,6 @@ namespace Telerik.Windows.Controls
         {
             return new DataGridLength(Value, (DataGridLengthUnitType)Enum.Parse(typeof(DataGridLengthUnitType), UnitType.ToString()));
         }
-
-        internal static GridViewLength FromDataGridLength(DataGridLength length)
-        {
-            return new GridViewLength(length.Value, (GridViewLengthUnitType)Enum.Parse(typeof(GridViewLengthUnitType), length.UnitType.ToString()));
-        }
     }
 
     /// <summary>A grid column: a DataGrid template column with a GridViewLength width and a sorting state.</summary>
@@ -65,7 +60,6 @@ namespace Telerik.Windows.Controls
     {
         public new GridViewLength Width
         {
-            get { return GridViewLength.FromDataGridLength(base.Width); }
             set { base.Width = value.ToDataGridLength(); }
         }
 
@@ -229,7 +223,6 @@ namespace Telerik.Windows.Controls
         public object SelectedItem
         {
             get { return Grid.SelectedItem; }
-            set { Grid.SelectedItem = value; }
         }
 
         public bool AutoGenerateColumns
