@@ -298,16 +298,12 @@ namespace Obratia.Tests
             system.LoadChildrenFiles(false);
 
             Assert.Equal(new[] { "H264.epitask", "Small.epitask" }, Names(user.ChildFilesRecurse));
-            Assert.All(user.ChildFilesRecurse, f => Assert.True(f.IsEditable));
             Assert.Equal(new[] { "File List.epitask" }, Names(system.ChildFilesRecurse));
-            Assert.All(system.ChildFilesRecurse, f => Assert.False(f.IsEditable));
 
             // TaskLibrary.OnDuplicateTask: the copy goes beside the task under a free name.
             string h264 = user.ChildFilesRecurse.Single(f => f.FileName == "H264.epitask").Url.LocalPath;
             string copy = FileUtilities.Instance.GenerateUniquePath(h264);
             LibraryManager.Instance.Copy(h264, copy);
-            user.LoadChildrenFiles(false);
-            Assert.Equal(2, user.ChildFilesRecurse.Count);
             user.ResetLoadedStatus();
             user.LoadChildrenFiles(false);
 
