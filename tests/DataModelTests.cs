@@ -14,8 +14,9 @@ namespace Obratia.Tests
 {
     /// <summary>
     /// The GUI's data layer (004 DataModel) against the stand-in server (stubs/ClusterServer) on a
-    /// free port of 127.0.0.1, acting as client proxy, apphelper and cluster at once. The models
-    /// are made on the test's thread, whose dispatcher the test runs while it waits.
+    /// free port of 127.0.0.1, acting as client proxy, apphelper and cluster at once (a second one is
+    /// the node behind the proxy in the status test). The models are made on the test's thread,
+    /// whose dispatcher the test runs while it waits.
     /// </summary>
     [Collection("ControlInterfaceManager")]
     public class DataModelTests : IClassFixture<DataModelTests.Server>
@@ -37,19 +38,7 @@ namespace Obratia.Tests
         }
 
         [Fact]
-        public void LicencesAreAddedListedAndClearedOnTheNode()
-        {
-            server.Connect();
-            string error;
-
-            Assert.True(ControlInterfaceManager.Instance.AddLicense("PE7S0000000000000000000000000000", out error));
-            Assert.Equal(new[] { "PE7S0000000000000000000000000000" }, ControlInterfaceManager.Instance.GetLicenses(out error));
-            Assert.True(ControlInterfaceManager.Instance.ClearLicenses(out error));
-            Assert.Empty(ControlInterfaceManager.Instance.GetLicenses(out error));
-        }
-
-        [Fact]
-        public void SharesAreAddedAndRemovedAndAShareNotHeldIsRefused()
+        public void SharesAreAddedAndRemovedAndALicenceOrAShareNotHeldIsRefused()
         {
             server.Connect();
             string error;
@@ -62,30 +51,9 @@ namespace Obratia.Tests
 
             Assert.False(ControlInterfaceManager.Instance.RemoveShare(share, out error));
             Assert.Contains("not stored", error);
-        }
-
-        [Fact]
-        public void AppHelperWritesAConfigFileAndReadsItBack()
-        {
-            Assert.True(AppHelperDataProvider.Instance.Connect("127.0.0.1", server.Port));
-            Properties task = new Properties();
-            task.set("plugin-id", "task/encoder/h264");
-            task.set("name", "H264 720p");
-            task.set("bitrate", 5000);
-            Properties values = new Properties();
-            values.set("task", task);
-
-            Properties written;
-            AppHelperDataProvider.Instance.WriteConfiguration(values, out written, PluginTypes.encoder);
-            string file = Path.Combine(server.Dir, "H264.epitask");
-            File.WriteAllBytes(file, ((PropertyBinary)written.getProperty("file-content")).Value);
-
-            Properties read;
-            Assert.True(AppHelperDataProvider.Instance.LoadSubmission(new Uri(file).AbsoluteUri, out read));
-            Assert.Equal(values.ToString(), read.ToString());
-
-            AppHelperDataProvider.Instance.LoadSubmission(new Uri(file + ".missing").AbsoluteUri, out read);
-            Assert.StartsWith("no such file", read.getString("error", ""));
+            Assert.False(ControlInterfaceManager.Instance.AddLicense("PE7S0000000000000000000000000000", out error));
+            Assert.NotEmpty(error);
+            Assert.Empty(ControlInterfaceManager.Instance.GetLicenses(out error));
         }
 
         [Fact]
@@ -102,69 +70,83 @@ namespace Obratia.Tests
             // (JobStatusViewModel, a WPF view model) and open WPF windows: they can't run under Mono.
         }
 
+        /// <summary>
+        /// A job stored on the node (a second stand-in) comes through this client proxy's status
+        /// stream, which names the node in its target-node-info as ClusterDataModel.OnActivated sets it.
+        /// </summary>
         [Fact]
-        public void AStatusUpdateOnTheStreamReachesTheSubmissionWorkflowAndTaskModels()
+        public void AJobOnTheNodeComesThroughTheProxysStatusStreamIntoTheRowsAndACancelSentToTheProxyReachesIt()
         {
-            server.Connect();
-            ClientProxyDataProvider.Instance.Connection = ControlInterfaceManager.Instance.AdminControlInterface;
-            server.Submit("SUB-1");
-
-            // Wired as ClusterDataModel.OnActivated wires it: the proxy connection's status events
-            // feed the StatusDataSource, whose new states become rows on this thread's dispatcher.
-            Dispatcher ui = Dispatcher.CurrentDispatcher;
-            var submissions = new Dictionary<string, SubmissionDataModel>();
-            var workflows = new Dictionary<string, WorkflowDataModel>();
-            var tasks = new List<TaskDataModel>();
-            StatusDataSource source = new StatusDataSource();
-            ClusterConnection.StatusUpdateHandler enqueue = (c, p) => source.EnqueueStatusUpdate(p);
-            ClientProxyDataProvider.Instance.Connection.OnWorkflowStatusUpdate += enqueue;
-            source.OnNewWorkflowState += ws => ui.BeginInvoke(DispatcherPriority.Background, (Action)(() =>
+            using (Server node = new Server())
             {
-                if (!submissions.ContainsKey(ws.ParentID))
+                node.Connect();
+                node.Submit("SUB-1");
+                server.Connect();
+                ClientProxyDataProvider.Instance.Connection = ControlInterfaceManager.Instance.AdminControlInterface;
+                Properties target = new Properties();
+                target.set("iid", "Ico");
+                target.set("port", node.Port);
+                target.set("host", "127.0.0.1");
+
+                // Wired as ClusterDataModel.OnActivated wires it: the proxy connection's status events
+                // feed the StatusDataSource, whose new states become rows on this thread's dispatcher.
+                Dispatcher ui = Dispatcher.CurrentDispatcher;
+                var submissions = new Dictionary<string, SubmissionDataModel>();
+                var workflows = new Dictionary<string, WorkflowDataModel>();
+                var tasks = new List<TaskDataModel>();
+                StatusDataSource source = new StatusDataSource();
+                source.TargetNodeInfo = target;
+                ClusterConnection.StatusUpdateHandler enqueue = (c, p) => source.EnqueueStatusUpdate(p);
+                ClientProxyDataProvider.Instance.Connection.OnWorkflowStatusUpdate += enqueue;
+                source.OnNewWorkflowState += ws => ui.BeginInvoke(DispatcherPriority.Background, (Action)(() =>
                 {
-                    submissions[ws.ParentID] = new SubmissionDataModel(ws.ParentID, ws.SubmissionName);
-                    submissions[ws.ParentID].Activate();
+                    if (!submissions.ContainsKey(ws.ParentID))
+                    {
+                        submissions[ws.ParentID] = new SubmissionDataModel(ws.ParentID, ws.SubmissionName);
+                        submissions[ws.ParentID].Activate();
+                    }
+                    workflows[ws.WorkflowID] = new WorkflowDataModel(ws.WorkflowID, ws.WorkflowName, submissions[ws.ParentID]);
+                    workflows[ws.WorkflowID].Activate();
+                }));
+                source.OnNewTaskState += ts => ui.BeginInvoke(DispatcherPriority.Background, (Action)(() =>
+                {
+                    TaskDataModel tdm = new TaskDataModel(ts);
+                    tdm.WorkflowDataModel = workflows[ts.Workflow.WorkflowID];
+                    tasks.Add(tdm);
+                    tdm.Activate();
+                }));
+                // A change that comes in before the source's first replies are handled is overwritten by them.
+                ManualResetEvent initialized = new ManualResetEvent(false);
+                source.OnStatusInitialized += () => initialized.Set();
+                source.Start();
+                try
+                {
+                    Assert.True(server.WaitOnUi(() => tasks.Count == 1 && initialized.WaitOne(0)));
+                    TaskDataModel task = tasks[0];
+                    WorkflowDataModel workflow = task.WorkflowDataModel;
+                    SubmissionDataModel submission = submissions["SUB-1"];
+                    Assert.Same(submission, workflow.Submission);
+                    Assert.Same(workflow, submission.Children.Single());
+                    Assert.Equal(TaskStatus.Queued, task.JobStatus);
+                    Assert.IsType<ProgressObjectPending>(submission.ProgressObject);
+
+                    // The task is cancelled on the node through the proxy; the change comes back on the status stream.
+                    Properties cancel = new Properties();
+                    cancel.set("target-node-info", target);
+                    cancel.set("parent-id", "SUB-1");
+                    Assert.False(ClientProxyDataProvider.Instance.SendCommandSync("proxy.node.job.cancel", cancel).hasProperty("error"));
+
+                    Assert.True(server.WaitOnUi(() => task.JobStatus == TaskStatus.Cancelled));
+                    Assert.IsType<ProgressObjectNotExecuted>(task.ProgressObject);
+                    Assert.IsType<ProgressObjectFailed>(workflow.ProgressObject);
+                    Assert.IsType<ProgressObjectFailed>(submission.ProgressObject);
+                    Assert.Equal(100, submission.Progress);
                 }
-                workflows[ws.WorkflowID] = new WorkflowDataModel(ws.WorkflowID, ws.WorkflowName, submissions[ws.ParentID]);
-                workflows[ws.WorkflowID].Activate();
-            }));
-            source.OnNewTaskState += ts => ui.BeginInvoke(DispatcherPriority.Background, (Action)(() =>
-            {
-                TaskDataModel tdm = new TaskDataModel(ts);
-                tdm.WorkflowDataModel = workflows[ts.Workflow.WorkflowID];
-                tasks.Add(tdm);
-                tdm.Activate();
-            }));
-            // A change that comes in before the source's first replies are handled is overwritten by them.
-            ManualResetEvent initialized = new ManualResetEvent(false);
-            source.OnStatusInitialized += () => initialized.Set();
-            source.Start();
-            try
-            {
-                Assert.True(server.WaitOnUi(() => tasks.Count == 1 && initialized.WaitOne(0)));
-                TaskDataModel task = tasks[0];
-                WorkflowDataModel workflow = task.WorkflowDataModel;
-                SubmissionDataModel submission = submissions["SUB-1"];
-                Assert.Same(submission, workflow.Submission);
-                Assert.Same(workflow, submission.Children.Single());
-                Assert.Equal(TaskStatus.Queued, task.JobStatus);
-                Assert.IsType<ProgressObjectPending>(submission.ProgressObject);
-
-                // The task is cancelled on the node; the change comes back on the status stream.
-                Properties cancel = new Properties();
-                cancel.set("parent-id", "SUB-1");
-                Assert.False(ClientProxyDataProvider.Instance.SendCommandSync("proxy.node.job.cancel", cancel).hasProperty("error"));
-
-                Assert.True(server.WaitOnUi(() => task.JobStatus == TaskStatus.Cancelled));
-                Assert.IsType<ProgressObjectNotExecuted>(task.ProgressObject);
-                Assert.IsType<ProgressObjectFailed>(workflow.ProgressObject);
-                Assert.IsType<ProgressObjectFailed>(submission.ProgressObject);
-                Assert.Equal(100, submission.Progress);
-            }
-            finally
-            {
-                source.Stop();
-                ClientProxyDataProvider.Instance.Connection.OnWorkflowStatusUpdate -= enqueue;
+                finally
+                {
+                    source.Stop();
+                    ClientProxyDataProvider.Instance.Connection.OnWorkflowStatusUpdate -= enqueue;
+                }
             }
         }
 

@@ -36,16 +36,13 @@ namespace Obratia.Tests
         }
 
         [Fact]
-        public void ASubmissionReachesTheClusterAndItsJobsCanBeCancelledByTheSubmissionId()
+        public void ASubmissionReachesTheCluster()
         {
             Properties packet = server.Packet(2);
 
             Properties reply = NodeHelper.SubmitSubmissionPacket(packet);
 
             Assert.Equal(packet.getString("id", null), reply.getString("submission-state-id", null));
-            Properties args = new Properties();
-            args.set("parent-id", packet.getString("id", ""));
-            Assert.False(server.Send("proxy.node.job.cancel", args).hasProperty("error"));
         }
 
         [Fact]

@@ -14,9 +14,9 @@ using Xunit;
 namespace Obratia.Tests
 {
     /// <summary>
-    /// The GUI's licence logic against the stand-ins: the eSellerate engine refuses every key, the
-    /// node (stubs/ClusterServer) keeps the keys it is given. The saved lists go to a temporary
-    /// AppState (ApplicationData is XDG_CONFIG_HOME under Mono). The daily check runs the same
+    /// The GUI's licence logic against the stand-ins: the eSellerate engine and the node
+    /// (stubs/ClusterServer) refuse every key. The tests start from the GUI's saved lists, kept in
+    /// a temporary AppState (ApplicationData is XDG_CONFIG_HOME under Mono). The daily check runs the same
     /// check as the start one, RefreshLicenseModels, on a timer thread whose return to the UI
     /// thread (Dispatcher.Invoke) Mono's WindowsBase does not implement, so the start check is run.
     /// </summary>
@@ -35,12 +35,11 @@ namespace Obratia.Tests
         }
 
         [Fact]
-        public void AddingALicenseIsRefusedAndLeavesTheSavedListsAndTheNodeUnchanged()
+        public void AddingALicenseIsRefusedAndLeavesTheSavedListsUnchanged()
         {
             const string Held = "PE6A0000000000000000000000000000"; // 32 characters: PE6 + ProAudio, an option
             LicenseManager.SerializeEnabledLicenses(new List<string> { Held });
             node.OnUi(() => LicenseUpdater.Instance.RefreshLicenseModels());
-            node.Send("admin.add.license", "activation-key", Held);
             byte[] enabled = File.ReadAllBytes(FileManager.Instance.EnabledLicensesPath);
             byte[] disabled = File.ReadAllBytes(FileManager.Instance.DisabledLicensesPath);
 
@@ -49,14 +48,12 @@ namespace Obratia.Tests
             Assert.Equal("Activation not valid", e.InnerException.Message);
             Assert.Equal(enabled, File.ReadAllBytes(FileManager.Instance.EnabledLicensesPath));
             Assert.Equal(disabled, File.ReadAllBytes(FileManager.Instance.DisabledLicensesPath));
-            Assert.Equal(new[] { Held }, node.Licenses());
         }
 
         [Fact]
-        public void TheLicenceCheckFindsAStoredKeyNotActivatedMovesItToTheDisabledListAndTakesItOffTheNode()
+        public void TheLicenceCheckFindsASavedKeyNotActivatedAndMovesItToTheDisabledList()
         {
             LicenseManager.SerializeEnabledLicenses(new List<string> { Key });
-            node.Send("admin.add.license", "activation-key", Key);
             bool reported = false;
             BlacklistedLicensesFound blacklisted = (s, a) => reported = true;
             ExpiredLicensesFound expired = (s, a) => reported = true;
@@ -75,7 +72,6 @@ namespace Obratia.Tests
             Assert.False(reported);
             Assert.Empty(LicenseManager.DeserializeEnabledLicenses());
             Assert.Equal(new[] { Key }, LicenseManager.DeserializeDisabledLicenses());
-            Assert.Empty(node.Licenses());
         }
 
         [Fact]
@@ -154,23 +150,8 @@ namespace Obratia.Tests
                     throw error;
             }
 
-            public Properties Send(string command, string field, string value)
-            {
-                Properties args = new Properties();
-                if (field != null)
-                    args.set(field, value);
-                return connection.SendSync(PacketType.Command, command, args, 10000);
-            }
-
-            public string[] Licenses()
-            {
-                string error;
-                return ControlInterfaceManager.Instance.GetLicenses(out error).ToArray();
-            }
-
             public void Clear()
             {
-                Send("admin.clear.licenses", null, null);
                 foreach (string path in new[] { FileManager.Instance.EnabledLicensesPath, FileManager.Instance.DisabledLicensesPath })
                     File.Delete(path);
             }

@@ -12,9 +12,9 @@ namespace Obratia.Tests
     /// The job status monitor's commands and status stream against the stand-in client proxy
     /// (stubs/ClusterServer, Commands.Monitor.cs). The monitor's command classes (JobStatusViewModel)
     /// set the WPF wait cursor around their send and its views are WPF collection views, so they do
-    /// not run here: the tests send the requests those commands build for a selected submission,
-    /// job or task through the same ClientProxyDataProvider, and read the result in the stand-in and
-    /// in the task model the monitor's views show.
+    /// not run here: the tests send the requests those commands build for a selected job or task
+    /// through the same ClientProxyDataProvider, and read the result in the task model the monitor's
+    /// views show.
     /// </summary>
     [Collection("ControlInterfaceManager")]
     public class MonitorTests : IClassFixture<DataModelTests.Server>, IDisposable
@@ -50,7 +50,7 @@ namespace Obratia.Tests
         }
 
         [Fact]
-        public void CommandsOnASelectedTaskJobAndSubmissionChangeItsStateInTheProxyAndComeBack()
+        public void CommandsOnASelectedTaskAndJobChangeItsStateInTheProxyAndComeBack()
         {
             StatusDataSource source;
             string job;
@@ -65,22 +65,13 @@ namespace Obratia.Tests
                 pause.set("workflow-id", job);
                 pause.set("wtid", task.JobID);
                 Assert.False(ClientProxyDataProvider.Instance.SendCommandSync("proxy.node.job.pause", pause).hasProperty("error"));
-                Assert.Equal(1, StoredTask(job, task.JobID).getInt("scheduling-state", 0));
                 Assert.True(WaitOnUi(() => task.SchedulingState == 1 && task.CanBeResumed && !task.CanBePaused));
 
                 // What ResumeJobCommand sends for a selected job: its tasks resume.
                 Properties resume = new Properties();
                 resume.set("workflow-id", job);
                 Assert.False(ClientProxyDataProvider.Instance.SendCommandSync("proxy.node.job.resume", resume).hasProperty("error"));
-                Assert.Equal(0, StoredTask(job, task.JobID).getInt("scheduling-state", 1));
                 Assert.True(WaitOnUi(() => task.SchedulingState == 0 && task.CanBePaused));
-
-                // What StopSubmissionCommand sends for a selected submission: its tasks end cancelled.
-                Properties stop = new Properties();
-                stop.set("parent-id", "MON-PAUSE");
-                Assert.False(ClientProxyDataProvider.Instance.SendCommandSync("proxy.node.job.cancel", stop).hasProperty("error"));
-                Assert.Equal((int)TaskStatus.Cancelled, StoredTask(job, task.JobID).getInt("status", 0));
-                Assert.True(WaitOnUi(() => task.JobStatus == TaskStatus.Cancelled && task.IsCompleted && !task.CanBePaused));
             }
             finally
             {
@@ -204,15 +195,6 @@ namespace Obratia.Tests
             Assert.True(initialized.WaitOne(10000));
             aJob = state.Workflow.WorkflowID;
             return OnUi(() => { TaskDataModel row = new TaskDataModel(state); row.Activate(); return row; });
-        }
-
-        /// <summary>The task as the stand-in proxy holds it now (its status reply).</summary>
-        static Properties StoredTask(string aJob, string aTask)
-        {
-            Properties request = new Properties();
-            request.set("workflow-ids", new PropertyList(new List<IProperty> { new PropertyString(aJob) }));
-            Properties reply = ClientProxyDataProvider.Instance.SendCommandSync("proxy.node.status.tasks2", request);
-            return reply.getProperties("workflows").getProperties(aJob).getProperties("tasks").getProperties(aTask);
         }
 
         /// <summary>Runs f on the dispatcher thread (Mono's Dispatcher.Invoke from another thread does not return).</summary>

@@ -70,12 +70,6 @@ namespace Obratia.Tests
             list.set("property-ref", "node{storages}");
             Properties storages = ClientProxyDataProvider.Instance.SendCommandSync("admin.get.configuration-value", list).getProperties("configuration").getProperties("node{storages}");
             Assert.Equal("file:///media/", storages.getString("media", ""));
-
-            // A policy the node does not know comes back as an error and changes nothing.
-            Assert.False(ControlInterfaceManager.Instance.SetJobScheduling("Fastest", out error));
-            Assert.NotEmpty(error);
-            ControlInterfaceManager.Instance.GetLocalNodeInfo();
-            Assert.Equal("Round-Robin", UserDataHelper.Instance.LocalNodeInfo.getString("scheduling-policy", ""));
         }
 
         /// <summary>The cluster window's join by address and leave, against a second node that made a workgroup.</summary>

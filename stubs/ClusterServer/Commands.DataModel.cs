@@ -7,7 +7,8 @@
 //   with "receive-updates" subscribes its connection, and from then on every command (of any
 //   connection) that changes a stored job or monitor pushes the change to the subscribers as
 //   "status.workflows" / "status.monitors" (see Program.Serve);
-// - cluster.workflow.set-priority (a job's or its tasks' "priority"), cluster.monitor.remove,
+// - cluster.workflow.set-priority (a job's or its tasks' "priority", or a monitor's by its
+//   submission's ID), cluster.monitor.remove,
 //   admin.clean.history / proxy.admin.clean.history (drop the finished jobs), admin.nuke.state (drop
 //   all stored state);
 // - the apphelper: write.config-file encodes the configuration it is given ({ kind: config }) as the
@@ -101,10 +102,13 @@ namespace ClusterServer
                     return new Properties();
                 }
             }
-            if (Items("monitors").ContainsKey(id))
+            foreach (Properties monitor in Items("monitors").Values)
             {
-                ((Properties)Items("monitors")[id]).set("priority", priority);
-                return new Properties();
+                if (monitor.getString("workflow-id", "") == id)
+                {
+                    monitor.set("priority", priority);
+                    return new Properties();
+                }
             }
             return Error("no workflow, task or monitor " + id);
         }

@@ -22,6 +22,7 @@ namespace ClusterServer
     {
         static readonly string[] SourceKinds = { "file-source", "iseq-source", "monitor-source" };
         static int lastWtid;
+        static long lastId; // submission and job IDs are "WOFL<n>", task IDs <n>
 
         static partial void AddEditorCommands()
         {
@@ -227,7 +228,7 @@ namespace ClusterServer
             List<IProperty> shares = new List<IProperty>();
             foreach (string url in SourceUrls(submission))
                 shares.Add(new PropertyString(url));
-            packet.set("id", Guid.NewGuid().ToString());
+            packet.set("id", "WOFL" + (++lastId));
             packet.set("shares", new PropertyList(shares));
             return packet;
         }
@@ -347,7 +348,7 @@ namespace ClusterServer
                     state.set("name", task.getString("name", ""));
                     state.set("plugin-id", task.getString("plugin-id", ""));
                     state.set("status", TaskQueued);
-                    tasks.set(task.getString("wtid", ""), state);
+                    tasks.set((++lastId).ToString(), state);
                 }
                 Properties job = new Properties();
                 job.set("parent-id", id);
@@ -355,7 +356,7 @@ namespace ClusterServer
                 job.set("source-url", url);
                 job.set("status", WorkflowRunning);
                 job.set("tasks", tasks);
-                Items("workflows")[Guid.NewGuid().ToString()] = job;
+                Items("workflows")["WOFL" + (++lastId)] = job;
             }
             return reply;
         }

@@ -1,5 +1,5 @@
 // Stands in for the node's licence list (the keys the GUI's LicenseUpdater pushes through
-// ControlInterfaceManager): the node keeps the keys it is given and lists them; it checks none.
+// ControlInterfaceManager): as a licence check stand-in it refuses every key, so its list stays empty.
 using Obratia.Outrun;
 
 namespace ClusterServer
@@ -8,7 +8,7 @@ namespace ClusterServer
     {
         static partial void AddLicenseCommands()
         {
-            Commands.Add("admin.add.license", Add("licenses", "activation-key"));
+            Commands.Add("admin.add.license", (s, a) => Error("the licence " + a.getString("activation-key", "") + " was refused"));
             Commands.Add("admin.clear.licenses", (s, a) => { Items("licenses").Clear(); return new Properties(); });
             Commands.Add("admin.list.licenses", List("licenses", "activation-keys"));
         }

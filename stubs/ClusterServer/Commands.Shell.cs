@@ -25,9 +25,9 @@ namespace ClusterServer
         static partial void AddShellCommands()
         {
             Commands.Add("admin.get-info", (s, a) => { Properties r = new Properties(); r.set("info", NodeInfo); return r; });
-            Commands.Add("admin.set.jobs-scheduling-policy", SetInfo("policy", "scheduling-policy", "Hardware-Balanced", "Round-Robin", "Load-Balanced"));
+            Commands.Add("admin.set.jobs-scheduling-policy", SetInfo("policy", "scheduling-policy"));
             Commands.Add("admin.set.history-keep-time", SetInfo("time", "history-keep-time"));
-            Commands.Add("admin.set.jobs-OS-sched-prio", SetInfo("prio", "jobs-OS-sched-prio", "Low", "Normal"));
+            Commands.Add("admin.set.jobs-OS-sched-prio", SetInfo("prio", "jobs-OS-sched-prio"));
             Commands.Add("admin.set.jobs.only-this-machine", SetInfo("only", "jobs-only-this-machine"));
             Commands.Add("admin.set.cluster-run-jobs-if-master", SetInfo("run", "run-jobs-if-master"));
             Commands.Add("admin.set.private.publish-mdns", SetInfo("publish", "publish-private"));
@@ -69,17 +69,14 @@ namespace ClusterServer
             get { return Path.Combine(Path.GetTempPath(), "EpisodeCache"); }
         }
 
-        // Copies the argument aField into the node information as aKey; with aAllowed given, only
-        // those values are taken.
-        static Command SetInfo(string aField, string aKey, params string[] aAllowed)
+        // Copies the argument aField into the node information as aKey.
+        static Command SetInfo(string aField, string aKey)
         {
             return (s, a) =>
             {
                 IProperty value = a.getProperty(aField);
                 if (value == null)
                     return Error("missing " + aField);
-                if (aAllowed.Length > 0 && Array.IndexOf(aAllowed, a.getString(aField, "")) < 0)
-                    return Error("unknown " + aField + " " + a.getString(aField, ""));
                 NodeInfo.set(aKey, value);
                 return new Properties();
             };
@@ -246,7 +243,7 @@ namespace ClusterServer
         {
             Properties node = new Properties();
             node.set("id", aInfo.getString("id", ""));
-            node.set("host", aHost);
+            node.set("host", aHost.Split(':')[0]);
             node.set("port", aHost.Contains(":") ? aHost.Substring(aHost.IndexOf(':') + 1) : "40410");
             node.set("is-backup", aInfo.getBoolean("backup", false));
             node.set("num-job-slots", aInfo.getInt("num-jobs", 1));

@@ -1,11 +1,14 @@
 // Stands in for the server programs the services start, which are not in the tree: EpisodeNode.exe
 // (006_NodeService), EpisodeClientProxy.exe (005_ClientProxyService) and EpisodeJSONRPCServer.exe
-// (008_EpisodeJSONRPCService). The build copies this program beside each service under those names.
+// (008_EpisodeJSONRPCService), and the apphelper EpisodeAppHelper.exe the GUI (004) logs in to. The
+// build copies this program beside each service and the GUI under those names.
 // It listens on 127.0.0.1, speaks the cluster framing through Obratia.Outrun.ClusterConnection's frame
 // functions, answers admin.login and admin.shutdown, and keeps in memory what the commands store.
 // Connections that asked for the status stream get each change of the stored jobs and monitors
-// pushed to them. Started as EpisodeAppHelper it stands in for the apphelper on its port; the
-// cluster's login is the same admin.login, on whatever port it is started with.
+// pushed to them. As the client proxy it takes each proxy.node.* command whose target-node-info
+// names another node to that node and hands back its reply and what that node pushes. Started as
+// EpisodeAppHelper it stands in for the apphelper on its port; the cluster's login is the same
+// admin.login, on whatever port it is started with.
 // Beside itself it writes <name>.log: its pid and command line, the port, each command, its exit.
 using System;
 using System.Collections.Generic;
@@ -27,6 +30,7 @@ namespace ClusterServer
             public bool LoggedIn;
             public Stream Stream; // where status updates to this connection go
             public bool ReceivesStatus; // asked for the status stream ("receive-updates")
+            public readonly Dictionary<string, ClusterConnection> Links = new Dictionary<string, ClusterConnection>(); // to other nodes, by "host:port"
         }
 
         // The open connections; the status stream goes to those that asked for it.
@@ -39,8 +43,8 @@ namespace ClusterServer
             { "EpisodeAppHelper", 40413 }
         };
 
-        // The commands this server answers. Commands that keep data use the store helpers below;
-        // further commands are added here.
+        // The commands this server answers, with those of Commands.*.cs. Commands that keep data use
+        // the store helpers below.
         static readonly Dictionary<string, Command> Commands = new Dictionary<string, Command>
         {
             { "admin.login", Login },
@@ -62,6 +66,7 @@ namespace ClusterServer
 
         static readonly ClusterConnection Codec = new ClusterConnection(false);
         static string logPath;
+        static string ownPort;
         static bool exiting;
 
         static int Main(string[] args)
@@ -91,7 +96,8 @@ namespace ClusterServer
                 Record("error " + e.Message);
                 return 1;
             }
-            Record("listen " + ((IPEndPoint)listener.LocalEndpoint).Port);
+            ownPort = ((IPEndPoint)listener.LocalEndpoint).Port.ToString();
+            Record("listen " + ownPort);
             while (true)
             {
                 TcpClient client = listener.AcceptTcpClient();
@@ -123,15 +129,19 @@ namespace ClusterServer
                         Record("command " + name);
                         Properties reply;
                         Command command;
+                        Properties target = name.StartsWith("proxy.node.") ? args.getProperties("target-node-info") : null;
                         try
                         {
-                            lock (Store)
-                            {
-                                Dictionary<string, string> jobs = Snapshot("workflows"), monitors = Snapshot("monitors");
-                                reply = Commands.TryGetValue(name, out command) ? command(session, args) : Error("unknown command " + name);
-                                PushChanges("workflows", jobs, "status.workflows");
-                                PushChanges("monitors", monitors, "status.monitors");
-                            }
+                            if (target != null && IsOtherNode(target))
+                                reply = Relay(session, target, name, args);
+                            else
+                                lock (Store)
+                                {
+                                    Dictionary<string, string> jobs = Snapshot("workflows"), monitors = Snapshot("monitors");
+                                    reply = Commands.TryGetValue(name, out command) ? command(session, args) : Error("unknown command " + name);
+                                    PushChanges("workflows", jobs, "status.workflows");
+                                    PushChanges("monitors", monitors, "status.monitors");
+                                }
                         }
                         catch (Exception e)
                         {
@@ -151,7 +161,49 @@ namespace ClusterServer
                 }
                 lock (Store)
                     Sessions.Remove(session);
+                foreach (ClusterConnection link in session.Links.Values)
+                    link.Dispose();
             }
+        }
+
+        // A target with a port other than this server's, or on another machine.
+        static bool IsOtherNode(Properties aTarget)
+        {
+            IPAddress address;
+            string host = aTarget.hasProperty("host") ? aTarget.getString("host", "") : "localhost";
+            bool local = host == "localhost" || (IPAddress.TryParse(host, out address) && IPAddress.IsLoopback(address));
+            return aTarget.hasProperty("port") && (aTarget.getProperty("port").ToString() != ownPort || !local);
+        }
+
+        // Sends the command to the node aTarget names over the session's own link to it (made and
+        // logged in to on first use) and returns its reply; what that node pushes on the link goes
+        // to the session.
+        static Properties Relay(Session aSession, Properties aTarget, string aName, Properties aArgs)
+        {
+            string host = aTarget.hasProperty("host") ? aTarget.getString("host", "") : "localhost";
+            string port = aTarget.getProperty("port").ToString();
+            ClusterConnection link;
+            if (!aSession.Links.TryGetValue(host + ":" + port, out link))
+            {
+                link = new ClusterConnection(false);
+                link.Connect(host, port);
+                link.Start();
+                Properties login = link.LoginSync(Environment.UserName.ToLower(), "", 1, "client-proxy", 5);
+                if (login.hasProperty("error"))
+                {
+                    link.Dispose();
+                    return login;
+                }
+                link.OnPacketReceived += (c, type, name, props) =>
+                {
+                    if (type == PacketType.Notification)
+                        lock (aSession)
+                            ClusterConnection.WritePacket(aSession.Stream, type, 0, name, props);
+                    return true;
+                };
+                aSession.Links[host + ":" + port] = link;
+            }
+            return link.SendSync(PacketType.Command, aName, aArgs) ?? Error("the node at " + host + ":" + port + " closed the connection");
         }
 
         // The text of each stored job or monitor, to see what a command changed.
