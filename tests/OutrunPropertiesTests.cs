@@ -95,5 +95,23 @@ namespace Obratia.Tests
             Assert.True(pattern.is_valid(new PropertyString("abc")));
             Assert.False(pattern.is_valid(new PropertyString("abc1")));
         }
+
+        [Fact]
+        public void TextFormKeepsRepeatedListItemsAndASeriesWithoutStep()
+        {
+            var halves = new PropertyList();
+            halves.Value.Add(new PropertyFraction(1, 2));
+            halves.Value.Add(new PropertyFraction(2, 4));
+            var list = new PropertyList();
+            list.Value.Add(halves);
+            list.Value.Add(halves);
+            Assert.Equal("[[1/2, 2/4], [1/2, 2/4]]", list.ToString());
+            var text = new System.Text.StringBuilder();
+            Property.encode_string(text, list);
+            Assert.Equal(list.ToString(), Property.decode_string(text.ToString()).ToString());
+            text.Clear();
+            Constraint.encode(text, Constraint.decode("series:int(0..10)"));
+            Assert.Equal("series:int(0..10+0)", text.ToString());
+        }
     }
 }

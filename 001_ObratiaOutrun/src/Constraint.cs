@@ -1246,11 +1246,11 @@ namespace Obratia.Outrun
 			int o = value.IndexOf("..");
 			if (-1 != o)
 			{
-				// The text form is "min..max+step". The search for '+' starts after "..", so a
-				// leading sign on min is not mistaken for the step.
+				// The text form is "min..max+step" or "min..max". The search for '+' starts after
+				// "..", so a leading sign on min is not mistaken for the step.
 				int o2 = value.IndexOf("+", o);
 				min.Value = Int64.Parse(value.Substring(0, o));
-				max.Value = Int64.Parse(value.Substring(o + 2, o2 - o - 2));		
+				max.Value = Int64.Parse(value.Substring(o + 2, (-1 != o2 ? o2 : value.Length) - o - 2));		
 				if (-1 != o2)
 				{
 					step.Value = Int64.Parse(value.Substring(o2 + 1));
@@ -1332,7 +1332,7 @@ namespace Obratia.Outrun
 				// As in the integer series, '+' is searched for only after "..".
 				int o2 = value.IndexOf("+", o);
 				min = new PropertyFraction(value.Substring(0, o));
-				max = new PropertyFraction(value.Substring(o + 2, o2 - o - 2));
+				max = new PropertyFraction(value.Substring(o + 2, (-1 != o2 ? o2 : value.Length) - o - 2));
 				if (-1 != o2)
 				{
 					step = new PropertyFraction(value.Substring(o2 + 1));

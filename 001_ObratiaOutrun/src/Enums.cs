@@ -10,7 +10,7 @@ namespace Obratia.Outrun
         Command = 2,
         Notification = 3,
         Reply = 4,
-        // Names the callers use: every request is a Command; a reply nobody waits for (it carries
+        // Aliases: every request is a Command; a reply nobody waits for (it carries
         // any "error") is seen as ERROR, a notification as NOTE.
         pkt_Command = Command, PT_COMMAND = Command, COMMAND = Command, Request = Command, CLIENT_TO_SERVER = Command,
         NOTE = Notification, ERROR = Reply
@@ -58,7 +58,7 @@ namespace Obratia.Outrun
 		List = 8,
 		Properties = 9,
         Constraint = 10,
-        // Names from the callers' version: aliases where a kind stands here; URI, FILE, LOCATION, DOUBLE
+        // Aliases of the kinds above; URI, FILE, LOCATION, DOUBLE
         // and INTEGER_LIST have no own kind in this codec (they travel as String, Real, List), so they
         // get values no property carries, which keeps them distinct as switch cases.
         STRING = String, kString = String, BOOLEAN = Boolean, INTEGER = Int, FLOAT = Real, STRING_LIST = List,

@@ -56,10 +56,10 @@ namespace Obratia.Outrun
 		
         public void encode(StringBuilder str)
         {
-            foreach (var prop in listValue)
+            for (int i = 0; i < listValue.Count; i++)
             {
-                Property.encode_string(str, prop);
-                if (listValue.LastIndexOf(prop) != listValue.Count - 1)
+                Property.encode_string(str, listValue[i]);
+                if (i != listValue.Count - 1)
                 {
                     str.Append(",");
                 }
@@ -69,10 +69,10 @@ namespace Obratia.Outrun
         public override string ToString()
         {
             string str = "[";
-            foreach (var prop in listValue)
+            for (int i = 0; i < listValue.Count; i++)
             {
-                str += prop.ToString();
-                if (listValue.LastIndexOf(prop) != listValue.Count-1)
+                str += listValue[i].ToString();
+                if (i != listValue.Count-1)
                 {
                     str += ", ";
                 }                

@@ -1,8 +1,8 @@
 namespace Obratia.Ico.Properties {
     
     
-    // The window state is kept by name: a setting of a WPF type would make the settings class
-    // unusable where WPF can't be loaded (the settings base reflects over every setting's type).
+    // The window state is kept by name (MainWindowStateName), so no setting has a WPF type: the
+    // settings base reflects over every setting's type.
     internal sealed partial class Settings {
         
         public global::System.Windows.WindowState MainWindowState {

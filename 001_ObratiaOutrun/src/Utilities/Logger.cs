@@ -10,7 +10,7 @@ namespace Obratia.Outrun.Utilities.Logging
     public static class Logger
     {
         /// <summary>
-        /// Levels by rising severity; the other spellings callers use are aliases of these.
+        /// Levels by rising severity; the other spellings are aliases of these.
         /// </summary>
         public enum LogLevel
         {

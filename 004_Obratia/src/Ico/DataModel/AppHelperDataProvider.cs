@@ -158,7 +158,7 @@ namespace Obratia.Ico.DataModel
 				{
 					// Cool, several folks on our team expose this message to the the user.  They decided that this was an acceptable
 					// way to deal with an unrecoverable error.
-					// The WPF calls sit in a delegate of their own, so that SendCommand itself runs where WPF can't be loaded.
+					// The delegate shows the error and shuts the application down; only it, not SendCommand, names WPF types.
 					new Action(() => {
 					MessageBox.Show("Unable to connect to Episode Assistant, Episode must exit. Please contact Obratia Customer Service to report this error.",
 					                "Error",

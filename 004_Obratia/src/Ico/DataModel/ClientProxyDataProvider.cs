@@ -104,7 +104,7 @@ namespace Obratia.Ico.DataModel
                 // Status command failure errors are handled elsewhere.
                 if (command != "proxy.node.status.tasks2")
                 {
-                    // In a delegate of its own, so that SendCommandSync itself runs where WPF can't be loaded.
+                    // The delegate shows the error; only it, not SendCommandSync, names WPF types.
                     new System.Action(() => MessageBox.Show("SendSync error: command = '" + command + "' error = '" + error + "'", "System Communication Error", MessageBoxButton.OK, MessageBoxImage.Hand))();
                 }
             }

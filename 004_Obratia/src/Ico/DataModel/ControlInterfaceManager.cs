@@ -142,7 +142,7 @@ namespace Obratia.Ico.DataModel
 
       // Reached when all three attempts fail or the service is disabled; the application is shut
       // down and false is still returned to the caller.
-      // The WPF calls sit in a delegate of their own, so that Connect itself runs where WPF can't be loaded.
+      // The delegate shows the error and shuts the application down; only it, not Connect, names WPF types.
       new Action(() => {
       MessageBox.Show("Unable to connect to Episode Node or ClientProxy, Episode must exit. Please contact Obratia Customer Service to report this error.", "Error", 
         MessageBoxButton.OK, MessageBoxImage.Error);
@@ -1060,7 +1060,7 @@ namespace Obratia.Ico.DataModel
             }
             catch
             {
-                // The WPF calls sit in a delegate of their own, so that SendCommand itself runs where WPF can't be loaded.
+                // The delegate shows the error and shuts the application down; only it, not SendCommand, names WPF types.
                 new Action(() => {
                 MessageBox.Show("Unable to connect to Episode Node, Episode must exit. Please contact Obratia Customer Service to report this error.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 // After shutdown is requested, response is still null and is returned to the

@@ -4,7 +4,7 @@ using Obratia.Outrun;
 namespace Obratia.Ico.DataModel
 {
     /// <summary>
-    /// Row of one job in the older job list: follows the job's updates from its JobStatusProvider
+    /// Row of one job in JobListDataModel's list: follows the job's updates from its JobStatusProvider
     /// ("progress" in percent, "priority", "scheduling-state", "input-file") and
     /// reports to its RunningWorkflowModel while active.
     /// </summary>

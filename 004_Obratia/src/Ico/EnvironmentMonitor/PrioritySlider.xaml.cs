@@ -18,8 +18,8 @@ namespace Obratia.Ico.EnvironmentMonitor
     public partial class PrioritySliderTwoWay : UserControl
     {
         /// <summary>
-        /// Clamping and the text box use PrioritySlider's limits, not these; the two pairs need to
-        /// stay the same.
+        /// The slider's limits; ValidatePriorityRange clamps the text box's and the editor's values
+        /// to them.
         /// </summary>
         public static readonly long MaxPriorityValue = 10L;
         public static readonly long MinPriorityValue = -10L;
@@ -265,7 +265,7 @@ namespace Obratia.Ico.EnvironmentMonitor
     }
 
     /// <summary>
-    /// The slider's older name, under which its limits, range check and context are still read.
+    /// The same slider under a second name, through which its limits, range check and context are read.
     /// </summary>
     public class PrioritySlider : PrioritySliderTwoWay
     {

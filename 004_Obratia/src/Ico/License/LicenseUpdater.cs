@@ -723,7 +723,7 @@ namespace Obratia.Ico.License
 
             if (!licenseIsValidDowngrade)
             {
-                // The prompt sits in a delegate of its own, so that this method runs where WPF can't be loaded.
+                // The delegate asks whether to overwrite; only it, not this method, names WPF types.
                 bool overwriteResult = new Func<bool>(() => MessageBox.Show("A higher level product license alreday exists for Episode. Overwrite the higher license with this lower one?", "Overwrite Higher License", MessageBoxButton.YesNo) == MessageBoxResult.Yes)();
 
                 if (overwriteResult)

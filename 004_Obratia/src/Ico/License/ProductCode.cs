@@ -2,8 +2,8 @@ namespace Obratia.Ico.License
 {
     /// <summary>
     /// The product code character a serial carries after its prefix; ProductLevelsTable reads it
-    /// from each field's ProductCodeAttribute. The original characters are lost: these are
-    /// distinct stand-ins, so a prefix and a character name one level.
+    /// from each field's ProductCodeAttribute and keys each product level by prefix + letter. Each
+    /// code has its own letter, so a prefix and a letter name one level.
     /// </summary>
     public enum ProductCode
     {

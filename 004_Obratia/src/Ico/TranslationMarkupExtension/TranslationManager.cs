@@ -62,7 +62,7 @@ namespace TranslationMarkupExtension
 namespace Obratia.Ico.TranslationMarkupExtension
 {
     /// <summary>
-    /// The name callers inside Obratia.Ico use; same strings, same provider.
+    /// The translation manager under Obratia.Ico's namespace; same strings, same provider.
     /// </summary>
     public class TranslationManager : global::TranslationMarkupExtension.TranslationManager
     {
