@@ -4,6 +4,7 @@ using Obratia.Ico.DataModel;
 using Obratia.Outrun;
 using Obratia.Outrun.Utilities;
 using Obratia.Outrun.Utilities.LocalSystem;
+using Obratia.Outrun.Utilities.Logging;
 using Xunit;
 
 namespace Obratia.Tests
@@ -107,6 +108,32 @@ namespace Obratia.Tests
                 Assert.True(UserDataHelper.Instance.LocalNodeInfo.getBoolean("private", false));
                 Assert.Equal("", UserDataHelper.Instance.LocalNodeInfo.getString("cluster-name", ""));
             }
+        }
+
+        /// <summary>The start-up's update check once it is due: the engine stand-in reaches no update server, the failure is logged and the check counts as made.</summary>
+        [Fact]
+        public void ADueUpdateCheckReportsTheServerFailureAndCountsAsMade()
+        {
+            proxy.Connect();
+            var settings = Ico.Properties.Settings.Default;
+            settings.CheckForUpdatesInterval = 7;
+            settings.LastCheckedForUpdates = DateTime.Now.AddDays(-8);
+            DateTime before = DateTime.Now;
+            var level = Logger.LogFileLevel;
+            var path = Logger.LogFilePath;
+            Logger.LogFileLevel = Logger.LogLevel.warning;
+            Logger.LogFilePath = Path.Combine(proxy.Dir, "update.log");
+            try
+            {
+                Ico.AutoUpdate.CheckIfUpdateNeeded(false, true);
+                Assert.Contains("Update check failed: Server connection failure.", File.ReadAllText(Logger.LogFilePath));
+            }
+            finally
+            {
+                Logger.LogFilePath = path;
+                Logger.LogFileLevel = level;
+            }
+            Assert.True(settings.LastCheckedForUpdates >= before);
         }
     }
 }

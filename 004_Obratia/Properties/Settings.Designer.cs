@@ -108,18 +108,6 @@ namespace Obratia.Ico.Properties {
         
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("")]
-        public string UpdateServerUrl {
-            get {
-                return ((string)(this["UpdateServerUrl"]));
-            }
-            set {
-                this["UpdateServerUrl"] = value;
-            }
-        }
-        
-        [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("False")]
         public bool ClosePreviewWindowOnFinish {
             get {

@@ -1,16 +1,15 @@
 using System;
-using System.Net;
-using System.Reflection;
 using System.Windows;
+using Obratia.Ico.License;
 using Obratia.Ico.Properties;
 using Obratia.Outrun.Utilities.Logging;
+using Obratia.Soa.License.eSellerate;
 
 namespace Obratia.Ico
 {
     /// <summary>
-    /// Asks the update server for the latest version. The server's address is the setting
-    /// UpdateServerUrl (none by default, and then nothing is asked); its answer is plain text: the
-    /// latest version on the first line, the download page on the second.
+    /// Asks the licence engine whether an update exists (eWeb.SilentCheckForUpdate, with the current
+    /// licence's web store and preview store IDs from LicenseManager).
     /// CheckForUpdatesInterval (days, 0 = never) and LastCheckedForUpdates decide when a check that
     /// the user did not ask for is due.
     /// </summary>
@@ -31,60 +30,30 @@ namespace Obratia.Ico
                 Settings.Default.Save();
             }
 
-            string url = Settings.Default.UpdateServerUrl;
-            if (string.IsNullOrEmpty(url))
-            {
-                Report(silent, "No update server is set.");
-                return;
-            }
-
-            string[] answer;
+            bool updateExists;
             try
             {
-                using (WebClient client = new WebClient())
+                using (eWeb web = new eWeb())
                 {
-                    answer = client.DownloadString(url).Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+                    updateExists = web.SilentCheckForUpdate(LicenseManager.GetCurrentEStore(), string.Empty, LicenseManager.GetCurrentPreviewStore(), AskToConnect.FALSE, string.Empty);
                 }
             }
             catch (Exception e)
             {
                 Logger.Log(Logger.LogLevel.Warning, "Update check failed: " + e.Message);
-                Report(silent, "The update server could not be reached: " + e.Message);
+                Report(silent, "The update check failed: " + e.Message);
                 return;
             }
 
-            Version latest;
-            if (answer.Length == 0 || !Version.TryParse(answer[0].Trim(), out latest))
-            {
-                Report(silent, "The update server gave no version.");
-                return;
-            }
-
-            if (latest <= Assembly.GetExecutingAssembly().GetName().Version)
-            {
-                Report(silent, "Episode is up to date.");
-                return;
-            }
-
-            string message = "Episode " + latest + " is available.";
-            if (answer.Length > 1)
-            {
-                if (MessageBox.Show(message + " Open the download page?", "Update", MessageBoxButton.YesNo, MessageBoxImage.Information) == MessageBoxResult.Yes)
-                {
-                    System.Diagnostics.Process.Start(answer[1].Trim());
-                }
-            }
-            else
-            {
-                MessageBox.Show(message, "Update", MessageBoxButton.OK, MessageBoxImage.Information);
-            }
+            Report(silent && !updateExists, updateExists ? "An update of Episode is available." : "Episode is up to date.");
         }
 
         private static void Report(bool silent, string message)
         {
             if (!silent)
             {
-                MessageBox.Show(message, "Update", MessageBoxButton.OK, MessageBoxImage.Information);
+                // The message box sits in a delegate of its own, so that the check runs where WPF can't be loaded.
+                new Action(() => MessageBox.Show(message, "Update", MessageBoxButton.OK, MessageBoxImage.Information))();
             }
         }
     }

@@ -409,6 +409,7 @@ namespace Obratia.Ico
          app.UIStateManager.AddUIState(new Ico.UIState.TaskLibraryState(tl));
 
          app.UIStateManager.AddUIState(new Ico.EnvironmentMonitor.JobStatusViewState(this.TheJobStatusView));
+         app.UIStateManager.AddUIState(new Ico.UIState.StatusPaneState(this.monitorExpander));
       }
 
       private void Window_SizeChanged(object sender, SizeChangedEventArgs e)

@@ -136,6 +136,14 @@ namespace Obratia.Ico.Editor
 
             menuItem = new MenuItem();
 
+            this.ContextMenu.Items.Add(new MenuItem() { Header = "New Encoder", Command = IcoCommands.NewEncoderCommand });
+            this.ContextMenu.Items.Add(new MenuItem() { Header = "New File List", Command = IcoCommands.NewFileListCommand });
+            this.ContextMenu.Items.Add(new MenuItem() { Header = "New Monitor", Command = IcoCommands.NewMonitorCommand });
+            this.ContextMenu.Items.Add(new MenuItem() { Header = "New Image Sequence", Command = IcoCommands.NewIseqCommand });
+            this.ContextMenu.Items.Add(new MenuItem() { Header = "New Desktop Deployment", Command = IcoCommands.NewDesktopDeploymentCommand });
+            this.ContextMenu.Items.Add(new MenuItem() { Header = "New YouTube Deployment", Command = IcoCommands.NewYouTubeCommand });
+            this.ContextMenu.Items.Add(new Separator());
+
             menuItem = new MenuItem();
             menuItem.Header = "Save Task As...";
             menuItem.Command = IcoCommands.SaveAsTaskCommand;

@@ -776,8 +776,8 @@ namespace Obratia.Ico.EnvironmentMonitor
 			{
 				string errorDescription = string.Empty;
 				string ipAddress = e.Parameter as string;
-				// The parameter must be a non-empty address string, otherwise nothing happens. The
-				// event is marked handled either way.
+				// The parameter is the dialog's verb ("join" or "submit"); without one nothing
+				// happens. The event is marked handled either way.
 				if (string.IsNullOrEmpty(ipAddress) == false)
 				{
 					ClusterBrowserViewModel viewModel = _viewModel as ClusterBrowserViewModel;

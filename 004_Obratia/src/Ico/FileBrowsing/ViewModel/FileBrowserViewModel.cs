@@ -215,6 +215,14 @@ namespace Obratia.Ico.FileBrowsing.ViewModel
 
 			#endregion
 
+			#region Organize tasks
+
+			binding = new CommandBinding(IcoCommands.OrganizeTaskCommand, FileBrowserOrganizeTasksOnExecute, FileBrowserOrganizeTasksOnQueryEnabled);
+			CommandManager.RegisterClassCommandBinding(typeof(FileBrowserViewModel), binding);
+			CommandBindings.Add(binding);
+
+			#endregion
+
 			#region Show properties
 
 			binding = new CommandBinding(ApplicationCommands.Properties, PropertiesOnExecute, PropertiesOnQueryEnabled);
