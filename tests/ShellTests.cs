@@ -108,7 +108,6 @@ namespace Obratia.Tests
         [Fact]
         public void ADueUpdateCheckReportsTheServerFailureAndCountsAsMade()
         {
-            proxy.Connect();
             var settings = Ico.Properties.Settings.Default;
             settings.CheckForUpdatesInterval = 7;
             settings.LastCheckedForUpdates = DateTime.Now.AddDays(-8);

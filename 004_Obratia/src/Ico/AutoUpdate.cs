@@ -52,7 +52,7 @@ namespace Obratia.Ico
         {
             if (!silent)
             {
-                // The message box sits in a delegate of its own, so that the check runs where WPF can't be loaded.
+                // The delegate shows the message; only it, not this method, names WPF types.
                 new Action(() => MessageBox.Show(message, "Update", MessageBoxButton.OK, MessageBoxImage.Information))();
             }
         }
