@@ -194,13 +194,16 @@ namespace Obratia.Tests
                 AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { if (!process.HasExited) process.Kill(); } catch (InvalidOperationException) { } };
             }
 
-            /// <summary>Starts the stand-in from aDir (made here) on a free port, and returns the port.</summary>
+            /// <summary>Starts the stand-in from aDir (made here, with its plugin catalogue) on a free port, and returns the port.</summary>
             public static string Start(string aDir, out Process aProcess)
             {
                 Directory.CreateDirectory(aDir);
                 string bin = Path.GetDirectoryName(new Uri(typeof(Server).Assembly.CodeBase).LocalPath);
                 foreach (string file in new[] { "ClusterServer.exe", "Obratia.Outrun.dll" })
                     File.Copy(Path.Combine(bin, file), Path.Combine(aDir, file));
+                Directory.CreateDirectory(Path.Combine(aDir, "plugins"));
+                foreach (string file in Directory.GetFiles(Path.Combine(bin, "plugins")))
+                    File.Copy(file, Path.Combine(aDir, "plugins", Path.GetFileName(file)));
                 aProcess = Process.Start(new ProcessStartInfo("mono", Path.Combine(aDir, "ClusterServer.exe") + " --port 0") { UseShellExecute = false });
                 string log = Path.Combine(aDir, "ClusterServer.log");
                 string listen = null;

@@ -225,5 +225,36 @@ namespace Obratia.Tests
                 Directory.Delete(dir, true);
             }
         }
+
+        /// <summary>
+        /// The inspector's panel for a Desktop deployment, as PluginConfigurationModel.Initialize
+        /// builds it from the plugin's info (plugin.get-info, through GetConstraints).
+        /// </summary>
+        [Fact]
+        public void ADeploymentsInfoGivesItsPanelTheOptionsOfItsGuiXml()
+        {
+            Properties task = new Properties();
+            task.set("plugin-id", "task/regular/upload/1.0");
+            task.set("configuration", new Properties());
+            task.getProperties("configuration").set("dest-dir-url", "file:///tmp/out");
+            Properties values = new Properties();
+            values.set("configuration", task);
+            Properties info;
+            AppHelperDataProvider.Instance.Connect("127.0.0.1", server.Port);
+            try
+            {
+                AppHelperDataProvider.Instance.GetConstraints(task, PluginTypes.destination, out info);
+            }
+            finally
+            {
+                AppHelperDataProvider.Instance.Disconnect();
+            }
+            PluginConfigurationModel model = new PluginConfigurationModel { ValuesProperty = values, ConfigurationProperty = info };
+
+            model.Initialize();
+
+            Assert.Equal(new[] { "dest-dir-url", "try-rename", "re-create-source-sub-dirs", "increment-filename", "ftp-ssl-mode" }, model.Configuration.Options.Keys);
+            Assert.Equal("file:///tmp/out", model.Configuration.GetOptionById("dest-dir-url").Value.Value);
+        }
     }
 }

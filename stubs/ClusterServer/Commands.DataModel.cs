@@ -14,9 +14,13 @@
 //   file's content (the Properties binary codec, not the product's XML) and, with a "url", writes that
 //   file; read.config-file decodes a file (by "url", local path or file:// URL, with the tokens of
 //   resolve.add.directory replaced) or a "file-content" back; plugin.get-info and
-//   file-source/iseq-source/monitor-source.get-info describe the plugins the configurations seen so
-//   far name (each key with its kind), and refuse ones never seen; help.analyze-file reports what can
-//   be read without a media engine (no tracks), and refuses a missing file;
+//   file-source/iseq-source/monitor-source.get-info answer from the plugin catalogue beside the
+//   program (plugins/<plugin id, '/' as '_'>.constraints: the option constraints in the constraint
+//   text form; .xml: the gui XML the inspector lays its options out from, none for the file and
+//   image sequence sources, whose inspector is their file list), and refuse a plugin not in it;
+//   help.get.monitor-source / help.get.destination-task give the monitor source or the Desktop
+//   deployment task for a folder ("url/path"); help.analyze-file reports what can be read without a
+//   media engine (no tracks), and refuses a missing file;
 //   bonjour.start-search is taken and proxy.status.bonjour reports no service (no mDNS here: none
 //   is ever found).
 using System;
@@ -48,6 +52,8 @@ namespace ClusterServer
             Commands.Add("file-source.get-info", (s, a) => PluginInfo("file-source"));
             Commands.Add("iseq-source.get-info", (s, a) => PluginInfo("iseq-source"));
             Commands.Add("monitor-source.get-info", (s, a) => PluginInfo("monitor-source"));
+            Commands.Add("help.get.monitor-source", (s, a) => new Properties("monitor-source=properties[manager-configuration=properties[url=string[" + Uri.EscapeDataString(a.getString("url/path", "")) + "]]]"));
+            Commands.Add("help.get.destination-task", (s, a) => new Properties("task=properties[plugin-id=string[task/regular/upload/1.0];configuration=properties[dest-dir-url=string[" + Uri.EscapeDataString(a.getString("url/path", "")) + "]]]"));
             Commands.Add("help.analyze-file", AnalyzeFile);
             Commands.Add("bonjour.start-search", (s, a) => new Properties());
             Commands.Add("proxy.status.bonjour", (s, a) => { Properties r = new Properties(); r.set("services", new Properties()); return r; });
@@ -139,7 +145,6 @@ namespace ClusterServer
                     content.set(entry.Key, entry.Value);
             if (content.getDict().Count == 0)
                 return Error("no configuration given");
-            LearnPlugins(content);
             MemoryStream file = new MemoryStream();
             content.encode(file);
             byte[] bytes = file.ToArray();
@@ -171,35 +176,21 @@ namespace ClusterServer
             {
                 return Error("not a configuration file: " + e.Message);
             }
-            LearnPlugins(content);
             return content;
         }
 
-        // Keeps, per plugin id (tasks) or source kind, the last configuration seen.
-        static void LearnPlugins(Properties aContent)
-        {
-            foreach (KeyValuePair<string, IProperty> entry in aContent.getDict())
-            {
-                Properties config = entry.Value as Properties;
-                if (config == null)
-                    continue;
-                string plugin = entry.Key == "task" ? config.getString("plugin-id", "") : entry.Key;
-                if (plugin != "")
-                    Items("plugins")[plugin] = config.DeepClone();
-            }
-        }
-
-        // What is known of a plugin: each key of its configuration with the kind of its value.
+        // A plugin's info from the catalogue: its gui XML (the text), its option constraints, no defaults.
         static Properties PluginInfo(string aPlugin)
         {
-            if (!Items("plugins").ContainsKey(aPlugin))
+            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "plugins", aPlugin.Replace('/', '_'));
+            if (!File.Exists(path + ".constraints"))
                 return Error("unknown plugin " + aPlugin);
-            Properties keys = new Properties();
-            foreach (KeyValuePair<string, IProperty> entry in ((Properties)Items("plugins")[aPlugin]).getDict())
-                keys.set(entry.Key, entry.Value.kind().ToString());
+            Properties info = new Properties();
+            info.set("gui-xml", File.Exists(path + ".xml") ? File.ReadAllText(path + ".xml") : "");
             Properties reply = new Properties();
-            reply.set("plugin-id", aPlugin);
-            reply.set("keys", keys);
+            reply.set("info", info);
+            reply.set("configuration-constraints", new PropertyConstraint(File.ReadAllText(path + ".constraints").Trim()));
+            reply.set("default-configuration", new Properties());
             return reply;
         }
 
