@@ -108,6 +108,7 @@ namespace Obratia.Tests
         [Fact]
         public void ADueUpdateCheckReportsTheServerFailureAndCountsAsMade()
         {
+            proxy.Connect(); // LicenseManager reads the current licence's store IDs through the admin interface
             var settings = Ico.Properties.Settings.Default;
             settings.CheckForUpdatesInterval = 7;
             settings.LastCheckedForUpdates = DateTime.Now.AddDays(-8);
