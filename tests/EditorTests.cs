@@ -225,10 +225,11 @@ namespace Obratia.Tests
 
         /// <summary>
         /// The inspector's panel for a Desktop deployment, as PluginConfigurationModel.Initialize
-        /// builds it from the plugin's info (plugin.get-info, through GetConstraints).
+        /// builds it from the plugin's info (plugin.get-info, through GetConstraints); an option
+        /// changed there is in the task saved.
         /// </summary>
         [Fact]
-        public void ADeploymentsInfoGivesItsPanelTheOptionsOfItsGuiXml()
+        public void ADeploymentsInfoGivesItsPanelTheOptionsOfItsGuiXmlAndAChangedOptionIsInTheTaskSaved()
         {
             Properties task = new Properties();
             task.set("plugin-id", "task/regular/upload/1.0");
@@ -237,21 +238,30 @@ namespace Obratia.Tests
             Properties values = new Properties();
             values.set("configuration", task);
             Properties info;
+            string file = Path.Combine(server.Dir, "Desktop.epitask");
             AppHelperDataProvider.Instance.Connect("127.0.0.1", server.Port);
             try
             {
                 AppHelperDataProvider.Instance.GetConstraints(task, PluginTypes.destination, out info);
+                PluginConfigurationModel model = new PluginConfigurationModel { PluginType = PluginTypes.destination, ValuesProperty = values, ConfigurationProperty = info };
+
+                model.Initialize();
+
+                Assert.Equal(new[] { "dest-dir-url", "try-rename", "re-create-source-sub-dirs", "increment-filename", "ftp-ssl-mode" }, model.Configuration.Options.Keys);
+                Assert.Equal("file:///tmp/out", model.Configuration.GetOptionById("dest-dir-url").Value.Value);
+
+                model.Configuration.GetOptionById("try-rename").SetValue((object)true);
+                LibraryManager.Instance.SavePluginConfiguration(model, "Desktop", file);
+                object[] args = { new UrlModel { LocalPath = file }.Url, null, null };
+                typeof(AppHelperDataProvider).GetMethod("LoadPluginConfiguration", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(AppHelperDataProvider.Instance, args);
+                Properties read = ((Properties)args[2]).getProperties("task").getProperties("configuration");
+                Assert.True(read.getBoolean("try-rename", false));
+                Assert.Equal("file:///tmp/out", read.getString("dest-dir-url", ""));
             }
             finally
             {
                 AppHelperDataProvider.Instance.Disconnect();
             }
-            PluginConfigurationModel model = new PluginConfigurationModel { ValuesProperty = values, ConfigurationProperty = info };
-
-            model.Initialize();
-
-            Assert.Equal(new[] { "dest-dir-url", "try-rename", "re-create-source-sub-dirs", "increment-filename", "ftp-ssl-mode" }, model.Configuration.Options.Keys);
-            Assert.Equal("file:///tmp/out", model.Configuration.GetOptionById("dest-dir-url").Value.Value);
         }
     }
 }

@@ -51,6 +51,19 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary
             set { guiInstance = value; }
         }
 
+        /// <summary>
+        /// Writes an option's new value into the values it was read from (the inner
+        /// "configuration", else the outer one), which are what is saved and submitted. Options
+        /// not yet added are still being generated and write nothing.
+        /// </summary>
+        public override void ValueChanged(Option changedOption)
+        {
+            if (!Options.ContainsKey(changedOption.Id))
+                return;
+            Properties values = configurationProperties.getProperties("configuration");
+            (values.getProperties("configuration") ?? values).set_create_referenced(changedOption.Id, Property.PropertyFromObject(changedOption.Value.Value));
+        }
+
 
     }
 }
