@@ -102,10 +102,10 @@ namespace Obratia.Tests
                 {
                     if (!submissions.ContainsKey(ws.ParentID))
                     {
-                        submissions[ws.ParentID] = new SubmissionDataModel(ws.ParentID, ws.SubmissionName);
+                        submissions[ws.ParentID] = new SubmissionDataModel(ws.ParentID, ws.SubmissionName) { SubmitTime = ws.SubmissionTime };
                         submissions[ws.ParentID].Activate();
                     }
-                    workflows[ws.WorkflowID] = new WorkflowDataModel(ws.WorkflowID, ws.WorkflowName, submissions[ws.ParentID]);
+                    workflows[ws.WorkflowID] = new WorkflowDataModel(ws.WorkflowID, ws.WorkflowName, submissions[ws.ParentID], ws);
                     workflows[ws.WorkflowID].Activate();
                 }));
                 source.OnNewTaskState += ts => ui.BeginInvoke(DispatcherPriority.Background, (Action)(() =>
@@ -129,6 +129,10 @@ namespace Obratia.Tests
                     Assert.Same(workflow, submission.Children.Single());
                     Assert.Equal(TaskStatus.Queued, task.JobStatus);
                     Assert.IsType<ProgressObjectPending>(submission.ProgressObject);
+                    Assert.Equal("clip", submission.Name);
+                    Assert.Equal("clip.mov", workflow.TargetFile);
+                    Assert.InRange(submission.SubmitTime.Value, DateTime.Now.AddMinutes(-1), DateTime.Now);
+                    Assert.Equal(7, workflow.Priority);
 
                     // The task is cancelled on the node through the proxy; the change comes back on the status stream.
                     Properties cancel = new Properties();
@@ -138,6 +142,7 @@ namespace Obratia.Tests
 
                     Assert.True(server.WaitOnUi(() => task.JobStatus == TaskStatus.Cancelled));
                     Assert.IsType<ProgressObjectNotExecuted>(task.ProgressObject);
+                    Assert.NotNull(task.EndTime);
                     Assert.IsType<ProgressObjectFailed>(workflow.ProgressObject);
                     Assert.IsType<ProgressObjectFailed>(submission.ProgressObject);
                     Assert.Equal(100, submission.Progress);
@@ -202,7 +207,7 @@ namespace Obratia.Tests
                     Assert.True(ControlInterfaceManager.Instance.Connect("127.0.0.1", Port));
             }
 
-            /// <summary>Submits aSubmission (one encoder task in demo mode, needing no licence, on one source file) to the node, which stores its job.</summary>
+            /// <summary>Submits aSubmission (one encoder task in demo mode, needing no licence, on one source file, priority 7) to the node, which stores its job.</summary>
             public void Submit(string aSubmission)
             {
                 Properties task = new Properties();
@@ -214,6 +219,7 @@ namespace Obratia.Tests
                 task.set("configuration", demo);
                 Properties workflow = new Properties();
                 workflow.set("tasks", new PropertyList(new List<IProperty> { task }));
+                workflow.set_create_referenced("configuration{priority}", new PropertyInt(7));
                 Properties file = new Properties();
                 file.set("url", new Uri(Path.Combine(Dir, "clip.mov")).AbsoluteUri);
                 Properties source = new Properties();

@@ -7,8 +7,8 @@
 //   with "receive-updates" subscribes its connection, and from then on every command (of any
 //   connection) that changes a stored job or monitor pushes the change to the subscribers as
 //   "status.workflows" / "status.monitors" (see Program.Serve);
-// - cluster.workflow.set-priority (a job's or its tasks' "priority", or a monitor's by its
-//   submission's ID), cluster.monitor.remove,
+// - cluster.workflow.set-priority (a job's "spawn-priority" and its tasks' "priority", a task's
+//   "priority", or a monitor's by its submission's ID), cluster.monitor.remove,
 //   admin.clean.history / proxy.admin.clean.history (drop the finished jobs), admin.nuke.state (drop
 //   all stored state);
 // - the apphelper: write.config-file encodes the configuration it is given ({ kind: config }) as the
@@ -97,7 +97,7 @@ namespace ClusterServer
                 Properties tasks = job.getProperties("tasks") ?? new Properties();
                 if (item.Key == id)
                 {
-                    job.set("priority", priority);
+                    job.set("spawn-priority", priority);
                     foreach (IProperty task in tasks.getDict().Values)
                         ((Properties)task).set("priority", priority);
                     return new Properties();

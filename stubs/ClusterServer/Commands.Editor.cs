@@ -22,7 +22,9 @@ namespace ClusterServer
     {
         static readonly string[] SourceKinds = { "file-source", "iseq-source", "monitor-source" };
         static int lastWtid;
-        static long lastId; // submission and job IDs are "WOFL<n>", task IDs <n>
+        // Submission and job IDs are "WOFL<n>", task IDs <n>; n counts on from the process id times a
+        // million, so stand-ins running at the same time on one machine give out different IDs.
+        static long lastId = System.Diagnostics.Process.GetCurrentProcess().Id * 1000000L;
 
         static partial void AddEditorCommands()
         {
@@ -294,6 +296,12 @@ namespace ClusterServer
             return Environment.MachineName.ToLower() + "-" + System.Diagnostics.Process.GetCurrentProcess().Id;
         }
 
+        // Now, in seconds since 1970-01-01 UTC, as the status stream carries times.
+        static int UnixTime()
+        {
+            return (int)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds;
+        }
+
         // Keeps the submission and queues one job per source file: each task of the workflow
         // becomes a queued task of the job. A submission whose licences the node lacks is refused
         // unless it is a demo.
@@ -331,7 +339,7 @@ namespace ClusterServer
                 monitor.set("name", submission.getString("name", ""));
                 monitor.set("submission-name", submission.getString("name", ""));
                 monitor.set("url", SourceUrls(submission).Count > 0 ? SourceUrls(submission)[0] : "file:///");
-                monitor.set("submission-time", (int)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds);
+                monitor.set("submission-time", UnixTime());
                 monitor.set(MonitorRunningKey, true);
                 Items("monitors")[Guid.NewGuid().ToString()] = monitor;
                 return reply;
@@ -346,14 +354,20 @@ namespace ClusterServer
                 {
                     Properties state = new Properties();
                     state.set("name", task.getString("name", ""));
-                    state.set("plugin-id", task.getString("plugin-id", ""));
+                    state.set("type-name", task.getString("plugin-id", ""));
                     state.set("status", TaskQueued);
                     tasks.set((++lastId).ToString(), state);
                 }
                 Properties job = new Properties();
                 job.set("parent-id", id);
-                job.set("name", submission.getString("name", ""));
-                job.set("source-url", url);
+                // The editor names a submission after its workflow.
+                job.set("workflow-name", submission.getString("name", ""));
+                job.set("submission-name", submission.getString("name", ""));
+                job.set("submission-time", UnixTime());
+                job.set("submission-client", aArgs.getString("client-id", ""));
+                job.set("spawn-value", url);
+                job.set("spawn-time", UnixTime());
+                job.set("spawn-priority", (submission.getProperties("workflow").getProperties("configuration") ?? new Properties()).getInt("priority", 0));
                 job.set("status", WorkflowRunning);
                 job.set("tasks", tasks);
                 Items("workflows")["WOFL" + (++lastId)] = job;

@@ -108,19 +108,21 @@ namespace ClusterServer
             return true;
         }
 
-        // Stop: an unfinished task ends cancelled, and its job failed.
+        // Stop: an unfinished task ends cancelled, and its job failed, both with their end time.
         static bool Cancel(Properties aJob, Properties aTask)
         {
             if (aTask == null || Finished(aTask))
                 return false;
             aTask.set("status", TaskCancelled);
             aTask.set("message", "Cancelled by user");
+            aTask.set("end-time", UnixTime());
             aJob.set("status", WorkflowFailed);
+            aJob.set("end-time", UnixTime());
             return true;
         }
 
         // Requeue: a cancelled, failed, running or stuck task goes back in the queue for another
-        // attempt, and its job runs again.
+        // attempt, and its job runs again; neither has an end time (0) any more.
         static bool Requeue(Properties aJob, Properties aTask)
         {
             if (aTask == null)
@@ -131,7 +133,9 @@ namespace ClusterServer
             aTask.set("status", TaskQueued);
             aTask.set("scheduling-state", 0);
             aTask.set("attempt", aTask.getInt("attempt", 0) + 1);
+            aTask.set("end-time", 0);
             aJob.set("status", WorkflowRunning);
+            aJob.set("end-time", 0);
             return true;
         }
 

@@ -873,7 +873,7 @@ namespace Obratia.Ico.DataModel
 						// keyed by workflow ID, and its name falls back to that ID.
 						if (parentsdm != null)
 						{
-							WorkflowDataModel wdm = new WorkflowDataModel(ws.WorkflowID, string.IsNullOrEmpty(ws.WorkflowName) ? ws.WorkflowID : ws.WorkflowName, parentsdm);
+							WorkflowDataModel wdm = new WorkflowDataModel(ws.WorkflowID, string.IsNullOrEmpty(ws.WorkflowName) ? ws.WorkflowID : ws.WorkflowName, parentsdm, ws);
 							wdm.SequenceNumber = ws.SequenceNumber;
 							// Each new workflow overwrites the parent's sequence number, so it
 							// holds the last one to arrive, not the largest.

@@ -25,6 +25,7 @@ namespace Obratia.Ico.DataModel
         private object progressObject;
         private MonitorLogDataSource monitorLog;
         private string submitterClient;
+        private DateTime? submitTime;
         private bool sourceIsHistorized;
 
         public SubmissionDataModel(string id, string subName)
@@ -60,7 +61,18 @@ namespace Obratia.Ico.DataModel
 
         public string URL { get; set; }
 
-        public DateTime? SubmitTime { get; set; }
+        public DateTime? SubmitTime
+        {
+            get { return submitTime; }
+            set
+            {
+                if (submitTime != value)
+                {
+                    submitTime = value;
+                    SendPropertyChanged("SubmitTime");
+                }
+            }
+        }
 
         public string SourceID { get; set; }
 

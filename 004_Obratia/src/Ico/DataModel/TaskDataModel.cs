@@ -295,6 +295,8 @@ namespace Obratia.Ico.DataModel
                 Progress = taskState.Progress != null ? taskState.Progress.Fraction * 100 : 0;
             SendPropertyChanged("TaskName");
             SendPropertyChanged("InputFile");
+            SendPropertyChanged("StartTime");
+            SendPropertyChanged("EndTime");
         }
     }
 }

@@ -2,19 +2,22 @@ using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
+using System.Threading;
+using System.Windows.Threading;
 using Obratia.Outrun;
 
 namespace Obratia.Ico.DataModel
 {
     using Properties = Obratia.Outrun.Properties;
     /// <summary>
-    /// Monitor row of one workflow: its progress and state follow its task rows, and it reports to
-    /// its submission row while active.
+    /// Monitor row of one workflow: its progress and state follow its task rows, its priority and
+    /// times its WorkflowState, and it reports to its submission row while active.
     /// </summary>
     public class WorkflowDataModel : DataModelBase
     {
         private readonly ObservableCollection<TaskDataModel> children = new ObservableCollection<TaskDataModel>();
         private readonly SubmissionDataModel submission;
+        private readonly WorkflowState workflowState;
         private bool isExpanded;
         private bool isSelected;
         private string name;
@@ -22,11 +25,12 @@ namespace Obratia.Ico.DataModel
         private object progressObject;
         private string targetFile = string.Empty;
 
-        public WorkflowDataModel(string id, string woflName, SubmissionDataModel submission)
+        public WorkflowDataModel(string id, string woflName, SubmissionDataModel submission, WorkflowState workflowState)
         {
             ID = id;
             name = woflName;
             this.submission = submission;
+            this.workflowState = workflowState;
             progressObject = new ProgressObjectPending(this);
         }
 
@@ -60,6 +64,21 @@ namespace Obratia.Ico.DataModel
                     SendPropertyChanged("Name");
                 }
             }
+        }
+
+        public long Priority
+        {
+            get { return workflowState.SpawnPriority; }
+        }
+
+        public DateTime? StartTime
+        {
+            get { return workflowState.Time; }
+        }
+
+        public DateTime? EndTime
+        {
+            get { return workflowState.EndTime; }
         }
 
         /// <summary>The input file of the workflow's tasks (the first task that names one).</summary>
@@ -178,14 +197,32 @@ namespace Obratia.Ico.DataModel
         protected override void OnActivated()
         {
             base.OnActivated();
+            workflowState.OnWorkflowStateUpdate += new WorkflowState.WorkflowStateUpdateHandler(workflowState_OnWorkflowStateUpdate);
             Update();
             submission.RegisterChild(this);
         }
 
         protected override void OnDeactivated()
         {
+            workflowState.OnWorkflowStateUpdate -= new WorkflowState.WorkflowStateUpdateHandler(workflowState_OnWorkflowStateUpdate);
             submission.UnregisterChild(this);
             base.OnDeactivated();
+        }
+
+        private void workflowState_OnWorkflowStateUpdate(WorkflowState ws, string propName, Type propType)
+        {
+            if (Dispatcher.CheckAccess())
+                SendStateChanged();
+            else
+                Dispatcher.BeginInvoke(DispatcherPriority.Background, (ThreadStart)SendStateChanged);
+        }
+
+        /// <summary>Raises the change of the members read from the WorkflowState.</summary>
+        private void SendStateChanged()
+        {
+            SendPropertyChanged("Priority");
+            SendPropertyChanged("StartTime");
+            SendPropertyChanged("EndTime");
         }
 
         private void task_PropertyChanged(object sender, PropertyChangedEventArgs e)
