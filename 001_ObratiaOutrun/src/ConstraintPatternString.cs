@@ -37,7 +37,7 @@ namespace Obratia.Outrun
 			// property type.
 			if (p.kind() == property_kind())
 			{
-				Match m = Regex.Match(((PropertyString)p).Value, reg);
+				Match m = Regex.Match(((PropertyString)p).Value, "\\A(?:" + reg + ")\\z");
 				if (m.Success)
 				{
 					// A match as long as the value can only span it from start to end, so "ABC" is
