@@ -702,9 +702,8 @@ namespace Obratia.Outrun
                         IProperty r = internal_remove_referenced(e.Current, aRef.Substring(index + 1));
                         if (null != r)
                         {
-                            // Removes the first element equal to the target, not necessarily the
-                            // one at the given position.
-                            pl.Value.Remove(r);
+                            // Removes the element at the given position.
+                            pl.Value.RemoveAt((int)UInt32.Parse(numStr));
                         }
                         break;
                     }
