@@ -733,8 +733,8 @@ internal partial class Module1
             source = (byte*)((nint)source + *(byte*)((nint)meter + 922704) * 10);
             // Frame size in bytes is the per-frame width stored when the meter was initialized.
             memcpy((void*)destination, (void*)source, *(byte*)((nint)meter + 922704));
-            destination = (byte*)((nint)destination + 1);
-            source = (byte*)((nint)source + 1);
+            destination = (byte*)((nint)destination + *(byte*)((nint)meter + 922704));
+            source = (byte*)((nint)source + *(byte*)((nint)meter + 922704));
             step = step + 1u;
         }
 
@@ -760,7 +760,7 @@ internal partial class Module1
         blockCount = 0;
         // The stored block count bounds the outer loop. Each iteration also reads the three
         // entries after the current index.
-        for (global::System.UInt32 block = 0u; block < (global::System.UInt32)(*(int*)((nint)meter + 922708)); block = block + 1u)
+        for (global::System.UInt32 block = 0u; block + 3u < (global::System.UInt32)(*(int*)((nint)meter + 922708)); block = block + 1u)
         {
             blockPower = 0.00000000000000f;
             // Four 100 ms parts make one 400 ms gating block. For example, powers 1, 1, 2 and 4
