@@ -291,6 +291,8 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary.ComponentConfigurations
             Options[EXPORTER_CHOOSER_OPTION_ID].DefaultValue.Value = Id;
 
             // Set Video and Audio encoder values to the first encoder from the list
+            // without passing these initial values on to the encoding task.
+            isInitialized = false;
             if(Options[VIDEO_ENCODER_CHOOSER_OPTION_ID].OptionItems.Count > 2)
             {
                 Options[VIDEO_ENCODER_CHOOSER_OPTION_ID].SetValue(Options[VIDEO_ENCODER_CHOOSER_OPTION_ID].OptionItems[FIRST_ENCODER_POSITION].Value.Value);
@@ -312,6 +314,7 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary.ComponentConfigurations
             {
                 Options[AUDIO_ENCODER_CHOOSER_OPTION_ID].Enabled = false;
             }
+            isInitialized = true;
 
             //IcoShared version
             
