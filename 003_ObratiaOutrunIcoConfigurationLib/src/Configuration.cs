@@ -328,10 +328,10 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary
         {
             try
             {
-                // When the ids differ, the setter's ConfigurationId is rewritten in place to the
-                // first registered key that contains it as a substring. Later calls with the same
-                // setter then use the full key.
-                if (valueSetter.ConfigurationId != Id)
+                // When the ids differ and no registered key matches exactly, the setter's
+                // ConfigurationId is rewritten in place to the first registered key that contains
+                // it as a substring. Later calls with the same setter then use the full key.
+                if (valueSetter.ConfigurationId != Id && !ConfigurationManager.ConfigurationDictionary.Keys.Contains(valueSetter.ConfigurationId))
                 {
                     // normalizing config id, since video booleans dont contain copies, just instances (tempfix)
                     foreach (String key in ConfigurationManager.ConfigurationDictionary.Keys)
