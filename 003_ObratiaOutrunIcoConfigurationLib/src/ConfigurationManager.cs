@@ -156,7 +156,11 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary
         public void RemoveFilter(Filter filter)
         {
             filterDictionary.Remove(filter.Id);
-            // Throws KeyNotFoundException if no option ever listened to this filter id.
+            // Nothing to clear if no option ever listened to this filter id.
+            if (!filterListenersDictionary.ContainsKey(filter.Id))
+            {
+                return;
+            }
             foreach (Option option in filterListenersDictionary[filter.Id])
             {
                 option.RemoveOptionItemsFilter();
