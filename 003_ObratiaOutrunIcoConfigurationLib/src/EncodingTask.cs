@@ -666,7 +666,7 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary
 
                 // Packetizers are looked up only for a named encoder under a hintable exporter.
                 // Otherwise the packetizer is set to null.
-                if (encoderID != null && this.Exporter.IsHintable)
+                if (encoderID != null && encoderConfiguration != null && this.Exporter.IsHintable)
                 {
                     // The encoder must be an EncoderConfiguration here. Otherwise the "as" cast
                     // gives null, and GetPacketizerConfiguration dereferences it.
@@ -713,7 +713,7 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary
                 groupInsertIndex = (int)OutputGroupIndecies.videoencoder;
                 packetizerInsertIndex = (int)OutputGroupIndecies.videopacketizer;  // Insert at 7 index
   
-                if (encoderID != null && this.Exporter.IsHintable)
+                if (encoderID != null && encoderConfiguration != null && this.Exporter.IsHintable)
                 {
                     // The encoder must be an EncoderConfiguration here, for the same reason as on
                     // the audio side.
