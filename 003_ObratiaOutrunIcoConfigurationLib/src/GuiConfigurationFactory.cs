@@ -61,7 +61,7 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary {
                         // so "1.5" parses under both "." and "," cultures; if that fails, a comma
                         // is swapped instead. A double option is stored as float, so precision
                         // beyond float is lost.
-                        vData = float.Parse(value.Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator));
+                        vData = float.Parse(value.Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator), NumberStyles.Float);
                     } catch ( System.Exception ) {
                         vData = float.Parse( value.Replace( ",", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator ) );
                     }
@@ -70,7 +70,7 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary {
                 case OptionType.@float:
 
                     try {
-                        vData = float.Parse(value.Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator));
+                        vData = float.Parse(value.Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator), NumberStyles.Float);
                     } catch ( System.Exception ) {
                         vData = float.Parse( value.Replace( ",", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator ) );
                     }
