@@ -702,12 +702,12 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary
                 itemList.Add(new OptionType()
                 {
                     name = "start-time",
-                    value = encodingTask.FineTimeFilter.Options["start-time"].Value.StringValue,
+                    value = GetValueFromOptionValue(encodingTask.FineTimeFilter.Options["start-time"]),
                 });
                 itemList.Add(new OptionType()
                 {
                     name = "end-time",
-                    value = encodingTask.FineTimeFilter.Options["end-time"].Value.StringValue,
+                    value = GetValueFromOptionValue(encodingTask.FineTimeFilter.Options["end-time"]),
                 });
             }
             else if (previewOverride)
@@ -715,12 +715,12 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary
                 itemList.Add(new OptionType()
                 {
                     name = "start-time",
-                    value = inpoint.ToString(),
+                    value = inpoint.ToString(CultureInfo.InvariantCulture),
                 });
                 itemList.Add(new OptionType()
                 {
                     name = "end-time",
-                    value = outpoint.ToString(),
+                    value = outpoint.ToString(CultureInfo.InvariantCulture),
                 });
             }
 
@@ -1346,7 +1346,7 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary
                     float floatValue;
                     try
                     {
-                        floatValue = float.Parse(value.Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator));
+                        floatValue = float.Parse(value.Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator), NumberStyles.Float);
                     }
                     catch
                     {
