@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Xml.Serialization;
 using System.ComponentModel;
+using System.Globalization;
 
 namespace Obratia.Soa.Media
 {
@@ -520,7 +521,7 @@ namespace Obratia.Soa.Media
                 case '.':
                     // Fractional seconds are converted to whole frames by truncation, so 05.5 at
                     // base 25 gives 137 frames, which is 5 seconds and 12 frames.
-                    int subSeconds = (int)(double.Parse(value.Substring(6)) * (double)modulus);
+                    int subSeconds = (int)(double.Parse(value.Substring(6), CultureInfo.InvariantCulture) * (double)modulus);
                     tempTime.Seconds = (byte)(subSeconds / modulus);
                     if (tempTime.Seconds >= 60) throw new FormatException();
                     tempTime.Frames = (byte)(subSeconds % modulus);
@@ -1055,8 +1056,8 @@ namespace Obratia.Soa.Media
         {
             if (obj is TimeCode)
             {
-                // Equals and == agree, but GetHashCode is the reference hash. Two equal timecodes
-                // can hash differently in a hashed collection.
+                // Equals and == agree, and GetHashCode is built from the same fields, so equal
+                // timecodes hash alike in a hashed collection.
                 return (TimeCode)obj == this;
             }
 
@@ -1065,7 +1066,13 @@ namespace Obratia.Soa.Media
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            unchecked
+            {
+                int h = scale.GetHashCode();
+                h = h * 31 + duration.GetHashCode();
+                h = h * 31 + drop.GetHashCode();
+                return h * 31 + frames;
+            }
         }
         #endregion
     }
