@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.Resources;
 using Obratia.Outrun.Ico.ConfigurationLibrary.GeneratedClasses.OutrunGui;
 using Obratia.Outrun.Utilities.Localization;
@@ -84,9 +85,9 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary
             case guisGuiOptionsOptionType.@double:
                try
                {
-                  // Commas become dots first, so "2,5" is tried as "2.5"; if the current culture
-                  // rejects that, the second attempt turns dots into commas instead.
-                  return double.Parse(value.Replace(",", ".")); // Parse value that has a number only - i.e. not localized
+                  // Commas become dots first, so "2,5" is read as "2.5" in the invariant culture;
+                  // if that fails, the second attempt turns dots into commas instead.
+                  return double.Parse(value.Replace(",", "."), CultureInfo.InvariantCulture); // Parse value that has a number only - i.e. not localized
                }
                catch
                {
@@ -97,7 +98,7 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary
             case guisGuiOptionsOptionType.@float:
                try
                {
-                  return float.Parse(value.Replace(",", ".")); // Parse value that has a number only - i.e. not localized
+                  return float.Parse(value.Replace(",", "."), CultureInfo.InvariantCulture); // Parse value that has a number only - i.e. not localized
                }
                catch
                {
