@@ -23,10 +23,9 @@ namespace Obratia.Episode
                 }
                 else
                 {
-                    // Commas become dots before parsing with the UI culture, so in a comma-decimal
-                    // culture the result may not be the intended number.
+                    // Commas become dots before parsing with the invariant culture.
                     s = s.Replace(",", ".");
-                    duration = Convert.ToDouble(s, CultureInfo.CurrentUICulture);
+                    duration = Convert.ToDouble(s, CultureInfo.InvariantCulture);
 
                     if (duration < 0 || duration == Double.MinValue || duration == Double.MaxValue)
                         return null;
@@ -188,7 +187,7 @@ namespace Obratia.Episode
                             return 0;
                         }
 
-                        d = Convert.ToDouble(s, CultureInfo.CurrentUICulture);
+                        d = Convert.ToDouble(s, CultureInfo.InvariantCulture);
                     }
                 }
                 catch
