@@ -681,6 +681,13 @@ namespace Obratia.Episode
         Monitor.PulseAll(playLock);
       }
 
+      // Player plays back only in Import and Encode modes; in any other mode it returns without
+      // StopPlayback, so no pulse comes.
+      if (PreviewMode.Import != PreviewMode && PreviewMode.Encode != PreviewMode)
+      {
+        return;
+      }
+
       lock (playbackStopLock)
       {
         Monitor.Wait(playbackStopLock);
@@ -936,6 +943,7 @@ namespace Obratia.Episode
       }
       else
       {
+        playing = false;
         return;
       }
 
@@ -1269,8 +1277,11 @@ namespace Obratia.Episode
     void CacheFilteredFrame(DataFrame frameFiltered)
     {
       // The watermark is drawn into the bitmap, which wraps this frame's buffer, so the frame data
-      // itself changes before it is cached.
-      ApplyWartermarkFrame(frameFiltered);
+      // itself changes before it is cached. With a watermark handler attached it is already drawn.
+      if (FrameFilteredForWatermark == null)
+      {
+        ApplyWartermarkFrame(frameFiltered);
+      }
 
       if (cachedFrameFiltered != null)
       {
