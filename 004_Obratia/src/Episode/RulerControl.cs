@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Text;
+using System.Globalization;
 using Obratia.Ico.Properties;
 
 
@@ -66,6 +67,14 @@ namespace Obratia.Episode
                         Rectangle ogShadowRectangle = new Rectangle((int)mCurrentArrowPos, 0, (int)ogTimeFrameWidth, this.Size.Height);
                         this.Invalidate(ogShadowRectangle);
                     }
+
+                    //new time - repaint arrow and shadow
+                    Rectangle newArrowRectangle = new Rectangle((int)(nextPos - (mPlayHeadOn.Size.Width/2)),
+                                                                0, mPlayHeadOn.Size.Width, mPlayHeadOn.Size.Height);
+                    newArrowRectangle.Inflate(5, 5);
+                    this.Invalidate(newArrowRectangle);
+                    if (ogTimeFrameWidth >= 3)
+                        this.Invalidate(new Rectangle((int)nextPos, 0, (int)ogTimeFrameWidth, this.Size.Height));
                 }
                 // Stored after invalidating the old position because the invalid rectangles are
                 // computed from mCurrentArrowPos, which still holds the previous location here.
@@ -342,7 +351,7 @@ namespace Obratia.Episode
                 // The frame turns into a decimal fraction of a second, so the string becomes
                 // h:m:s.fraction for TimeSpan.TryParse; at 30 fps, frame 15 becomes ".5".
                 double frameDec = Math.Round(frame / MovieFrameRate, 6);
-                string b = frameDec.ToString().Replace("0.", "");
+                string b = frameDec.ToString(CultureInfo.InvariantCulture).Replace("0.", "");
                 time = time.Remove(fld) + "." + b;
     
                 //parse time into seconds
