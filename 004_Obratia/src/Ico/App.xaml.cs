@@ -31,6 +31,7 @@ namespace Obratia.Ico
 
         private static DevCache programCache;
         RunOnce singleton;
+        private bool isSecondInstance;
         public static AboutWindow splash;
         private Ico.EnvironmentMonitor.StdOutWindow stdout;
 
@@ -146,6 +147,12 @@ namespace Obratia.Ico
         protected override void OnExit(ExitEventArgs e)
         {
             base.OnExit(e);
+
+            // A second copy owns none of the shared services, so it leaves them running.
+            if (isSecondInstance)
+            {
+                Environment.Exit(0);
+            }
 
             // Releases the single-instance hold first, so a new copy launched during the slow
             // shutdown below is not sent to this closing one.
@@ -276,6 +283,11 @@ namespace Obratia.Ico
 
             // Creates programCache, so nothing that reads or writes it may run before this call.
             this.SingleApplicationRunningCheck(e);
+
+            if (isSecondInstance)
+            {
+                return;
+            }
 
             this.InitializeLocalizer();
 
@@ -459,9 +471,9 @@ namespace Obratia.Ico
 
                     // Shut down the app to avoid a resource flood.
                     this.Shutdown();
-                    // Rethrows after asking for shutdown so none of the cluster setup below runs
+                    // Returns after asking for shutdown so none of the cluster setup below runs
                     // without an app helper.
-                    throw;
+                    return;
                 }
             }
 
@@ -576,6 +588,7 @@ namespace Obratia.Ico
                 // A second copy, whether from this user or another, hands its arguments to the
                 // first and then exits.
                 case RunOnce.Result.CurrentUserRunningApp:
+                    isSecondInstance = true;
                     NotifyRunningInstance(e.Args);
                     singleton.Stop();
                     System.Windows.Application.Current.Shutdown();
@@ -583,6 +596,7 @@ namespace Obratia.Ico
 
                 case RunOnce.Result.OtherUserRunningApp:
 
+                    isSecondInstance = true;
                     NotifyRunningInstance(e.Args);
                     singleton.Stop();
                     System.Windows.Application.Current.Shutdown();
