@@ -35,6 +35,11 @@ namespace Obratia.Ico.CustomControls
 
         private void GridCellExpander_Loaded(object sender, RoutedEventArgs e)
         {
+            if (this.expanderContent != null)
+            {
+                return;
+            }
+
             this.Initialize();
         }
 
@@ -111,9 +116,11 @@ namespace Obratia.Ico.CustomControls
 
         private void Collapse()
         {
-            // A collapse requested while either animation is running is dropped.
+            // A collapse requested while either animation is running stops it and hides the
+            // content at once.
             if (this.isAnimationRunning)
             {
+                this.CollapseCompleted();
                 return;
             }
 
