@@ -32,7 +32,7 @@ namespace Obratia.Ico.CustomControls
 
                 SolidColorBrush brush = new SolidColorBrush(fromColor);
                 (dependencyObject as ContentFader).CoverRectangle.Fill = brush;
-                brush.BeginAnimation(SolidColorBrush.ColorProperty, fadeAnimation);
+                brush.BeginAnimation(SolidColorBrush.ColorProperty, (dependencyObject as ContentFader).fadeAnimation);
             }
             else
             {
@@ -46,8 +46,8 @@ namespace Obratia.Ico.CustomControls
         static Color fromColor = Color.FromArgb(0, 0, 0, 0);
         static Color toColor = Color.FromArgb(255, 0, 0, 0);
 
-        static ColorAnimation fadeAnimation;
-        static ColorAnimation fadeInAnimation;
+        ColorAnimation fadeAnimation;
+        ColorAnimation fadeInAnimation;
 
         private const int FADE_TIME = 300; // in milliseconds
 
@@ -55,8 +55,7 @@ namespace Obratia.Ico.CustomControls
         {
             InitializeComponent();
             
-            // These animations are static, so each constructor replaces them and every fader uses
-            // the set made last.
+            // Each fader owns its animations, so completion handlers act on this instance.
             fadeAnimation = new ColorAnimation(toColor, new Duration(new System.TimeSpan(0, 0, 0, 0, FADE_TIME)));
             fadeInAnimation = new ColorAnimation(fromColor, new Duration(new System.TimeSpan(0, 0, 0, 0, FADE_TIME)));
 
