@@ -24,7 +24,7 @@ namespace Obratia.Ico.CustomControls
             // size changes.
             FrameworkElement element = this.Children[0] as FrameworkElement;
 
-            if (element != null)
+            if (element != null && !double.IsNaN(element.Width))
             {
                 // This uses the child's set Width, not its actual width. A 600-wide grid with an
                 // 800-wide child gives 0.75, and the cap at 1 means the child only ever shrinks.
