@@ -50,6 +50,8 @@ namespace Obratia.Ico.CustomControls
 		// The first Loaded event is a bit late, but good enough
 		private void GridCellExpander_Loaded(object sender, RoutedEventArgs e)
         {
+            if (grid != null)
+                return;
             Initialize();
         }
 
@@ -188,8 +190,16 @@ namespace Obratia.Ico.CustomControls
 
 		private void Collapse()
 		{
-			// A collapse requested while an animation is running is dropped.
-			if (isAnimationRunning) return;
+			// A collapse requested while the expand animation is running stops it and collapses at
+			// once.
+			if (isAnimationRunning)
+			{
+				grid.RowDefinitions[rowNumber].MinHeight = rowCollapseHeight;
+				if (splitter != null)
+					splitter.IsHitTestVisible = false;
+				CollapseCompleted();
+				return;
+			}
             // MinHeight is lowered first so the row is able to shrink down to the header.
             grid.RowDefinitions[rowNumber].MinHeight = rowCollapseHeight;
 			isAnimationRunning = true;
@@ -294,8 +304,9 @@ namespace Obratia.Ico.CustomControls
             if (cellSize.IsAuto)
             {
                 // measure the content height: snap it back to Double.Infinity so we know how much is really needed
-                (expanderContent.Content as FrameworkElement).Measure(new Size(Double.PositiveInfinity, Double.PositiveInfinity));
-                toHeight = ActualHeight + (expanderContent.Content as FrameworkElement).DesiredSize.Height;
+                FrameworkElement measured = (expanderContent.Content as FrameworkElement) ?? expanderContent;
+                measured.Measure(new Size(Double.PositiveInfinity, Double.PositiveInfinity));
+                toHeight = ActualHeight + measured.DesiredSize.Height;
             }
 
             expandAnimation.To = toHeight;
