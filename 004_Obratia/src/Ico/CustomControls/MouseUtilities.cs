@@ -31,12 +31,13 @@ namespace Obratia.Ico.CustomControls
             // fails.
             HwndSource presentationSource = (HwndSource)PresentationSource.FromVisual(relativeTo);
             ScreenToClient(presentationSource.Handle, ref mouse);
+            Point clientPoint = presentationSource.CompositionTarget.TransformFromDevice.Transform(new Point(mouse.X, mouse.Y));
             GeneralTransform transform = relativeTo.TransformToAncestor(presentationSource.RootVisual);
             // This is the visual's origin within the root, which is subtracted from the cursor. A
             // cursor at (150, 80) with the visual at (100, 50) gives (50, 30).
             Point mousePositionRelativeToRoot = transform.Transform(new Point(0, 0));
 
-            return new Point(mouse.X - mousePositionRelativeToRoot.X, mouse.Y - mousePositionRelativeToRoot.Y);
+            return new Point(clientPoint.X - mousePositionRelativeToRoot.X, clientPoint.Y - mousePositionRelativeToRoot.Y);
         }
 
         public MouseUtilities()
