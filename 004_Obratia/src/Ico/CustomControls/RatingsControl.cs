@@ -124,6 +124,7 @@ namespace Obratia.Ico.CustomControls
         {
             // get rid of our old handlers
             this.RemoveHandler(MouseEnterEvent, ratingControlMouseEnterHandler);
+            this.RemoveHandler(MouseMoveEvent, ratingControlMouseEnterHandler);
             this.RemoveHandler(MouseLeaveEvent, ratingControlMouseLeaveHandler);
             this.RemoveHandler(MouseLeftButtonDownEvent, ratingControlMouseLeftButtonDownHandler);
 
@@ -143,6 +144,7 @@ namespace Obratia.Ico.CustomControls
 
             // re-add the handlers
             this.AddHandler(MouseEnterEvent, ratingControlMouseEnterHandler);
+            this.AddHandler(MouseMoveEvent, ratingControlMouseEnterHandler);
             this.AddHandler(MouseLeaveEvent, ratingControlMouseLeaveHandler);
             this.AddHandler(MouseLeftButtonDownEvent, ratingControlMouseLeftButtonDownHandler);
         }
