@@ -753,7 +753,8 @@ namespace Obratia.Ico.DataModel
 		{
 			Properties valuesProperties;
 			Properties configurationProperties;
-			LoadPluginConfiguration(url.Url, out configurationProperties, out valuesProperties);
+			if (!LoadPluginConfiguration(url.Url, out configurationProperties, out valuesProperties))
+				throw new Exception("Trying to load configuration, unable to read the configuration file.");
 			PluginTypes pluginConfigurationType = ConfigurationTypeFromValuesProperties(valuesProperties);
 			PluginConfigurationModel returnValue = null;
 			switch (pluginConfigurationType) {
