@@ -329,8 +329,11 @@ namespace Obratia.Ico.DataModel
                                 }
                                 else if (inputProps.hasProperty("stop-processing"))
                                 {
-                                    // clear out any updates that might have occurred prior to this.
-                                    bds._inputQueue.Clear();
+                                    // leave any updates queued by a following Start for the next worker.
+                                    if (bds._inputQueue.Count > 0)
+                                    {
+                                        bds._inputSignal.Set();
+                                    }
                                     // finish the dequeuing action.  we are done here.
                                     return;
                                 }
@@ -340,9 +343,9 @@ namespace Obratia.Ico.DataModel
                 }
                 catch (Exception)
                 {
-                    // Any exception from a handler or a malformed packet ends the worker for good,
-                    // while IsRunning stays true.
-                    break;
+                    // Any exception from a handler or a malformed packet skips that packet; the
+                    // worker wakes again to handle whatever is still queued.
+                    bds._inputSignal.Set();
                 }
             }
         }
