@@ -81,8 +81,8 @@ namespace Obratia.Ico.DataModel
             bool success = false;
             string error = string.Empty;
 
-            // With no connection, success stays false and error stays empty, so the returned
-            // Properties has no "error" entry even though a message box is shown.
+            // With no connection, success stays false and an "error" entry is added to the
+            // returned Properties before the message box is shown.
             if (_connection != null)
             {
                 try
@@ -97,6 +97,11 @@ namespace Obratia.Ico.DataModel
                     // SetCacheResourcePath does.
                     responseProperties.set("error", error);
                 }
+            }
+            else
+            {
+                error = "No connection";
+                responseProperties.set("error", error);
             }
 
             if (!success)
