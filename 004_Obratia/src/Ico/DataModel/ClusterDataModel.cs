@@ -305,6 +305,7 @@ namespace Obratia.Ico.DataModel
 					// Monitor log updates come from the shared ClientProxyDataProvider connection,
 					// not from this cluster's own connection. Disconnect removes this handler
 					// again.
+					ClientProxyDataProvider.Instance.Connection.OnMonitorLogUpdate -= ClusterConnection_OnMonitorLogUpdate;
 					ClientProxyDataProvider.Instance.Connection.OnMonitorLogUpdate += ClusterConnection_OnMonitorLogUpdate;
 				}
 			}
@@ -453,6 +454,7 @@ namespace Obratia.Ico.DataModel
 				catch (Exception e)
 				{
 					State = ModelState.Invalid;
+					return;
 				}
 				State = ModelState.Valid;
 			}
