@@ -108,9 +108,9 @@ namespace Obratia.Ico.DataModel
           // The login name is the current Windows user name, lower-cased.
           loginArgs.set("username", Environment.UserName.ToLower());
           loginArgs.set("password", adminControlInterface.CreateEncodedPassword(""));
-          // The login goes through SendCommand, which on failure restarts the node and calls
-          // Connect again, so a failing login can re-enter this method from inside itself.
-          Properties x = SendCommand("admin.login", loginArgs);
+          // The login is sent directly on this connection, so a failing login lands in the catch
+          // below and is retried by this loop.
+          Properties x = adminControlInterface.SendSync(PacketType.PT_COMMAND, "admin.login", loginArgs, -1);
           
           Console.WriteLine("Login Props: " + x);
       
