@@ -350,6 +350,10 @@ namespace Obratia.Ico.DataModel
                     this.maxSequenceIncrease = (int)((Obratia.Outrun.Properties)seq).getInt("max-sequence-number-increase", 1);
                     this.safetyFiles = (int)((Obratia.Outrun.Properties)seq).getInt("num-safety-files", 0);
                     framerate = (float)((Obratia.Outrun.Properties)seq).getDouble("framerate", -1.0d);
+                    if (framerate != -1.0f)
+                    {
+                        defaultFramerate = false;
+                    }
                     SendPropertyChanged("Framerate");
                     // Goes through the setter, which calls UpdateConfiguration, but that returns
                     // at once because isBeingUpdated is set.
