@@ -67,14 +67,18 @@ namespace Obratia.Ico.DataModel
         #endregion
 
         /// <summary>
-        /// ReadConfiguration runs on this instance after the copy is made, so the source rebuilds
-        /// its FileList; the copy is returned untouched.
+        /// ReadConfiguration runs on this instance and on the copy after the copy is made, so each
+        /// has its own FileList.
         /// </summary>
         public override PluginConfigurationModel CreateCopy()
         {
             PluginConfigurationModel copy = base.CreateCopy();
 
             ReadConfiguration();
+
+            MonitorPluginConfigurationModel monitorCopy = copy as MonitorPluginConfigurationModel;
+            if (monitorCopy != null)
+                monitorCopy.ReadConfiguration();
 
             return copy;
         }
@@ -119,12 +123,16 @@ namespace Obratia.Ico.DataModel
                 Properties configurationProperties = ValuesProperty.getProperties("configuration");
                 Properties managerProperties = configurationProperties.getProperties("manager-configuration");
 
-                // Removing every entry leaves the previous url in the configuration; only the
+                // Removing every entry stores an empty url; only the
                 // first entry is ever stored.
                 if (FileList.Count > 0)
                 {
                     // Only a single url is supported currently.
                     managerProperties.set("url", this.FileList[0].Url);
+                }
+                else
+                {
+                    managerProperties.set("url", string.Empty);
                 }
                 SendPropertyChanged("FileList");
             }
