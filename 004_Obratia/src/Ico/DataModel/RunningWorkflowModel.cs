@@ -273,14 +273,20 @@ namespace Obratia.Ico.DataModel
         {
             base.OnActivated();
             CalculateProgress();
-            submission.RegisterChild(this);
+            if (submission != null)
+            {
+                submission.RegisterChild(this);
+            }
         }
 
         protected override void OnDeactivated()
         {
             // This runs in reverse order to OnActivated: detach from the submission first, then
             // recompute.
-            submission.UnregisterChild(this);
+            if (submission != null)
+            {
+                submission.UnregisterChild(this);
+            }
             CalculateProgress();
             base.OnDeactivated();
         }
@@ -295,12 +301,12 @@ namespace Obratia.Ico.DataModel
         /// </summary>
         private void CalculateProgress()
         {
-            progress = 0;
             // for failed or success, once set, can't be changed
             if (ProgressObject is ProgressObjectFailed || ProgressObject is ProgressObjectSuccess)
             {
                 return;
             }
+            progress = 0;
             int numSuccess = 0;
             int numNotExecuted = 0;
             foreach (JobDataModel job in children)
@@ -333,7 +339,10 @@ namespace Obratia.Ico.DataModel
             {
                 ProgressObject = new ProgressObjectRunning(this);
             }
-            progress /= children.Count;
+            if (children.Count > 0)
+            {
+                progress /= children.Count;
+            }
             if (numSuccess + numNotExecuted == children.Count && children.Count > 0)
             {
                 if (numSuccess > 0)
