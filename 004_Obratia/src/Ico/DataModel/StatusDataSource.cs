@@ -456,10 +456,17 @@ namespace Obratia.Ico.DataModel
                 }
                 else if (update.hasProperty("stop-processing"))
                 {
-                  // Stop the worker and clear the input queue
-                  src._inputQueue.Clear();
-                  // Everything still queued behind the stop marker is discarded. A later Start
-                  // creates a new worker over the same queue.
+                  // Stop the worker and clear the input queue, unless a newer worker now owns it
+                  if (src._inputWorker == null || src._inputWorker == sender)
+                  {
+                    src._inputQueue.Clear();
+                  }
+                  else if (src._inputQueue.Count > 0)
+                  {
+                    src._inputSignal.Set();
+                  }
+                  // Unless a later Start has already created a new worker over the same queue,
+                  // everything still queued behind the stop marker is discarded.
                   return;
                 }
                 else if (update.hasProperty("on-status-initialized"))
@@ -520,10 +527,17 @@ namespace Obratia.Ico.DataModel
             }
           }
         }
-        catch
+        catch (Exception ex)
         {
-          // Get out of dodge
-          return;
+          // Log it and keep the worker alive for the remaining updates
+          Logger.Log(Logger.LogLevel.kDebug, "ProcessInputQueue error: " + ex.Message);
+          lock (src._inputQueue)
+          {
+            if (src._inputQueue.Count > 0)
+            {
+              src._inputSignal.Set();
+            }
+          }
         }
       }
     }
