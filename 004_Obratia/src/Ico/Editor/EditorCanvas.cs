@@ -593,9 +593,7 @@ namespace Obratia.Ico.Editor
                     RemoveGraphNode(graphNode, false);
                     NodeHelper.BuildGraphFromSubmission(this, p);
                     (DataContext as WorkflowEditorViewModel).UpdateVisibleControlValues(p);
-                }
-
-                if (graphNode.DataContext is ImageSequenceSourcePluginConfigurationModel && (graphNode.DataContext as ImageSequenceSourcePluginConfigurationModel).FileList.Count > 0 && (graphNode.DataContext as ImageSequenceSourcePluginConfigurationModel).FileList[0].UrlModel.Url.Contains(".episubmission")) {
+                } else if (graphNode.DataContext is ImageSequenceSourcePluginConfigurationModel && (graphNode.DataContext as ImageSequenceSourcePluginConfigurationModel).FileList.Count > 0 && (graphNode.DataContext as ImageSequenceSourcePluginConfigurationModel).FileList[0].UrlModel.Url.Contains(".episubmission")) {
                     Properties p;
                     AppHelperDataProvider.Instance.LoadSubmission((graphNode.DataContext as ImageSequenceSourcePluginConfigurationModel).FileList[0].UrlModel.Url, out p);
                     graphNode.Visibility = System.Windows.Visibility.Collapsed;
