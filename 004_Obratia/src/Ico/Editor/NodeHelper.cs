@@ -460,11 +460,12 @@ namespace Obratia.Ico.Editor
                 request = new Properties();
                 request.set("workflow", properties5);
 
-                // The name picked in the dialog is overwritten here with the resolved wtid before
+                // The name picked in the dialog is replaced with the resolved wtid in a copy before
                 // the MBR task is added.
-                mbrProperties.set("destination-task-id", encoderWTID);
-                mbrProperties.set("demo", demoMode);
-                request.set("properties", mbrProperties);
+                Properties mbrTaskProperties = mbrProperties.DeepClone();
+                mbrTaskProperties.set("destination-task-id", encoderWTID);
+                mbrTaskProperties.set("demo", demoMode);
+                request.set("properties", mbrTaskProperties);
 
                 response = AppHelperDataProvider.Instance.SendCommand("workflow.add.mbr-task", request);
                 if (response.hasProperty("error"))
