@@ -1349,7 +1349,7 @@ namespace Obratia.Ico.EnvironmentMonitor
                                                 {
                                                     lock (SubmissionListLock)
                                                     {
-                                                        _dataModel.SubmissionDataModels.Move(srcIndex, destIndex);
+                                                        _dataModel.SubmissionDataModels.Move(srcIndex, destIndex - 1);
                                                     }
                                                 }
                                                 ));
@@ -1385,7 +1385,7 @@ namespace Obratia.Ico.EnvironmentMonitor
                                                 {
                                                     lock (SubmissionListLock)
                                                     {
-                                                        _dataModel.SubmissionDataModels.Move(srcIndex, destIndex);
+                                                        _dataModel.SubmissionDataModels.Move(srcIndex, destIndex + 1);
                                                     }
                                                 }
                                                 ));
@@ -1479,7 +1479,7 @@ namespace Obratia.Ico.EnvironmentMonitor
                                                 {
                                                     lock (TaskListLock)
                                                     {
-                                                        _dataModel.TaskDataModels.Move(srcIndex, destIndex);
+                                                        _dataModel.TaskDataModels.Move(srcIndex, destIndex - 1);
                                                     }
                                                 }
                                                 ));
@@ -1515,7 +1515,7 @@ namespace Obratia.Ico.EnvironmentMonitor
                                                 {
                                                     lock (TaskListLock)
                                                     {
-                                                        _dataModel.TaskDataModels.Move(srcIndex, destIndex);
+                                                        _dataModel.TaskDataModels.Move(srcIndex, destIndex + 1);
                                                     }
                                                 }
                                                 ));
@@ -1623,7 +1623,7 @@ namespace Obratia.Ico.EnvironmentMonitor
                                                     _sortingWorkflowDataModelViewItem = true;
                                                     lock (WorkflowListLock)
                                                     {
-                                                        _dataModel.WorkflowDataModels.Move(srcIndex, destIndex);
+                                                        _dataModel.WorkflowDataModels.Move(srcIndex, destIndex - 1);
                                                     }
                                                     _sortingWorkflowDataModelViewItem = false;
                                                 }
@@ -1663,7 +1663,7 @@ namespace Obratia.Ico.EnvironmentMonitor
                                                     _sortingWorkflowDataModelViewItem = true;
                                                     lock (WorkflowListLock)
                                                     {
-                                                        _dataModel.WorkflowDataModels.Move(srcIndex, destIndex);
+                                                        _dataModel.WorkflowDataModels.Move(srcIndex, destIndex + 1);
                                                     }
                                                     _sortingWorkflowDataModelViewItem = false;
                                                 }
@@ -2204,10 +2204,6 @@ namespace Obratia.Ico.EnvironmentMonitor
                                 request.set("target-node-info", ClusterManagerModel.Instance.CurrentCluster.TargetNodeInfo);
                                 request.set("workflow-id", workflowDataModel.ID);
                                 ClientProxyDataProvider.Instance.SendCommandSync("proxy.node.job.pause", request);
-                                // After the first selected pausable workflow is paused, execution
-                                // ends. At most one workflow-level pause is sent per execution,
-                                // and later workflows and tasks are not visited.
-                                return;
                             }
                         }
 
