@@ -209,10 +209,10 @@ namespace Obratia.Ico.FileBrowsing
             if (modified.CurrentFormat == Format.System)
                 {
                 modified.CurrentFormat = Format.Raster;
-                // The placeholder goes into LeafRasterGraphics, not CurrentRasterGraphics, so it
-                // reaches files created from this result rather than this item's own raster image.
+                // The placeholder goes into CurrentRasterGraphics, so this item's own raster image
+                // is shown.
                 if (this.LeafRasterGraphics == null)
-                    modified.LeafRasterGraphics = new IconPaths("Images/unknown_file.png",
+                    modified.CurrentRasterGraphics = new IconPaths("Images/unknown_file.png",
                                       "Images/unknown_file.png",
                                       "Images/unknown_file.png");
 
