@@ -103,17 +103,12 @@ namespace Obratia.Ico.FileBrowsing.ViewModel
             this.browseUrlCommand = new BrowseUrlCommand(this);
 
             CommandBinding editBookmarkCommand = new CommandBinding(IcoCommands.EditBookmark, OnEditBookmark, OnCanExecuteEditBookmark);
-            // Registers a class binding on FileBrowserViewModel every time an instance is built,
-            // so each new inspector adds another set of class bindings.
-            CommandManager.RegisterClassCommandBinding(typeof(FileBrowserViewModel), editBookmarkCommand);
             CommandBindings.Add(editBookmarkCommand);
 
             CommandBinding editBookmarkOkCommand = new CommandBinding(IcoCommands.EditBookmarkOk, OnEditBookmarkOk, OnCanExecuteEditBookmarkOk);
-            CommandManager.RegisterClassCommandBinding(typeof(FileBrowserViewModel), editBookmarkOkCommand);
             CommandBindings.Add(editBookmarkOkCommand);
 
             CommandBinding editBookmarkCancelCommand = new CommandBinding(IcoCommands.EditBookmarkCancel, OnEditBookmarkCancel, OnCanExecuteEditBookmarkCancel);
-            CommandManager.RegisterClassCommandBinding(typeof(FileBrowserViewModel), editBookmarkCancelCommand);
             CommandBindings.Add(editBookmarkCancelCommand);
         }
 
