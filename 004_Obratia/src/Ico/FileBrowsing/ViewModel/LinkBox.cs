@@ -274,9 +274,9 @@ namespace Obratia.Ico.FileBrowsing.ViewModel
     public bool HasVideoTracks
     {
       get {
-        // Throws if VideoTracks is null, which happens when analysis returned early or failed
+        // Returns false if VideoTracks is null, which happens when analysis returned early or failed
         // before the lists were reset.
-        return (VideoTracks.Count > 0);
+        return (VideoTracks != null && VideoTracks.Count > 0);
       }
     }
 
@@ -286,7 +286,7 @@ namespace Obratia.Ico.FileBrowsing.ViewModel
     public bool HasAudioTracks
     {
       get {
-        return (AudioTracks.Count > 0);
+        return (AudioTracks != null && AudioTracks.Count > 0);
       }
     }
   
@@ -310,7 +310,7 @@ namespace Obratia.Ico.FileBrowsing.ViewModel
     {
       // Remote schemes that cannot be analysed return early with a scheme-specific message,
       // leaving IsMediaInfoAvailable false and both track lists null, so HasVideoTracks and
-      // HasAudioTracks would throw on them.
+      // HasAudioTracks report false for them.
       string protocol = UrlModel.UrlScheme(url);
       if (protocol == "ftp") {
         MediaInfoUnavailableMessage = TranslationManager.Instance.GetStringResource("MediaInfoNoMediaInfoMessageFTP");
