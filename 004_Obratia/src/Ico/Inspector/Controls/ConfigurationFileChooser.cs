@@ -186,9 +186,6 @@ namespace Obratia.Ico.Inspector.Controls
         }
       }
       urlPicker.urlPickerControl.UrlWizardVisible = false;
-      var viewModel = urlPicker.urlPickerControl.urlPicker.DataContext as FileBrowsing.ViewModel.UrlPickerViewModel;
-      var viewModel2 = viewModel.SourceFileBrowserViewModel;
-      viewModel2.FilterString = ".png";
       urlPicker.ShowDialog();
       if (urlPicker.OkSelected)
       {
