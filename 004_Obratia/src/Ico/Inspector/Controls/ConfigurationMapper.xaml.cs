@@ -422,12 +422,13 @@ namespace Obratia.Ico.Inspector.Controls
         /// </summary>
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            ActiveMappings.Add(new ActiveMapping(this)
+            ActiveMapping activeMapping = new ActiveMapping(this)
             {
                 InChannel = InChannels[0],
-                OutChannel = OutChannels[0],
-                OutTrack = OutTracks[0]
-            });
+                OutChannel = OutChannels[0]
+            };
+            ActiveMappings.Add(activeMapping);
+            activeMapping.OutTrack = OutTracks[0];
         }
 
         /// <summary>
