@@ -133,7 +133,7 @@ namespace Obratia.Ico.Inspector.Controls
 			}
 			else
 			{
-				this.Text = option.Value.StringValue;
+				this.UpdateControlValue();
 			}
 
 			// From here on, edits reach the option, and UpdateControlValue no longer shows the
@@ -174,9 +174,9 @@ namespace Obratia.Ico.Inspector.Controls
 						// this would be to prevent exceptions because the DateTimen can't convert that format.
 						TimeSpan dateTimeSpan = TimeSpan.Parse(text.Replace(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator, "."));
 						// Stores the value as seconds. For example, "00:01:30.50" parses to 90500
-						// ms, which becomes "90.5". ToString uses the current culture, so the
-						// separator can be a comma.
-						text = (((double)dateTimeSpan.TotalMilliseconds) / 1000.0).ToString();
+						// ms, which becomes "90.5". ToString uses the invariant culture, so the
+						// separator is always a dot.
+						text = (((double)dateTimeSpan.TotalMilliseconds) / 1000.0).ToString(CultureInfo.InvariantCulture);
 					}
 				}
 				catch
