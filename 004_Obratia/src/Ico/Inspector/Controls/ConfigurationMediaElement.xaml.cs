@@ -51,20 +51,16 @@ namespace Obratia.Ico.Inspector.Controls
 
             // Setting up commands
             CommandBinding playCommandBinding = new CommandBinding(IcoCommands.PlayInspectorMediaCommand, OnPlayInspectorMediaCommand, OnCanExecutePlayInspectorMediaCommand);
-            // Registers each binding for the class and also for this instance.
-            CommandManager.RegisterClassCommandBinding(typeof(ConfigurationMediaElement), playCommandBinding);
+            // Registers each binding for this instance.
             CommandBindings.Add(playCommandBinding);
 
             CommandBinding pauseCommandBinding = new CommandBinding(IcoCommands.PauseInspectorMediaCommand, OnPauseInspectorMediaCommand, OnCanExecutePauseInspectorMediaCommand);
-            CommandManager.RegisterClassCommandBinding(typeof(ConfigurationMediaElement), pauseCommandBinding);
             CommandBindings.Add(pauseCommandBinding);
 
             CommandBinding backwardsCommandBinding = new CommandBinding(IcoCommands.BackwardsInspectorMediaCommand, OnBackwardsInspectorMediaCommand, OnCanExecuteBackwardsInspectorMediaCommand);
-            CommandManager.RegisterClassCommandBinding(typeof(ConfigurationMediaElement), backwardsCommandBinding);
             CommandBindings.Add(backwardsCommandBinding);
 
             CommandBinding forwardCommandBinding = new CommandBinding(IcoCommands.ForwardsInspectorMediaCommand, OnForwardsInspectorMediaCommand, OnCanExecuteForwardsInspectorMediaCommand);
-            CommandManager.RegisterClassCommandBinding(typeof(ConfigurationMediaElement), forwardCommandBinding);
             CommandBindings.Add(forwardCommandBinding);
 
             clock = new Timer();
@@ -285,7 +281,7 @@ namespace Obratia.Ico.Inspector.Controls
                 }
             }
             // The animation's FillBehavior is Stop, so stopping the storyboard returns Width to
-            // its base value of 0.
+            // its base value, which was set to the animation's target width.
             audioVolumeControlStoryboard.Stop();
             audioVolumeControlAnimating = false;
         }
@@ -525,6 +521,7 @@ namespace Obratia.Ico.Inspector.Controls
 
             Storyboard.SetTarget(audioVolumeControlStoryboard.Children[0], audioSlider);
             Storyboard.SetTargetProperty(widthAnimation, new PropertyPath(WidthProperty));
+            audioSlider.Width = toWidth;
             audioVolumeControlStoryboard.Begin();
         }
 
