@@ -66,6 +66,7 @@ namespace Obratia.Ico.Inspector.Controls
       {
         radioButton.Checked -= radioButton_CheckedChanged;
         radioButton.Unchecked -= radioButton_CheckedChanged;
+        this.Children.Remove(radioButton);
       }
       this.radioButtonDictionary.Clear();
     }
