@@ -172,6 +172,8 @@ namespace Obratia.Ico.Inspector.Controls
                         if (item != null)
                             item.Loaded += new RoutedEventHandler(item_Loaded);
                         TokenList.Remove(tokenListToken);
+                        if (this.CurrentToken == tokenListToken)
+                            this.CurrentToken = freeTextToken2;
                         suspendTextProcessing = false;
 
                         freeTextToken1.TokenDefinition = tokenString0;
@@ -300,6 +302,7 @@ namespace Obratia.Ico.Inspector.Controls
                 // point.
                 TokenList.Remove(TokenList[TokenList.IndexOf(CurrentToken) + 1]);
                 TokenList.Remove(TokenList[TokenList.IndexOf(CurrentToken) + 1]);
+                UpdateOption();
                 TextBox tb=SetTextBoxFocus(CurrentToken);
                 tb.CaretIndex = caretIndex;
             }
@@ -322,6 +325,7 @@ namespace Obratia.Ico.Inspector.Controls
                 // taken after the merge, so the caret lands at 4.
                 TokenList.Remove(TokenList[TokenList.IndexOf(CurrentToken) - 1]);
                 TokenList.Remove(TokenList[TokenList.IndexOf(CurrentToken) - 1]);
+                UpdateOption();
                 TextBox tb= SetTextBoxFocus(CurrentToken);
                 tb.CaretIndex = caretIndex;
             }
