@@ -255,7 +255,7 @@ namespace Obratia.Ico.Inspector.Controls
 
             if (minRestriction != null)
             {
-                double minValue = minRestriction.RestrictionValueAsInteger;
+                double minValue = (double)minRestriction.RestrictionValueAsFloat;
                 if (curValue < minValue)
                 {
                     curValue = minValue;
@@ -264,7 +264,7 @@ namespace Obratia.Ico.Inspector.Controls
 
             if (maxRestriction != null)
             {
-                double maxValue = maxRestriction.RestrictionValueAsInteger;
+                double maxValue = (double)maxRestriction.RestrictionValueAsFloat;
                 if (curValue > maxValue)
                 {
                     curValue = maxValue;
