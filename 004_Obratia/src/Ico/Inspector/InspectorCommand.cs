@@ -30,12 +30,12 @@ namespace Obratia.Ico.Inspector
         }
 
         /// <summary>
-        /// Assumes the current item is a file-browser item holding a PluginConfigurationModel;
+        /// Saves only when the current item is a file-browser item holding a PluginConfigurationModel;
         /// after saving, the copy is refreshed so a later revert returns to the saved state.
         /// </summary>
         public override void OnExecute(object sender, ExecutedRoutedEventArgs e)
         {
-            if (InspectorManager.Instance.UserHasEdited == true)
+            if (InspectorManager.Instance.UserHasEdited == true && InspectorManager.Instance.CurrentInspectable is FileBrowserFileViewModel)
             {
                 LibraryManager.Instance.SavePluginConfiguration((InspectorManager.Instance.CurrentDataObject as PluginConfigurationModel), (InspectorManager.Instance.CurrentInspectable as FileBrowserFileViewModel).Url.LocalPath);
                 InspectorManager.Instance.CurrentViewModelBase.UpdateDataObjectCopy();
