@@ -354,6 +354,10 @@ namespace Obratia.Ico.Inspector
                                             Inspect(fileBrowserViewModel);
                                         }));
                                 }
+                                else
+                                {
+                                    InspectorFactory.Instance.OutrunConfigurationManager.OptionChanged += new OptionChanged(Instance.OutrunConfigurationManager_OptionChanged);
+                                }
                             }
                             else
                             {
