@@ -15,6 +15,11 @@ namespace Obratia.Ico.Inspector
 		/// </summary>
 		private Configuration currentConfiguration;
 
+		/// <summary>
+		/// Set while the panel is unloaded, so that it is rebuilt when it is loaded again.
+		/// </summary>
+		private bool detachedOnUnload;
+
 		public Configuration CurrentConfiguration { get { return currentConfiguration; } }
 
         public OptionsPanel()
@@ -22,7 +27,21 @@ namespace Obratia.Ico.Inspector
 			InitializeComponent();
 			this.DataContextChanged += new DependencyPropertyChangedEventHandler(OptionPanel_DataContextChanged);
 			this.Unloaded += OptionsPanel_Unloaded;
+			this.Loaded += OptionsPanel_Loaded;
         }
+
+		void OptionsPanel_Loaded(object sender, RoutedEventArgs e)
+		{
+			this.Unloaded -= OptionsPanel_Unloaded;
+			this.Unloaded += OptionsPanel_Unloaded;
+			this.DataContextChanged -= OptionPanel_DataContextChanged;
+			this.DataContextChanged += OptionPanel_DataContextChanged;
+			if (detachedOnUnload)
+			{
+				detachedOnUnload = false;
+				OptionPanel_DataContextChanged(this, new DependencyPropertyChangedEventArgs());
+			}
+		}
 
 		/// <summary>
 		/// Unhooking both handlers on unload stops the panel from being rebuilt after it leaves the
@@ -31,6 +50,7 @@ namespace Obratia.Ico.Inspector
 		void OptionsPanel_Unloaded(object sender, RoutedEventArgs e)
 		{
 			DetatchOptions();
+			detachedOnUnload = true;
 			this.Unloaded -= OptionsPanel_Unloaded;
 			this.DataContextChanged -= OptionPanel_DataContextChanged;
 		}
