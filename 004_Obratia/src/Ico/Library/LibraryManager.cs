@@ -396,14 +396,18 @@ namespace Obratia.Ico.Library
 				// "C:\Lib\New.epitask".
 				string newUrlString = info.DirectoryName + Path.DirectorySeparatorChar + name + ".epitask";
 
-				// The old file is deleted before the new one is written, so if serializing or
-				// writing fails below, the user's original task file is already gone.
-				File.Delete(oldUrlString);
-
+				// The old file is deleted only after the new one has been written, and only when
+				// the new path names a different file.
 				fileout = new FileStream(newUrlString, FileMode.Create);
 
 				PropertyBinary b2 = results.getProperty("file-content") as PropertyBinary;
 				fileout.Write(b2.Value, 0, b2.Value.Length);
+				fileout.Flush();
+
+				if (!string.Equals(Path.GetFullPath(oldUrlString), Path.GetFullPath(newUrlString), StringComparison.OrdinalIgnoreCase))
+				{
+					File.Delete(oldUrlString);
+				}
 
 				// The tree is reloaded and the new item selected only when the name changed the
 				// path; an unchanged path keeps the current selection.
