@@ -284,7 +284,7 @@ namespace Obratia.Ico.Library
                     // show the copy.
                     LibraryManager.Instance.UpdateFolder(LibraryManager.Instance.LibraryViewModel.CreateUserWorkflowsFolder(), workspaceFileBrowser.DataContext as FileBrowserViewModel, true, new UrlModel { Url = UrlModel.FileUrlFromPath(destinationPath) });
                 }
-                else
+                else if (selectedPluginConfig != null)
                 {
                     // The change is made on a copy so the configuration held by the selected item
                     // is left unchanged. Clearing IsWriteProtected makes the duplicate of a
