@@ -545,6 +545,11 @@ namespace Obratia.Ico
     /// <param name="e">A System Windows Routed Event that has occurred.</param>
     private void cancelButton_Clicked(object sender, RoutedEventArgs e)
     {
+      // Cancel reapplies the saved account, not the edited one.
+      this.RunServicesAsLocalSystem = (bool)Properties.Settings.Default["RunServicesAsLocalSystem"];
+      this.ServiceUserName = (string)Properties.Settings.Default["ServiceUserName"];
+      this.ServicePassword = (string)Properties.Settings.Default["ServicePassword"];
+
       //verify that the services are running so the user can change the preferences
       if (ServiceManager.ServiceStatus("Episode Assistant Service") != ServiceControllerStatus.Running && !UpdateServiceCredentials())
       {
