@@ -228,7 +228,7 @@ namespace Obratia.Ico.Preview
                     // Turns the bar red, and no file is revealed on failure.
                     ProgressColor =("#DD0000");
 
-                    StatusMessage = Tdm.StatusMessage;
+                    StatusMessage = Tdm != null ? Tdm.StatusMessage : "Failed";
                     this._window.closeButton.Content = "Close";
 
                    
