@@ -20,9 +20,12 @@ namespace Obratia.Ico.UIState
 
         public override void Save()
         {
-            Settings.Default.MainWindowState = Element.WindowState;
-            // A maximized window's size is not kept, so the last non-maximized size survives.
-            if (Element.WindowState != WindowState.Maximized)
+            if (Element.WindowState != WindowState.Minimized)
+            {
+                Settings.Default.MainWindowState = Element.WindowState;
+            }
+            // A maximized or minimized window's size is not kept, so the last normal size survives.
+            if (Element.WindowState == WindowState.Normal)
             {
                 Settings.Default.MainWindowWidth = Element.ActualWidth;
                 Settings.Default.MainWindowHeight = Element.ActualHeight;
