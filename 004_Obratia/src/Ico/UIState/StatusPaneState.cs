@@ -33,7 +33,11 @@ namespace Obratia.Ico.UIState
                     };
                 Element.Loaded += handler;
             }
-            else LoadState();
+            else
+            {
+                jobStatusView = Element.FindVisualChild<JobStatusView>();
+                LoadState();
+            }
         }
 
         public override void Save()
