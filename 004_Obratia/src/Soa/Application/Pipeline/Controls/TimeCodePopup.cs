@@ -136,9 +136,10 @@ namespace Obratia.Soa.Application.Pipeline.Controls
             {
                 case Key.Return:
                     // The input string must be set before the update, which parses it into
-                    // CurrentValue; the binding then carries it to Value.
+                    // CurrentValue; it is then assigned to Value so any host binding receives it.
                     timeCodeAdapter.InputString = textField.Text;
                     timeCodeAdapter.UpdateCurrentValueFromInput();
+                    Value = timeCodeAdapter.CurrentValue;
                     IsOpen = false;
                     e.Handled = true;
                     break;
