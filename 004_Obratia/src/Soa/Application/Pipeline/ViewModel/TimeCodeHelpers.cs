@@ -277,7 +277,7 @@ namespace Obratia.Soa.Application.Pipeline.ViewModel
 
             // CurrentValue reverts to the metadata default, and OnCurrentValueChanged fires if
             // that differs.
-            ClearValue(CurrentValueProperty);
+            SetCurrentValue(CurrentValueProperty, CurrentValueProperty.GetMetadata(this).DefaultValue);
         }
 
         private void UpdateTimeFields(byte hours, byte minutes, byte seconds, byte frames)
