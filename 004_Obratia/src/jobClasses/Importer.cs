@@ -35,6 +35,7 @@ namespace jobClasses
 		
 		public Importer ()
 		{
+			option = new System.Collections.Generic.List<Option> ();
 		}
 		
 		/// <summary>
@@ -91,7 +92,7 @@ namespace jobClasses
 		
 		/// <summary>
 		/// Returns the first option whose name matches exactly (case-sensitive), or null if there
-		/// is none. The option list must not be null, because the constructor leaves it unset.
+		/// is none. The option list must not be null; the constructor creates it empty.
 		/// </summary>
 		public Option GetOptionByOptionName(string optionName)
 		{
