@@ -46,7 +46,7 @@ namespace jobClasses
         [XmlIgnore] public bool Collapsed { get { return collapsed; } set { collapsed = value; } }
 
 				//Some constructors
-				public Filter() { collapsed = true; }
+				public Filter() { collapsed = true; Option = new List<Option>(); }
 				
 				//Filter constructor
 				public Filter(string in_type, string in_media)
