@@ -55,6 +55,7 @@ namespace ClientProxyService
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
