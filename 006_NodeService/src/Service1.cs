@@ -49,6 +49,7 @@ namespace NodeService
             } 
             catch
             {
+                throw;
             }
         }
 
