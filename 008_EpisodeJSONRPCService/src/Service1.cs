@@ -37,6 +37,7 @@ namespace EpisodeJSONRPCService {
         process.Start();
       }
       catch (Exception exc) {
+        throw;
       }
     }
 
