@@ -115,10 +115,9 @@ namespace Obratia.Episode.QuickTime
         MovieLoadStateChanged = 100,
 
         /// <summary>
-        /// EditStateChanged shares the value 1 with Idle, so switching on the value cannot tell
-        /// them apart and ToString may return either name.
+        /// EditStateChanged has its own value, distinct from Idle.
         /// </summary>
-        EditStateChanged = 0x01,
+        EditStateChanged = 101,
     }
 
     /// <summary>
