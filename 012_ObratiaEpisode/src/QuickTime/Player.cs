@@ -268,13 +268,18 @@ namespace Obratia.Episode.QuickTime
 
 				case WM_CLOSE:
 					Logger.DebugLog("Player.OnWindowEvent: WM_CLOSE message received");
+					this.Close();
 					QTML.DestroyPortAssociation(port);
 					this.window = IntPtr.Zero;
 					break;
 
 				case WM_DESTROY:
 					Logger.DebugLog("Player.OnWindowEvent: WM_DESTROY message received");
-					QTML.DestroyPortAssociation(port);
+					if (this.window != IntPtr.Zero)
+					{
+						this.Close();
+						QTML.DestroyPortAssociation(port);
+					}
 					this.window = IntPtr.Zero;
 					break;
 			}
