@@ -247,6 +247,11 @@ namespace Obratia.Tests
                 var sum = TimeCode.Parse("00:00:10:12@25") + TimeCode.Parse("00:00:50:13@25");
                 Assert.Equal("00:01:01:00", sum.ToString("00:00:00:00"));
                 Assert.Equal("00:01:01.00", sum.ToString("00:00:00.00"));
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                Assert.Equal(137, TimeCode.Parse("00:00:05.5", 25.0).TotalFrames);
+                Assert.Equal(2.5, OutrunGuiConfigurationFactory.Instance.ParseValue("2.5", guisGuiOptionsOptionType.@double));
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+                Assert.Equal(1.5f, GuiConfigurationFactory.Instance.ParseValue("1,5", Obratia.Outrun.Ico.ConfigurationLibrary.GeneratedClasses.OldGui.guisGuiOptionsOptionType.@float));
             }
             finally
             {

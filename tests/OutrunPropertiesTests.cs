@@ -81,6 +81,9 @@ namespace Obratia.Tests
             p.merge(other);
             Assert.Equal(3, p.getProperties("map").getInt("c", 0));
             Assert.True(p.getProperties("map").hasProperty("b"));
+            p.getList("a").Add(p.getList("a")[0]);
+            p.remove_referenced("a[3]");
+            Assert.Equal("1", p.getList("a")[0].ToString());
             p.remove_referenced("a[0]");
             Assert.Equal(2, p.getList("a").Count);
         }
@@ -94,6 +97,7 @@ namespace Obratia.Tests
             var pattern = Constraint.decode("pattern:string(" + System.Uri.EscapeDataString("[a-z]+") + ")");
             Assert.True(pattern.is_valid(new PropertyString("abc")));
             Assert.False(pattern.is_valid(new PropertyString("abc1")));
+            Assert.True(Constraint.decode("pattern:string(" + System.Uri.EscapeDataString("mp4|mp4v") + ")").is_valid(new PropertyString("mp4v")));
         }
 
         [Fact]
