@@ -175,8 +175,8 @@ namespace jobClasses
         /// <param name="in_type"></param>
         public Encoder(string in_media, string in_type)
         {
-            // Only this constructor creates the lists; after the parameterless one they stay null
-            // until deserialization fills them, so AddOption and GetOptionByName would throw.
+            // This constructor creates all three lists; the parameterless one creates the option
+            // list, so AddOption and GetOptionByName work after either.
             this.Media = in_media;
             this.Type = in_type;
             this.In_ID = new List<In_ID>();
@@ -189,6 +189,7 @@ namespace jobClasses
         /// </summary>
         public Encoder()
         {
+            this.Option = new List<Option>();
         }
 
         /// <summary>
