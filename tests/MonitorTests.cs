@@ -133,6 +133,9 @@ namespace Obratia.Tests
             StatusDataSource status = new StatusDataSource();
             MonitorState monitor = null;
             status.OnNewMonitorState += ms => { if (ms.WorkflowID == "MON-WATCH") monitor = ms; };
+            // A handler that throws once stops none of the updates after it.
+            bool thrown = false;
+            status.OnNewMonitorState += ms => { if (!thrown) { thrown = true; throw new InvalidOperationException(); } };
             ClusterConnection.StatusUpdateHandler enqueue = (c, p) => status.EnqueueStatusUpdate(p);
             admin.OnMonitorStatusUpdate += enqueue;
             status.Start();

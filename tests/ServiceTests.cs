@@ -31,6 +31,19 @@ namespace Obratia.Tests
             }
         }
 
+        [Theory]
+        [InlineData("005_ClientProxyService", "ClientProxyService.exe", "EpisodeClientProxy")]
+        [InlineData("006_NodeService", "NodeService.exe", "EpisodeNode")]
+        [InlineData("008_EpisodeJSONRPCService", "EpisodeJSONRPCService.exe", "EpisodeJSONRPCServer")]
+        public void AServiceWhoseServerIsMissingFailsToStart(string part, string exe, string server)
+        {
+            using (var run = new ServiceRun(part, exe, server, "", false))
+            {
+                Assert.True(run.Host.WaitForExit(20000));
+                Assert.NotEqual(0, run.Host.ExitCode);
+            }
+        }
+
         [Fact]
         public void StoppingTheNodeServiceLogsInToTheNodeAndShutsItDown()
         {
@@ -68,7 +81,9 @@ namespace Obratia.Tests
             public Process Server;
             public string ServerArguments;
 
-            public ServiceRun(string part, string exe, string server, string args)
+            public Process Host { get { return host; } }
+
+            public ServiceRun(string part, string exe, string server, string args, bool withServer = true)
             {
                 var bin = new DirectoryInfo(Path.GetDirectoryName(new Uri(typeof(ServiceTests).Assembly.CodeBase).LocalPath));
                 var root = bin.Parent.Parent.Parent.Parent.FullName;
@@ -78,9 +93,12 @@ namespace Obratia.Tests
                 {
                     Directory.CreateDirectory(dir);
                     foreach (var file in Directory.GetFiles(built))
-                        File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
+                        if (withServer || Path.GetFileName(file) != server + ".exe")
+                            File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
                     host = Process.Start(new ProcessStartInfo("mono-service",
                         "--no-daemon -l:" + dir + "/service.lock -d:" + dir + " " + Path.Combine(dir, exe) + " " + args) { UseShellExecute = false });
+                    if (!withServer)
+                        return;
                     for (int i = 0; i < 300 && !Log().Contains("listen"); i++)
                         Thread.Sleep(100);
                     var start = Log().Split('\n')[0].Trim().Split(new[] { ' ' }, 3);
