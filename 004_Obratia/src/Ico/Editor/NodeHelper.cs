@@ -213,12 +213,12 @@ namespace Obratia.Ico.Editor
 
                     if (destinationTaskDict.ContainsKey(key))
                     {
-                        foreach (Properties properties2 in destinationTaskDict[key])
+                        foreach (Properties destinationTask in destinationTaskDict[key])
                         {
                             PluginConfigurationModel curDest = new DestinationPluginConfigurationModel();
 
                             properties = new Properties();
-                            properties.set("configuration", properties2);
+                            properties.set("configuration", destinationTask);
                             curDest.ValuesProperty = properties;
 
                             AppHelperDataProvider.Instance.GetConstraints(curDest.ValuesProperty.GetKeyAndPropertyAt(0).Value as Properties, PluginTypes.destination, out request);
@@ -238,11 +238,11 @@ namespace Obratia.Ico.Editor
                         }
                     }
                 }
-                foreach (Properties properties3 in otherDestinationTasks)
+                foreach (Properties otherDestinationTask in otherDestinationTasks)
                 {
                     PluginConfigurationModel curDest = new DestinationPluginConfigurationModel();
                     properties = new Properties();
-                    properties.set("configuration", properties3);
+                    properties.set("configuration", otherDestinationTask);
                     curDest.ValuesProperty = properties;
 
                     AppHelperDataProvider.Instance.GetConstraints(curDest.ValuesProperty.GetKeyAndPropertyAt(0).Value as Properties, PluginTypes.destination, out request);
@@ -340,9 +340,9 @@ namespace Obratia.Ico.Editor
             // workflow, then attaches the source. It throws on any error reply.
             Properties request = new Properties();
             Properties response = new Properties();
-            Properties properties5 = new Properties();
-            PropertyList list2 = new PropertyList();
-            properties5.set("tasks", list2);
+            Properties workflow = new Properties();
+            PropertyList tasks = new PropertyList();
+            workflow.set("tasks", tasks);
 
             string encoderWTID = "";
             foreach (GraphNode node in rootNode.Children)
@@ -356,13 +356,13 @@ namespace Obratia.Ico.Editor
                     parentConfig = node.DataContext as PluginConfigurationModel;
 
                     request = new Properties();
-                    request.set("workflow", properties5);
+                    request.set("workflow", workflow);
                     // The configuration is cloned so the demo flag and name set below never reach
                     // the model held by the graph node.
-                    Properties properties6 = parentConfig.ValuesProperty.getProperties("configuration").DeepClone();
-                    properties6.getProperties("configuration").set("demo", demoMode);
-                    properties6.set("name", parentConfig.Name);  // set the plugins internal name back to the name of the plugin.  to work around a 6.0 core bug.
-                    request.set("task", properties6);
+                    Properties task = parentConfig.ValuesProperty.getProperties("configuration").DeepClone();
+                    task.getProperties("configuration").set("demo", demoMode);
+                    task.set("name", parentConfig.Name);  // set the plugins internal name back to the name of the plugin.  to work around a 6.0 core bug.
+                    request.set("task", task);
                     response = AppHelperDataProvider.Instance.SendCommand("workflow.add.encoder-task", request);
 
                     if (response.hasProperty("error"))
@@ -371,7 +371,7 @@ namespace Obratia.Ico.Editor
                     }
                     // Every add command returns a new workflow that must go into the next request.
                     // Sending the older copy would drop the tasks added since.
-                    properties5 = response.getProperties("workflow");
+                    workflow = response.getProperties("workflow");
                     wtid = response.getString("wtid", "no wtid");
                 }
 
@@ -383,7 +383,7 @@ namespace Obratia.Ico.Editor
                         parentConfig = child.DataContext as PluginConfigurationModel;
 
                         request = new Properties();
-                        request.set("workflow", properties5);
+                        request.set("workflow", workflow);
                         Properties destination_task_properties = parentConfig.ValuesProperty.getProperties("configuration").DeepClone();
 
                         if (destination_task_properties.hasProperty("configuration"))
@@ -446,7 +446,7 @@ namespace Obratia.Ico.Editor
                                     encoderWTID = response.getString("wtid", "");
                                 }
 
-                                properties5 = response.getProperties("workflow");
+                                workflow = response.getProperties("workflow");
                             }
                         }
                     }
@@ -458,7 +458,7 @@ namespace Obratia.Ico.Editor
             if (mbrProperties.hasProperty("has-type-smooth") || mbrProperties.hasProperty("has-type-http") || mbrProperties.hasProperty("has-type-dash"))
             {
                 request = new Properties();
-                request.set("workflow", properties5);
+                request.set("workflow", workflow);
 
                 // The name picked in the dialog is replaced with the resolved wtid in a copy before
                 // the MBR task is added.
@@ -473,33 +473,33 @@ namespace Obratia.Ico.Editor
                     throw new Exception(response.getString("error", string.Empty));
                 }
 
-                properties5 = response.getProperties("workflow");
+                workflow = response.getProperties("workflow");
             }
             Properties properties = new Properties();
             properties.set("name", submissionName);
-            Properties properties2 = new Properties();
-            properties2.set("node-id", UserDataHelper.Instance.LocalNodeID);
-            properties2.set("client-id", UserDataHelper.Instance.ClientID);
-            properties2.set("submission", properties);
+            Properties setWorkflowRequest = new Properties();
+            setWorkflowRequest.set("node-id", UserDataHelper.Instance.LocalNodeID);
+            setWorkflowRequest.set("client-id", UserDataHelper.Instance.ClientID);
+            setWorkflowRequest.set("submission", properties);
 
             {
-                Properties properties7 = new Properties();
-                properties7.set("node-id", UserDataHelper.Instance.LocalNodeID);
-                properties5.set("capabilities", properties7);
+                Properties capabilities = new Properties();
+                capabilities.set("node-id", UserDataHelper.Instance.LocalNodeID);
+                workflow.set("capabilities", capabilities);
                 // The priority goes under configuration, creating that path if it is absent.
-                properties5.set_create_referenced("configuration{priority}",
+                workflow.set_create_referenced("configuration{priority}",
                     new PropertyInt(submissionPrio));
             }
-            properties2.set("workflow", properties5);
+            setWorkflowRequest.set("workflow", workflow);
 
             // The workflow must be set on the submission first. The source commands below need the
             // submission this call returns.
-            Properties properties3 = AppHelperDataProvider.Instance.SendCommand("submission.set.workflow", properties2);
-            if (properties3.hasProperty("error"))
+            Properties setWorkflowResponse = AppHelperDataProvider.Instance.SendCommand("submission.set.workflow", setWorkflowRequest);
+            if (setWorkflowResponse.hasProperty("error"))
             {
-                throw new Exception("Unable to create submission packet: " + properties3.getString("error", ""));
+                throw new Exception("Unable to create submission packet: " + setWorkflowResponse.getString("error", ""));
             }
-            properties = properties3.getProperties("submission");
+            properties = setWorkflowResponse.getProperties("submission");
             if (rootNode.DataContext is SourcePluginConfigurationModel)
             {
                 SourcePluginConfigurationModel curSrc = rootNode.DataContext as SourcePluginConfigurationModel;
@@ -524,12 +524,12 @@ namespace Obratia.Ico.Editor
                 request.set("file-source", curSrc.ValuesProperty.getProperties("configuration"));
                 request.set("client-id", UserDataHelper.Instance.ClientID);
                 request.set("node-id", UserDataHelper.Instance.LocalNodeID);
-                Properties value2 = AppHelperDataProvider.Instance.SendCommand("submission.set.file-source", request);
-                if (value2.hasProperty("error"))
+                Properties sourceResponse = AppHelperDataProvider.Instance.SendCommand("submission.set.file-source", request);
+                if (sourceResponse.hasProperty("error"))
                 {
-                    throw new Exception(value2.getString("error", String.Empty));
+                    throw new Exception(sourceResponse.getString("error", String.Empty));
                 }
-                properties = value2.getProperties("submission");
+                properties = sourceResponse.getProperties("submission");
             }
             else if (rootNode.DataContext is ImageSequenceSourcePluginConfigurationModel)
             {
@@ -550,12 +550,12 @@ namespace Obratia.Ico.Editor
                 request.set("iseq-source", curSrc.ValuesProperty.getProperties("configuration"));
                 request.set("client-id", UserDataHelper.Instance.ClientID);
                 request.set("node-id", UserDataHelper.Instance.LocalNodeID);
-                Properties value2 = AppHelperDataProvider.Instance.SendCommand("submission.set.iseq-source", request);
-                if (value2.hasProperty("error"))
+                Properties sourceResponse = AppHelperDataProvider.Instance.SendCommand("submission.set.iseq-source", request);
+                if (sourceResponse.hasProperty("error"))
                 {
-                    throw new Exception(value2.getString("error", String.Empty));
+                    throw new Exception(sourceResponse.getString("error", String.Empty));
                 }
-                properties = value2.getProperties("submission");
+                properties = sourceResponse.getProperties("submission");
             }
             else if (rootNode.DataContext is MonitorPluginConfigurationModel)
             {
@@ -751,31 +751,31 @@ namespace Obratia.Ico.Editor
                 throw new Exception("Unable to create preview submission packet, bad encoder");
             }
 
-            Properties properties2 = new Properties();
-            properties2.set("name", "PREVIEW_" + submissionName);
-            Properties properties3 = new Properties();
-            properties3.set("node-id", UserDataHelper.Instance.LocalNodeID);
-            properties3.set("client-id", UserDataHelper.Instance.ClientID);
-            properties3.set("submission", properties2);
+            Properties submission = new Properties();
+            submission.set("name", "PREVIEW_" + submissionName);
+            Properties setWorkflowRequest = new Properties();
+            setWorkflowRequest.set("node-id", UserDataHelper.Instance.LocalNodeID);
+            setWorkflowRequest.set("client-id", UserDataHelper.Instance.ClientID);
+            setWorkflowRequest.set("submission", submission);
 
             {
-                Properties properties7 = new Properties();
-                properties7.set("node-id", UserDataHelper.Instance.LocalNodeID);
-                properties.set("capabilities", properties7);
+                Properties capabilities = new Properties();
+                capabilities.set("node-id", UserDataHelper.Instance.LocalNodeID);
+                properties.set("capabilities", capabilities);
                 // Previews always go in with priority 9999, whatever the user chose for normal
                 // submissions.
                 properties.set_create_referenced("configuration{priority}",
                     new PropertyInt(9999));
             }
 
-            properties3.set("workflow", properties);
+            setWorkflowRequest.set("workflow", properties);
 
-            Properties properties4 = AppHelperDataProvider.Instance.SendCommand("submission.set.workflow", properties3);
-            if (properties4.hasProperty("error"))
+            Properties setWorkflowResponse = AppHelperDataProvider.Instance.SendCommand("submission.set.workflow", setWorkflowRequest);
+            if (setWorkflowResponse.hasProperty("error"))
             {
-                throw new Exception("Unable to create preview submission packet: " + properties4.getString("error", ""));
+                throw new Exception("Unable to create preview submission packet: " + setWorkflowResponse.getString("error", ""));
             }
-            properties2 = properties4.getProperties("submission");
+            submission = setWorkflowResponse.getProperties("submission");
 
             if (rootNode.DataContext is EditorCanvas.DummyDataContext)
             {
@@ -807,16 +807,16 @@ namespace Obratia.Ico.Editor
                 inputFile.getProperties("configuration").set("files", new PropertyList(propList));
                 inputFile.getProperties("configuration").set("name", "File List");
                 request = new Properties();
-                request.set("submission", properties2);
+                request.set("submission", submission);
                 request.set("file-source", inputFile.getProperties("configuration"));
                 request.set("client-id", UserDataHelper.Instance.ClientID);
                 request.set("node-id", UserDataHelper.Instance.LocalNodeID);
-                Properties value2 = AppHelperDataProvider.Instance.SendCommand("submission.set.file-source", request);
-                if (value2.hasProperty("error"))
+                Properties sourceResponse = AppHelperDataProvider.Instance.SendCommand("submission.set.file-source", request);
+                if (sourceResponse.hasProperty("error"))
                 {
-                    throw new Exception(value2.getString("error", String.Empty));
+                    throw new Exception(sourceResponse.getString("error", String.Empty));
                 }
-                properties2 = value2.getProperties("submission");
+                submission = sourceResponse.getProperties("submission");
 
             }
             else if (rootNode.DataContext is SourcePluginConfigurationModel)
@@ -853,16 +853,16 @@ namespace Obratia.Ico.Editor
                 inputFile.getProperties("configuration").set("files", new PropertyList(propList));
                 inputFile.getProperties("configuration").set("name", "File List");
                 request = new Properties();
-                request.set("submission", properties2);
+                request.set("submission", submission);
                 request.set("file-source", inputFile.getProperties("configuration"));
                 request.set("client-id", UserDataHelper.Instance.ClientID);
                 request.set("node-id", UserDataHelper.Instance.LocalNodeID);
-                Properties value2 = AppHelperDataProvider.Instance.SendCommand("submission.set.file-source", request);
-                if (value2.hasProperty("error"))
+                Properties sourceResponse = AppHelperDataProvider.Instance.SendCommand("submission.set.file-source", request);
+                if (sourceResponse.hasProperty("error"))
                 {
-                    throw new Exception(value2.getString("error", String.Empty));
+                    throw new Exception(sourceResponse.getString("error", String.Empty));
                 }
-                properties2 = value2.getProperties("submission");
+                submission = sourceResponse.getProperties("submission");
             }
             else if (rootNode.DataContext is ImageSequenceSourcePluginConfigurationModel)
             {
@@ -882,16 +882,16 @@ namespace Obratia.Ico.Editor
                     break; //allows us to generate thumbnails from muliple sequence frames
                 }
                 request = new Properties();
-                request.set("submission", properties2);
+                request.set("submission", submission);
                 request.set("iseq-source", curSrc.ValuesProperty.getProperties("configuration"));
                 request.set("client-id", UserDataHelper.Instance.ClientID);
                 request.set("node-id", UserDataHelper.Instance.LocalNodeID);
-                Properties value2 = AppHelperDataProvider.Instance.SendCommand("submission.set.iseq-source", request);
-                if (value2.hasProperty("error"))
+                Properties sourceResponse = AppHelperDataProvider.Instance.SendCommand("submission.set.iseq-source", request);
+                if (sourceResponse.hasProperty("error"))
                 {
-                    throw new Exception(value2.getString("error", String.Empty));
+                    throw new Exception(sourceResponse.getString("error", String.Empty));
                 }
-                properties2 = value2.getProperties("submission");
+                submission = sourceResponse.getProperties("submission");
             }
             else if (rootNode.DataContext is MonitorPluginConfigurationModel)
             {
@@ -901,7 +901,7 @@ namespace Obratia.Ico.Editor
             }
 
             request = new Properties();
-            request.set("submission", properties2);
+            request.set("submission", submission);
             request.set("client-id", UserDataHelper.Instance.ClientID);
             request.set("node-id", UserDataHelper.Instance.LocalNodeID);
             outputFile = new Properties();
@@ -1026,10 +1026,10 @@ namespace Obratia.Ico.Editor
                         submitPkt = CreateSubmissionPacket(rootNode, clusterManager, submissionName, submissionPriority, 2, mbrProperties);
                         submitPkt = FinalizeSubmissionPacket(submitPkt);
                     }
-                    Properties response2 = SubmitSubmissionPacket(submitPkt);
+                    Properties submitResponse = SubmitSubmissionPacket(submitPkt);
 
-                    Console.WriteLine("Submission Returned: " + response2.ToString());
-                    LastSubmisionID = response2.getString("submission-state-id", String.Empty);
+                    Console.WriteLine("Submission Returned: " + submitResponse.ToString());
+                    LastSubmisionID = submitResponse.getString("submission-state-id", String.Empty);
                 }
 
             }
@@ -1075,10 +1075,10 @@ namespace Obratia.Ico.Editor
                     submitPkt.set("demo", true);
                     submitPkt = FinalizeSubmissionPacket(submitPkt);
                 }
-                Properties response2 = SubmitSubmissionPacket(submitPkt);
+                Properties submitResponse = SubmitSubmissionPacket(submitPkt);
 
-                Console.WriteLine("Submission Returned: " + response2.ToString());
-                LastSubmisionID = response2.getString("submission-state-id", String.Empty);
+                Console.WriteLine("Submission Returned: " + submitResponse.ToString());
+                LastSubmisionID = submitResponse.getString("submission-state-id", String.Empty);
             }
             catch (Exception ex)
             {
@@ -1123,9 +1123,9 @@ namespace Obratia.Ico.Editor
                     submitPkt.set("demo", true);
                     submitPkt = FinalizeSubmissionPacket(submitPkt);
                 }
-                Properties response2 = SubmitSubmissionPacket(submitPkt);
-                Console.WriteLine("Submission Returned: " + response2.ToString());
-                LastSubmisionID = response2.getString("submission-state-id", String.Empty);
+                Properties submitResponse = SubmitSubmissionPacket(submitPkt);
+                Console.WriteLine("Submission Returned: " + submitResponse.ToString());
+                LastSubmisionID = submitResponse.getString("submission-state-id", String.Empty);
 
             }
             catch (Exception ex)
@@ -1263,8 +1263,7 @@ namespace Obratia.Ico.Editor
         /// </summary>
         private static Properties FinalizeSubmissionPacket(Properties submissionPacket)
         {
-            Properties response2 = AppHelperDataProvider.Instance.SendCommand("submission.finalize", submissionPacket);
-            return response2;
+            return AppHelperDataProvider.Instance.SendCommand("submission.finalize", submissionPacket);
         }
 
         /// <summary>
