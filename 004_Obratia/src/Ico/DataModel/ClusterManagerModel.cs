@@ -92,7 +92,7 @@ namespace Obratia.Ico.DataModel
         // CurrentCluster right after setting it still returns the old cluster.
         BackgroundWorker backgroundWorker = new BackgroundWorker();
         backgroundWorker.DoWork += new DoWorkEventHandler(this.DoConnectToCluster);
-        backgroundWorker.RunWorkerAsync((object) value);
+        backgroundWorker.RunWorkerAsync(value);
       }
     }
 
@@ -166,8 +166,8 @@ namespace Obratia.Ico.DataModel
       ClusterDataModel clusterDataModel = e.Argument as ClusterDataModel;
       if (clusterDataModel == null)
         clusterDataModel = this.NotConnectedModel;
-      NodeModel nodeModel1 = (NodeModel) null;
-      NodeModel nodeModel2 = (NodeModel) null;
+      NodeModel nodeToConnect = null;
+      NodeModel backupNode = null;
       // Clearing the four saved values also makes the saved-cluster reselection in
       // clusterModels_CollectionChanged stop early, because the saved name is now empty.
       if (clusterDataModel == this.NotConnectedModel)
@@ -187,41 +187,41 @@ namespace Obratia.Ico.DataModel
           // Nodes are walked in list order, and the loop stops at the first node that is either a
           // backup or a master. If a backup is listed before the master, the backup is the one
           // chosen.
-          foreach (NodeModel nodeModel3 in clusterDataModel.NodeModels)
+          foreach (NodeModel node in clusterDataModel.NodeModels)
           {
-            if (nodeModel2 == null && nodeModel3.IsBackup)
+            if (backupNode == null && node.IsBackup)
             {
-              nodeModel2 = nodeModel3;
+              backupNode = node;
               break;
             }
-            if (nodeModel3.IsMaster)
+            if (node.IsMaster)
             {
-              nodeModel1 = nodeModel3;
+              nodeToConnect = node;
               break;
             }
           }
           // Fallback order is master, then backup, then the first node. With no nodes at all, it
           // returns without connecting and the current cluster stays as it was.
-          if (nodeModel1 == null)
+          if (nodeToConnect == null)
           {
-            if (nodeModel2 == null)
+            if (backupNode == null)
             {
               Logger.Log(Logger.LogLevel.Warn, "Could not connect to cluster " + clusterDataModel.Name + ". There is no masters in the cluster");
               if (clusterDataModel.NodeModels.Count <= 0)
                 return;
-              nodeModel1 = clusterDataModel.NodeModels[0];
+              nodeToConnect = clusterDataModel.NodeModels[0];
             }
             else
-              nodeModel1 = nodeModel2;
+              nodeToConnect = backupNode;
           }
         }
         else
-          nodeModel1 = clusterDataModel.NodeModels.First<NodeModel>();
+          nodeToConnect = clusterDataModel.NodeModels.First<NodeModel>();
         // Host falls back to HostName when it has not been set.
-        if (nodeModel1.Host == null)
-          nodeModel1.Host = nodeModel1.HostName;
-        string host = nodeModel1.Host;
-        long port = nodeModel1.Port;
+        if (nodeToConnect.Host == null)
+          nodeToConnect.Host = nodeToConnect.HostName;
+        string host = nodeToConnect.Host;
+        long port = nodeToConnect.Port;
         clusterDataModel.ShowConnected = true;
         clusterDataModel.ClusterAddress = host;
         clusterDataModel.ClusterPort = port.ToString();
@@ -240,7 +240,7 @@ namespace Obratia.Ico.DataModel
     {
       // DoConnectToCluster runs on a worker thread, so the field, the status binding and the
       // change notification are moved onto the UI dispatcher.
-      this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Delegate) new ThreadStart(() =>
+      this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() =>
       {
         this._currentCluster = value;
         MainApplicationWindow.Instance.StatusDataContext.DataModel = this._currentCluster;
@@ -267,16 +267,16 @@ namespace Obratia.Ico.DataModel
             return;
           }
         }
-        content.UpdateAvailableCommands((ClusterDataModel) null);
+        content.UpdateAvailableCommands(null);
       }
       // When a cluster whose name matches the saved one appears and differs from the current one,
       // it is reconnected through the public setter, so the connect runs in the background.
       if (string.IsNullOrEmpty(Settings.Default.BonjourSubmittingClusterName))
         return;
-      ClusterDataModel dm = ClusterDataModels.Where<ClusterDataModel>((Func<ClusterDataModel, bool>) (c => c.Name == Settings.Default.BonjourSubmittingClusterName)).FirstOrDefault<ClusterDataModel>();
+      ClusterDataModel dm = ClusterDataModels.Where<ClusterDataModel>(c => c.Name == Settings.Default.BonjourSubmittingClusterName).FirstOrDefault<ClusterDataModel>();
       if (dm == null || !(CurrentCluster.Name != dm.Name))
         return;
-      Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Delegate) new ThreadStart(() => CurrentCluster = dm));
+      Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() => CurrentCluster = dm));
     }
 
     public ClusterDataModel NotConnectedModel

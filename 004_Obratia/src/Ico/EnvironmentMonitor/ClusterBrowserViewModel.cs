@@ -376,14 +376,14 @@ namespace Obratia.Ico.EnvironmentMonitor
 			ControlInterfaceManager.Instance.GetLocalNodeInfo();
 
 			// Shared prefix, e.g. "<ThisMachine> (edit-bay-3) ". The trailing space separates it
-			// from the status text appended to componentLabel2.
-			string componentLabel1 = TranslationMarkupExtension.TranslationManager.Instance.GetStringResource("Cluster.ThisMachine") + " (" + Environment.MachineName.ToLower() + ") ";
-			string componentLabel2 = componentLabel1;
+			// from the status text appended to nodeStatusLabel.
+			string thisMachineLabel = TranslationMarkupExtension.TranslationManager.Instance.GetStringResource("Cluster.ThisMachine") + " (" + Environment.MachineName.ToLower() + ") ";
+			string nodeStatusLabel = thisMachineLabel;
 
 			// dm is dereferenced here, so it must not be null.
 			if (dm.IsConnected == false)
 			{
-				componentLabel2 += TranslationMarkupExtension.TranslationManager.Instance.GetStringResource("Cluster.IsNotConnected");
+				nodeStatusLabel += TranslationMarkupExtension.TranslationManager.Instance.GetStringResource("Cluster.IsNotConnected");
 
 				MainApplicationWindowViewModel.Instance.MonitorExpanderTitle = TranslationMarkupExtension.TranslationManager.Instance.GetStringResource("Cluster.IsNotConnected");
 			}
@@ -393,22 +393,22 @@ namespace Obratia.Ico.EnvironmentMonitor
 				{
 					if (ClusterManagerModel.Instance.CurrentCluster != ClusterManagerModel.Instance.PrivateNode)
 					{
-						string str2 = ClusterManagerModel.Instance.CurrentCluster.Name;
+						string submittingClusterName = ClusterManagerModel.Instance.CurrentCluster.Name;
 						// The address is appended only when the name matches the stored submitting
 						// cluster, e.g. "render" becomes "render (<ip>)".
-						if (str2 == Obratia.Ico.Properties.Settings.Default.SubmittingClusterName)
-							str2 = str2 + " (" + Obratia.Ico.Properties.Settings.Default.SubmittingClusterIpAddress + ")";
+						if (submittingClusterName == Obratia.Ico.Properties.Settings.Default.SubmittingClusterName)
+							submittingClusterName = submittingClusterName + " (" + Obratia.Ico.Properties.Settings.Default.SubmittingClusterIpAddress + ")";
 
-						componentLabel2 += TranslationMarkupExtension.TranslationManager.Instance.GetStringResource("Cluster.IsSubmittingTo");
-						componentLabel2 = componentLabel2 + " " + str2;
+						nodeStatusLabel += TranslationMarkupExtension.TranslationManager.Instance.GetStringResource("Cluster.IsSubmittingTo");
+						nodeStatusLabel = nodeStatusLabel + " " + submittingClusterName;
 
-						MainApplicationWindowViewModel.Instance.MonitorExpanderTitle = str2;
+						MainApplicationWindowViewModel.Instance.MonitorExpanderTitle = submittingClusterName;
 					}
 					else
 					{
-						componentLabel2 += TranslationMarkupExtension.TranslationManager.Instance.GetStringResource("Cluster.IsPrivate");
+						nodeStatusLabel += TranslationMarkupExtension.TranslationManager.Instance.GetStringResource("Cluster.IsPrivate");
 						// The expander title takes the prefix alone, trailing space included.
-						MainApplicationWindowViewModel.Instance.MonitorExpanderTitle = componentLabel1;
+						MainApplicationWindowViewModel.Instance.MonitorExpanderTitle = thisMachineLabel;
 					}
 				}
 				else
@@ -426,20 +426,20 @@ namespace Obratia.Ico.EnvironmentMonitor
 					// is labelled as part of it.
 					if (UserDataHelper.Instance.LocalNodeInfo.getBoolean("backup", false) == true)
 					{
-						componentLabel2 += TranslationMarkupExtension.TranslationManager.Instance.GetStringResource("Cluster.IsMasterOf");
-						componentLabel2 = componentLabel2 + " " + clusterName;
+						nodeStatusLabel += TranslationMarkupExtension.TranslationManager.Instance.GetStringResource("Cluster.IsMasterOf");
+						nodeStatusLabel = nodeStatusLabel + " " + clusterName;
 					}
 					else
 					{
-						componentLabel2 += TranslationMarkupExtension.TranslationManager.Instance.GetStringResource("Cluster.IsPartOf");
-						componentLabel2 = componentLabel2 + " " + clusterName;
+						nodeStatusLabel += TranslationMarkupExtension.TranslationManager.Instance.GetStringResource("Cluster.IsPartOf");
+						nodeStatusLabel = nodeStatusLabel + " " + clusterName;
 					}
 					
 					MainApplicationWindowViewModel.Instance.MonitorExpanderTitle = clusterName;
 				}
 			}
 
-			this.PrivateNodeIsConnectedTo = componentLabel2;
+			this.PrivateNodeIsConnectedTo = nodeStatusLabel;
 
 			// The first selected compatible cluster decides the offered commands. dm is used only
 			// when there is none.
