@@ -12,13 +12,13 @@ namespace Obratia.Ico.Inspector.Controls
     public class ActiveMappingNew : DependencyObject
     {
         public static readonly DependencyProperty InChannelProperty
-          = DependencyProperty.Register("InChannel", typeof(ChannelDefinition), typeof(ActiveMappingNew), new UIPropertyMetadata((object)null, new PropertyChangedCallback(ActiveMappingNew.ChannelChanged)));
+          = DependencyProperty.Register("InChannel", typeof(ChannelDefinition), typeof(ActiveMappingNew), new UIPropertyMetadata(null, new PropertyChangedCallback(ActiveMappingNew.ChannelChanged)));
 
         public static readonly DependencyProperty OutChannelProperty
-          = DependencyProperty.Register("OutChannel", typeof(ChannelDefinition), typeof(ActiveMappingNew), new UIPropertyMetadata((object)null, new PropertyChangedCallback(ActiveMappingNew.ChannelChanged)));
+          = DependencyProperty.Register("OutChannel", typeof(ChannelDefinition), typeof(ActiveMappingNew), new UIPropertyMetadata(null, new PropertyChangedCallback(ActiveMappingNew.ChannelChanged)));
 
         public static readonly DependencyProperty OutTrackProperty
-          = DependencyProperty.Register("OutTrack", typeof(ChannelDefinition), typeof(ActiveMappingNew), new UIPropertyMetadata((object)null, new PropertyChangedCallback(ActiveMappingNew.ChannelChanged)));
+          = DependencyProperty.Register("OutTrack", typeof(ChannelDefinition), typeof(ActiveMappingNew), new UIPropertyMetadata(null, new PropertyChangedCallback(ActiveMappingNew.ChannelChanged)));
         private ConfigurationMapperNew configurationMapper;
         private Option mappingOption;
 
@@ -30,7 +30,7 @@ namespace Obratia.Ico.Inspector.Controls
             }
             set
             {
-                this.SetValue(ActiveMappingNew.InChannelProperty, (object)value);
+                this.SetValue(ActiveMappingNew.InChannelProperty, value);
             }
         }
 
@@ -42,7 +42,7 @@ namespace Obratia.Ico.Inspector.Controls
             }
             set
             {
-                this.SetValue(ActiveMappingNew.OutChannelProperty, (object)value);
+                this.SetValue(ActiveMappingNew.OutChannelProperty, value);
             }
         }
 
@@ -54,7 +54,7 @@ namespace Obratia.Ico.Inspector.Controls
             }
             set
             {
-                this.SetValue(ActiveMappingNew.OutTrackProperty, (object)value);
+                this.SetValue(ActiveMappingNew.OutTrackProperty, value);
             }
         }
 
@@ -68,7 +68,7 @@ namespace Obratia.Ico.Inspector.Controls
             // Flat index into 24x24 grids stacked per track, with 1-based channel numbers. For
             // example, in 2, out 3, track 1 gives 1*24 + 2 + 0 = 26, and track 2 adds 576. Numbers
             // outside 1..24 would land in another cell or out of range.
-            int index = (activeMappingNew.InChannel.Channel - 1) * 24 + (activeMappingNew.OutChannel.Channel - 1) + (activeMappingNew.OutTrack.Channel - 1) * 24 * 24;
+            int index = (activeMappingNew.InChannel.Channel - 1) * ConfigurationMapperNew.MAX_CHANNELS + (activeMappingNew.OutChannel.Channel - 1) + (activeMappingNew.OutTrack.Channel - 1) * ConfigurationMapperNew.MAX_CHANNELS * ConfigurationMapperNew.MAX_CHANNELS;
             activeMappingNew.MappingOption = activeMappingNew.ConfigurationMapper.AllMappings[index];
 
             // Every mapping is cleared to 0 before the active entries are set to 1. Reversing the
@@ -83,13 +83,13 @@ namespace Obratia.Ico.Inspector.Controls
             }
 
 
-            foreach (ActiveMappingNew activeMappingNew1 in activeMappingNew.ConfigurationMapper.ActiveMappingNews)
+            foreach (ActiveMappingNew otherMapping in activeMappingNew.ConfigurationMapper.ActiveMappingNews)
             {
 
 
                 if (!activeMappingNew.ConfigurationMapper.IsUpdatingControlValue)
                 {
-                    activeMappingNew1.MappingOption.SetValue(1,true);
+                    otherMapping.MappingOption.SetValue(1,true);
                 } 
             }
         }

@@ -228,7 +228,7 @@ namespace Obratia.Ico.Inspector.Controls
                 {
                     AllMappings.Add(otherOption);
                     count++;
-                    if (count > 24 * 24 * 8)
+                    if (count > MAX_CHANNELS * MAX_CHANNELS * MAX_TRACKS)
                     {
                         break;
                     }
