@@ -510,16 +510,16 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary
 
 
 
-                var videoID2 = AddComponent(encodingTask.VideoEncoder, currentID, listWithJobs, listWithJobTypes);
+                var videoEncoderID = AddComponent(encodingTask.VideoEncoder, currentID, listWithJobs, listWithJobTypes);
 
                 // The exporter takes the encoder output and also the packetizer output when a
                 // packetizer is present.
-                inExporterType.Add(new ExporterTypeIN() { id = videoID2 });
+                inExporterType.Add(new ExporterTypeIN() { id = videoEncoderID });
 
                 if (encodingTask.VideoPacketizer != null &&
                     encodingTask.VideoPacketizer.Enabled)
                 {
-                    currentID = AddComponent(encodingTask.VideoPacketizer, videoID2, listWithJobs,
+                    currentID = AddComponent(encodingTask.VideoPacketizer, videoEncoderID, listWithJobs,
                         listWithJobTypes);
                     inExporterType.Add(new ExporterTypeIN() { id = currentID });
                 }
@@ -945,8 +945,8 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary
                 // Null items are skipped, which covers components removed by RemoveComponent.
                 for (int i = 0; i < job.Items.Length; i++)
                 {
-                    object job1 = job.Items[i];
-                    if (job1 == null)
+                    object jobItem = job.Items[i];
+                    if (jobItem == null)
                     {
                         continue;
                     }
@@ -956,7 +956,7 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary
                         case ItemsChoiceType.description:
                             break;
                         case ItemsChoiceType.encoder:
-                            ComponentType encoderComponentType = job1 as ComponentType;
+                            ComponentType encoderComponentType = jobItem as ComponentType;
                             if (encoderComponentType.media == MediaType.video)
                             {
                                 videoEncoderComponentType = encoderComponentType;
@@ -968,11 +968,11 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary
 
                             break;
                         case ItemsChoiceType.exporter:
-                            exporterType = job1 as ExporterType;
+                            exporterType = jobItem as ExporterType;
                             break;
                         case ItemsChoiceType.filter:
                             ComponentType filterComponentType =
-                                job1 as ComponentType;
+                                jobItem as ComponentType;
 
                             
                             ComponentConfiguration filter = encodingTask.GetComponentConfiguration(job.ItemsElementName[i].ToString(), filterComponentType.type, filterComponentType.media.ToString());
@@ -995,10 +995,10 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary
                             }
                             break;
                         case ItemsChoiceType.metadata:
-                            metaData = job1 as jobMetadata;
+                            metaData = jobItem as jobMetadata;
                             break;
                         case ItemsChoiceType.packetizer:
-                            ComponentType packetizerComponentType = job1 as ComponentType;
+                            ComponentType packetizerComponentType = jobItem as ComponentType;
 
                             if (packetizerComponentType.media == MediaType.video)
                             {

@@ -306,30 +306,30 @@ namespace Obratia.Episode
             }
 
             //Get hour, minutes and seconds
-            StringBuilder string1 = new StringBuilder();
+            StringBuilder timeText = new StringBuilder();
             if (padWithHourZeros) {
-                string1.AppendFormat("{0:D2}:", hours);
+                timeText.AppendFormat("{0:D2}:", hours);
             } else if (hours > 0) {
                 // N0 adds group separators only at 1,000 hours and over; below that it is a plain
                 // number.
-                string1.AppendFormat("{0:N0}:", hours);
+                timeText.AppendFormat("{0:N0}:", hours);
             }
             if (padWithMinuteZeros || padWithHourZeros) {
-                string1.AppendFormat("{0:D2}:", minutes);
+                timeText.AppendFormat("{0:D2}:", minutes);
             } else if (minutes > 0) {
-                string1.AppendFormat("{0:N0}:", minutes);
+                timeText.AppendFormat("{0:N0}:", minutes);
             }
 
-            string1.AppendFormat("{0:D2}", wholeSeconds);
+            timeText.AppendFormat("{0:D2}", wholeSeconds);
 
             //Get frames
             if (displayFrameIndex) {
                 // Frame number inside the second: at 30 fps, 2.5 s is 75 frames, 75 % 30 gives 15.
                 int leftOver = (int)((seconds / (1.0 / MovieFrameRate)) % MovieFrameRate);
-                string1.AppendFormat(":{0:D2}", leftOver);
+                timeText.AppendFormat(":{0:D2}", leftOver);
             }
 
-            return string1.ToString();
+            return timeText.ToString();
         }
 
         public double ComputeSecondsFromTimeString(string time){
