@@ -653,9 +653,9 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary
                     // uses the third item's string value as the key. The dictionary indexer throws
                     // KeyNotFoundException if that key is absent. If there are two items or fewer,
                     // AudioEncoder stays null.
-                    if (this.Exporter.AudioEncoderChooserOption.OptionItems.Count > 2)
+                    if (this.Exporter.AudioEncoderChooserOption.OptionItems.Count > ExporterConfiguration.FIRST_ENCODER_POSITION)
                     {
-                        this.AudioEncoder = this.configurationManager.ConfigurationDictionary[this.Exporter.AudioEncoderChooserOption.OptionItems[2].Value.StringValue] as ComponentConfiguration;
+                        this.AudioEncoder = this.configurationManager.ConfigurationDictionary[this.Exporter.AudioEncoderChooserOption.OptionItems[ExporterConfiguration.FIRST_ENCODER_POSITION].Value.StringValue] as ComponentConfiguration;
                     }
                 }
 
@@ -702,9 +702,9 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary
                     // This has the same rule as the audio fallback. Only a chooser with at least
                     // three items supplies a default, and its third item's value must be a key in
                     // the dictionary, or the indexer throws.
-                    if (this.Exporter.VideoEncoderChooserOption.OptionItems.Count > 2)
+                    if (this.Exporter.VideoEncoderChooserOption.OptionItems.Count > ExporterConfiguration.FIRST_ENCODER_POSITION)
                     {
-                        this.VideoEncoder = this.configurationManager.ConfigurationDictionary[this.Exporter.VideoEncoderChooserOption.OptionItems[2].Value.StringValue] as ComponentConfiguration;
+                        this.VideoEncoder = this.configurationManager.ConfigurationDictionary[this.Exporter.VideoEncoderChooserOption.OptionItems[ExporterConfiguration.FIRST_ENCODER_POSITION].Value.StringValue] as ComponentConfiguration;
                     }
                 }
 

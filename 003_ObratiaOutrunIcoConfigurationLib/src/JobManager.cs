@@ -1149,15 +1149,15 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary
                 }
                 else if (importerSupportsVideo)
                 {
-                    if (exporterConfiguration.VideoEncoderChooserOption.OptionItems.Count > 2)
+                    if (exporterConfiguration.VideoEncoderChooserOption.OptionItems.Count > ExporterConfiguration.FIRST_ENCODER_POSITION)
                     {
-                        encodingTask.SetVideoEncoder(exporterConfiguration.VideoEncoderChooserOption.OptionItems[2].Value.StringValue);
+                        encodingTask.SetVideoEncoder(exporterConfiguration.VideoEncoderChooserOption.OptionItems[ExporterConfiguration.FIRST_ENCODER_POSITION].Value.StringValue);
                         exporterConfiguration.VideoEncoderChooserOption.SetValue("Pass-through");
                     }
                 }
-                else if (exporterConfiguration.VideoEncoderChooserOption.OptionItems.Count > 2)
+                else if (exporterConfiguration.VideoEncoderChooserOption.OptionItems.Count > ExporterConfiguration.FIRST_ENCODER_POSITION)
                 {
-                    encodingTask.SetVideoEncoder(exporterConfiguration.VideoEncoderChooserOption.OptionItems[2].Value.StringValue);
+                    encodingTask.SetVideoEncoder(exporterConfiguration.VideoEncoderChooserOption.OptionItems[ExporterConfiguration.FIRST_ENCODER_POSITION].Value.StringValue);
                     exporterConfiguration.VideoEncoderChooserOption.SetValue("Discard");
                 }
 
@@ -1171,16 +1171,16 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary
                 }
                 else if (importerSupportsAudio)
                 {
-                    if (exporterConfiguration.AudioEncoderChooserOption.OptionItems.Count > 2)
+                    if (exporterConfiguration.AudioEncoderChooserOption.OptionItems.Count > ExporterConfiguration.FIRST_ENCODER_POSITION)
                     {
-                        encodingTask.SetAudioEncoder(exporterConfiguration.AudioEncoderChooserOption.OptionItems[2]
+                        encodingTask.SetAudioEncoder(exporterConfiguration.AudioEncoderChooserOption.OptionItems[ExporterConfiguration.FIRST_ENCODER_POSITION]
                             .Value.StringValue);
                         exporterConfiguration.AudioEncoderChooserOption.SetValue("Pass-through");
                     }
                 }
-                else if (exporterConfiguration.AudioEncoderChooserOption.OptionItems.Count > 2)
+                else if (exporterConfiguration.AudioEncoderChooserOption.OptionItems.Count > ExporterConfiguration.FIRST_ENCODER_POSITION)
                 {
-                    encodingTask.SetAudioEncoder(exporterConfiguration.AudioEncoderChooserOption.OptionItems[2]
+                    encodingTask.SetAudioEncoder(exporterConfiguration.AudioEncoderChooserOption.OptionItems[ExporterConfiguration.FIRST_ENCODER_POSITION]
                         .Value.StringValue);
                     exporterConfiguration.AudioEncoderChooserOption.SetValue("Discard");
                 }

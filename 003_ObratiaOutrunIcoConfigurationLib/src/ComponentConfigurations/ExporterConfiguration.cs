@@ -293,7 +293,7 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary.ComponentConfigurations
             // Set Video and Audio encoder values to the first encoder from the list
             // without passing these initial values on to the encoding task.
             isInitialized = false;
-            if(Options[VIDEO_ENCODER_CHOOSER_OPTION_ID].OptionItems.Count > 2)
+            if(Options[VIDEO_ENCODER_CHOOSER_OPTION_ID].OptionItems.Count > FIRST_ENCODER_POSITION)
             {
                 Options[VIDEO_ENCODER_CHOOSER_OPTION_ID].SetValue(Options[VIDEO_ENCODER_CHOOSER_OPTION_ID].OptionItems[FIRST_ENCODER_POSITION].Value.Value);
                 Options[VIDEO_ENCODER_CHOOSER_OPTION_ID].DefaultValue.Value = Options[VIDEO_ENCODER_CHOOSER_OPTION_ID].OptionItems[FIRST_ENCODER_POSITION].Value.Value;
@@ -305,7 +305,7 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary.ComponentConfigurations
                 Options[VIDEO_ENCODER_CHOOSER_OPTION_ID].Enabled = false;
             }
 
-            if (Options[AUDIO_ENCODER_CHOOSER_OPTION_ID].OptionItems.Count > 2)
+            if (Options[AUDIO_ENCODER_CHOOSER_OPTION_ID].OptionItems.Count > FIRST_ENCODER_POSITION)
             {
                 Options[AUDIO_ENCODER_CHOOSER_OPTION_ID].SetValue(Options[AUDIO_ENCODER_CHOOSER_OPTION_ID].OptionItems[FIRST_ENCODER_POSITION].Value.Value);
                 Options[AUDIO_ENCODER_CHOOSER_OPTION_ID].DefaultValue.Value = Options[AUDIO_ENCODER_CHOOSER_OPTION_ID].OptionItems[FIRST_ENCODER_POSITION].Value.Value;
@@ -417,12 +417,12 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary.ComponentConfigurations
             if (!currentEncoderId.Equals(encoderId))
             {
                 // Check if encoder exists in the option item list
-                if (GetOptionById(encoderChooserOptionID).IsValueInOptionItems((string)encoderId))
+                if (GetOptionById(encoderChooserOptionID).IsValueInOptionItems(encoderId))
                 {
-                    GetOptionById(encoderChooserOptionID).Value.SetValue((string)encoderId);
+                    GetOptionById(encoderChooserOptionID).Value.SetValue(encoderId);
                 }
                 // Use first option if encoder is not the in the list
-                else if (GetOptionById(encoderChooserOptionID).OptionItems.Count > 2)
+                else if (GetOptionById(encoderChooserOptionID).OptionItems.Count > FIRST_ENCODER_POSITION)
                 {
                     GetOptionById(encoderChooserOptionID).SetValue(GetOptionById(encoderChooserOptionID).OptionItems[FIRST_ENCODER_POSITION].Value.StringValue);
                 }
