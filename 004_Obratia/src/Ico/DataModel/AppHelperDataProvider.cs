@@ -381,7 +381,7 @@ namespace Obratia.Ico.DataModel
 									{
 										if ( containsThisNode )
 										{
-											//2010.12.15 Fix for issue ID 142901. Which is the master does not necessarily indicate which one is the active master.
+											//Which is the master does not necessarily indicate which one is the active master.
 											//However, the active master is the master and part of the cluster sharing task control and is therefore needed to connect to.
 											if ( ClusterManagerModel.Instance.CurrentCluster == tempCdm )
 											{
@@ -662,7 +662,7 @@ namespace Obratia.Ico.DataModel
 										{
 											if ( containsThisNode )
 											{
-												//2010.12.15 Fix for issue ID 142901. Which is the master does not necessarily indicate which one is the active master.
+												//Which is the master does not necessarily indicate which one is the active master.
 												//However, the active master is the master and part of the cluster sharing task control and is therefore needed to connect to.
 												if ( ClusterManagerModel.Instance.CurrentCluster == tempClusterDataModel )
 												{
