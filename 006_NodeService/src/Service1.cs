@@ -6,6 +6,7 @@ using System.ServiceProcess;
 using System.Diagnostics;
 
 using Obratia.Outrun;
+using Obratia.Outrun.Utilities;
 
 namespace NodeService
 {
@@ -63,7 +64,7 @@ namespace NodeService
                 connection.OnPacketReceived += new ClusterConnection.PacketHandler(c_OnPacketReceived);
 
                 // Connect to the node or server.
-                connection.Connect("localhost", "40410");
+                connection.Connect("localhost", AppDefines.EpisodeNodePort);
 
                 // Nake sure we're still connected. It fails if server or node is not running.
                 connection.Start();

@@ -53,8 +53,7 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary.ComponentConfigurations.Handle
 	    private const uint WMA_BITRATE_TYPE_VBR					= (uint)0x2 << WMA_BITRATE_TYPE_SHIFT;
 
 	    /// <summary>
-	    /// The 12-bit index allows at most 4096 presets per group. get_config_by_uid masks with the
-	    /// literal 0xfff, which has the same value as this mask.
+	    /// The 12-bit index allows at most 4096 presets per group.
 	    /// </summary>
 	    private const uint WMA_CONFIG_INDEX_MASK					= (uint)0xfff << WMA_CONFIG_INDEX_SHIFT;// bits [11-0]
 	    private const int WMA_CONFIG_INDEX_SHIFT					= 0;
@@ -756,7 +755,7 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary.ComponentConfigurations.Handle
             {
                 // For example, uid 0x10110005 gives index 5, which is the sixth row of the
                 // standard 1-pass CBR table.
-                int index = (int)a_uid & 0xfff;
+                int index = (int)(a_uid & WMA_CONFIG_INDEX_MASK);
                 if (settingsOption.Value.IntegerValue != index)
                 {
                     // This stores the raw index in the settings option. Callers that find a preset
