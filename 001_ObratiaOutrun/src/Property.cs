@@ -161,14 +161,11 @@ namespace Obratia.Outrun
 				switch (kind)
 				{
 					case PropertyKind.Special:
-						PropertySpecial p = new PropertySpecial(remaining);
-						return p;
+						return new PropertySpecial(remaining);
 					case PropertyKind.String:
-						PropertyString ps = new PropertyString(Uri.UnescapeDataString(remaining));
-						return ps;
+						return new PropertyString(Uri.UnescapeDataString(remaining));
 					case PropertyKind.Binary:
-						PropertyBinary pb = new PropertyBinary(remaining);
-						return pb;
+						return new PropertyBinary(remaining);
 					case PropertyKind.Boolean:
 						if (remaining.Equals("yes") || remaining.Equals("true") || remaining.Equals("on") || remaining.Equals("1"))
 						{
@@ -176,29 +173,22 @@ namespace Obratia.Outrun
 						}
 						return new PropertyBool(false);
 					case PropertyKind.Int:
-						PropertyInt pi = new PropertyInt(Int64.Parse(remaining));
-						return pi;
+						return new PropertyInt(Int64.Parse(remaining));
 					case PropertyKind.FourCC:
-						PropertyFourCC pfcc = new PropertyFourCC(remaining);
-						return pfcc;
+						return new PropertyFourCC(remaining);
 					case PropertyKind.Real:
 						// Encoded with '.' whatever the culture, so parsed with the invariant one.
-						PropertyReal pr = new PropertyReal(double.Parse(remaining.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture));
-						return pr;
+						return new PropertyReal(double.Parse(remaining.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture));
 					case PropertyKind.Fraction:
-						PropertyFraction pf = new PropertyFraction(remaining);
-						return pf;
+						return new PropertyFraction(remaining);
 					case PropertyKind.List:
-						PropertyList plist = new PropertyList(remaining);
-						return plist;
+						return new PropertyList(remaining);
 					case PropertyKind.Properties:
-						Properties prop = new Properties(remaining);
-						return prop;
+						return new Properties(remaining);
 					case PropertyKind.Constraint:
 						// Constraints come back from text as plain strings, not
 						// PropertyConstraint, so the kind does not survive a text round trip.
-						PropertyString pscon = new PropertyString(Uri.UnescapeDataString(remaining));
-						return pscon;
+						return new PropertyString(Uri.UnescapeDataString(remaining));
 					default:
 						throw new Exception("Unknown property: " + kind);
 				}
@@ -218,28 +208,23 @@ namespace Obratia.Outrun
 		{
 			if (value is string)
 			{
-				PropertyString p = new PropertyString(value as string);
-				return p;
+				return new PropertyString(value as string);
 			}
 			else if (value is int)
 			{
-				PropertyInt p = new PropertyInt((long)(int)value);
-				return p;
+				return new PropertyInt((long)(int)value);
 			}
 			else if (value is double)
 			{
-				PropertyReal p = new PropertyReal((double)value);
-				return p;
+				return new PropertyReal((double)value);
 			}
 			else if (value is float)
 			{
-				PropertyReal p = new PropertyReal((double)(float)value);
-				return p;
+				return new PropertyReal((double)(float)value);
 			}
 			else if (value is bool)
 			{
-				PropertyBool p = new PropertyBool((bool)value);
-				return p;
+				return new PropertyBool((bool)value);
 			}
             else if (value is System.Collections.Generic.List<string>)
             {
