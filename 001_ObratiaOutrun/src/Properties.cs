@@ -419,8 +419,7 @@ namespace Obratia.Outrun
             {
                 if (kvp.Key == aKey)
                 {
-                    Properties value = (Properties)kvp.Value;
-                    return value;
+                    return (Properties)kvp.Value;
                 }
             }
 

@@ -103,8 +103,7 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary.ComponentConfigurations
 
         public override String GetSummary()
         {
-            String summary = Name;
-            return summary;
+            return Name;
         }
 
         #region constructors

@@ -42,8 +42,7 @@ namespace Obratia.Episode
                 if (hours > 23)
                     return null;
 
-                string durationAsString = string.Format("{0:D2}:{1:D2}:{2:00.00}", hours, min, sec);
-                return durationAsString;
+                return string.Format("{0:D2}:{1:D2}:{2:00.00}", hours, min, sec);
             }
             catch 
             { 

@@ -1492,8 +1492,7 @@ namespace Obratia.Episode
           return null;
         }
 
-        Filter filter = new Filter(type, filterHandle);
-        return filter;
+        return new Filter(type, filterHandle);
       }
       #endregion
       #region private members
@@ -2264,8 +2263,7 @@ namespace Obratia.Episode
           throw (new InvalidOperationException());
         }
 
-        float intrinDur = graph_get_duration(handle);
-        return intrinDur;
+        return graph_get_duration(handle);
       }
 
       public float GetStart()
@@ -2280,8 +2278,7 @@ namespace Obratia.Episode
           throw (new InvalidOperationException());
         }
 
-        float r = graph_get_rate(handle);
-        return r;
+        return graph_get_rate(handle);
       }
       #endregion
       #region Properties

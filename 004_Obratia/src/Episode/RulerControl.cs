@@ -393,8 +393,7 @@ namespace Obratia.Episode
                 // The 0.001 step back selects the frame that ends at the out time, not the one
                 // starting there.
                 int frame = frameIndexAtTime(mOutMarkTime - 0.001);
-                double newOutMarkTime = timeOfFrameIndex(frame);
-                return newOutMarkTime;
+                return timeOfFrameIndex(frame);
             }
         }
 

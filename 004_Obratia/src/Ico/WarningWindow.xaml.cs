@@ -63,8 +63,7 @@ namespace Obratia.Ico
             {
                 Icon icon = SystemIcons.Warning;
                 // Builds a new WPF bitmap from the system warning icon on every read.
-                BitmapSource bitmapSource = Imaging.CreateBitmapSourceFromHIcon(icon.Handle, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
-                return bitmapSource;
+                return Imaging.CreateBitmapSourceFromHIcon(icon.Handle, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
             }
         }
 

@@ -121,8 +121,7 @@ namespace Obratia.Episode.QuickTime
                 if (result != OSStatus.noErr)
                     throw new QuickTimeException("Error getting component property", result);
 
-                AudioStreamBasicDescription value = (AudioStreamBasicDescription) Marshal.PtrToStructure(buffer, typeof(AudioStreamBasicDescription));
-                return value;
+                return (AudioStreamBasicDescription) Marshal.PtrToStructure(buffer, typeof(AudioStreamBasicDescription));
             }
             finally
             {

@@ -113,8 +113,7 @@ namespace Obratia.Ico.DataModel
 		
 		public Properties SendCommand ( string command, Properties commandArguments )
 		{
-			Properties retVal = this.SendCommand(command, commandArguments, -1);
-			return retVal;
+			return this.SendCommand(command, commandArguments, -1);
 		}
 		
 		/// <summary>

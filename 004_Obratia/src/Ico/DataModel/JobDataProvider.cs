@@ -77,8 +77,7 @@ namespace Obratia.Ico.DataModel
 		#region Data methods
 		public static List<Cluster> GetClusters(int test)
 		{
-			List<Cluster> clusters = new List<Cluster>() { new Cluster() { Name = "Local" }, new Cluster() { Name = "Obratia Encoding Service" } };
-			return clusters;
+			return new List<Cluster>() { new Cluster() { Name = "Local" }, new Cluster() { Name = "Obratia Encoding Service" } };
 		}
 
 		/// <summary>

@@ -12,8 +12,7 @@ namespace Obratia.Ico.EnvironmentMonitor
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // The unboxing cast requires the bound value to be a boxed long.
-            long result = (long)value + 2;
-            return result;
+            return (long)value + 2;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
