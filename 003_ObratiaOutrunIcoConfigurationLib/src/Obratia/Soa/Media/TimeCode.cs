@@ -120,7 +120,7 @@ namespace Obratia.Soa.Media
             midnight = Modulus * 60 * 60 * 24;
             if (this.drop)
             {
-                midnight -= 2592 * ((int)modulus / 30);
+                midnight -= 2592 * (modulus / 30);
             }
         }
 
@@ -148,7 +148,7 @@ namespace Obratia.Soa.Media
             midnight = Modulus * 60 * 60 * 24;
             if (this.drop)
             {
-                midnight -= 2592 * ((int)this.modulus / 30);
+                midnight -= 2592 * (this.modulus / 30);
             }
         }
         #endregion
@@ -246,7 +246,7 @@ namespace Obratia.Soa.Media
         /// <value>A byte value.</value>
         public byte Hours
         {
-            get { return (byte)time.Hours; }
+            get { return time.Hours; }
         }
 
         /// <summary>
@@ -259,7 +259,7 @@ namespace Obratia.Soa.Media
             get { return this.frames; }
             // Setting the total recomputes hh:mm:ss:ff at once, so the unit fields stay in step
             // with the frame count.
-            set { this.frames = (int)value;  FramesToTime();}
+            set { this.frames = value;  FramesToTime();}
         }
 
         /// <summary>
@@ -279,15 +279,15 @@ namespace Obratia.Soa.Media
         {
             // The count is wrapped into one day. Only one midnight is added or removed, so a value
             // more than a day out of range is not fully normalised.
-            if (frames >= (int)midnight)
+            if (frames >= midnight)
             {
-                frames -= (int)midnight;
+                frames -= midnight;
             }
 
             if (frames < 0)
             {
                 // add when negative...
-                frames += (int)midnight;
+                frames += midnight;
             }
 
             // The wrapped count is kept so the field still holds real frames after the drop
@@ -346,7 +346,7 @@ namespace Obratia.Soa.Media
 
             if (drop)
             {
-                int j = (int)modulus / 30 * 2;
+                int j = modulus / 30 * 2;
 
                 // At a minute boundary that is not a multiple of ten minutes the
                 // timecode falls on dropped frame numbers, so add them back.
@@ -451,13 +451,13 @@ namespace Obratia.Soa.Media
             {
                 // Account for the frames dropped in the whole
                 // minutes and hours being added.
-                int z = (int)modulus / 30 * 2;
+                int z = modulus / 30 * 2;
                 // Only whole minutes and hours contained in seconds reduce the frame step. The
                 // fractional part and the seconds within a minute are not corrected.
                 int y = ((int)seconds / 60) % 60;
                 int x = ((int)seconds / (60 * 60));
 
-                addFrames -= ((int)(x * 54) * z);
+                addFrames -= ((x * 54) * z);
                 addFrames -= (y / 10) * 9 * z;
                 addFrames -= (y % 10) * z;
             }
