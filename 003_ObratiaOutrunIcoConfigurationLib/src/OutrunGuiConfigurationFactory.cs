@@ -261,7 +261,7 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary
                   optionGroup.Title = ogp.title;
                   // The group type is carried across by enum name, so both enums must keep the
                   // same member names or Enum.Parse throws.
-                  optionGroup.Type = (OptionGroup.OptionGroupTypes)Enum.Parse(typeof(OptionGroup.OptionGroupTypes), ((guisGuiOptionsOptiongroupType)ogp.type).ToString());
+                  optionGroup.Type = (OptionGroup.OptionGroupTypes)Enum.Parse(typeof(OptionGroup.OptionGroupTypes), ogp.type.ToString());
                   // A duplicate group id throws here already, before the root-group check below,
                   // whether or not the group has a parent.
                   optionGroupDictionary.Add(optionGroup.Id, optionGroup);

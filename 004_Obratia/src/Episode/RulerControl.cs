@@ -84,7 +84,7 @@ namespace Obratia.Episode
                 // the width goes non-positive.
                 if(this.FramePixelWidth > 0) {
                     int x1 = (int)nextPos;
-                    scrollPointVisible(new Point(((int)x1), 0));
+                    scrollPointVisible(new Point(x1, 0));
                 }
             }
         }
@@ -404,7 +404,7 @@ namespace Obratia.Episode
                     // The cast throws if the parent is not a ScrollableControl.
                     ScrollableControl p = (ScrollableControl)this.Parent;
                     if(p.HorizontalScroll.Visible) {
-                        Point autoScrollPoint = (Point)p.AutoScrollPosition;
+                        Point autoScrollPoint = p.AutoScrollPosition;
                         // AutoScrollPosition is negative when scrolled, so the sign flip gives the
                         // scroll offset.
                         int scrollPointX = autoScrollPoint.X * -1;

@@ -224,7 +224,7 @@ namespace Obratia.Ico
 
          if ((bool)Obratia.Ico.Properties.Settings.Default["warningWindow_DEPException"] == true)
          {
-            int depSetting = (int)App.DataExecutionPreventionSupportPolicy;
+            int depSetting = App.DataExecutionPreventionSupportPolicy;
             // The warning is shown only for these two policy values and only while the setting is
             // still enabled.
             if (depSetting == 3 || depSetting == 1)

@@ -21,7 +21,7 @@ namespace Obratia.Ico.DataModel
 		/// The private-nodes cluster name is resolved once, when the instance is created, in the
 		/// language active at that moment.
 		/// </summary>
-		string privateNodesClusterName = (string)TranslationMarkupExtension.TranslationManager.Instance.GetStringResource("MachinesWorkingAlone");
+		string privateNodesClusterName = TranslationMarkupExtension.TranslationManager.Instance.GetStringResource("MachinesWorkingAlone");
 		
 		private AppHelperDataProvider()
 		{
@@ -307,7 +307,7 @@ namespace Obratia.Ico.DataModel
 										ClusterManagerModel.Instance.ClusterDataModels.Add(tempCdm);
 										
 										if (_showClusterNotifications) 
-											MainApplicationWindow.ShowNotifyIconMessage((string)TranslationMarkupExtension.TranslationManager.Instance.GetStringResource("NewNetworkNodeFound"));
+											MainApplicationWindow.ShowNotifyIconMessage(TranslationMarkupExtension.TranslationManager.Instance.GetStringResource("NewNetworkNodeFound"));
 									}
 									
 									NodeModel tempNm = null;
@@ -558,7 +558,7 @@ namespace Obratia.Ico.DataModel
 											ClusterManagerModel.Instance.ClusterDataModels.Add(tempClusterDataModel);
 											
 											if (_showClusterNotifications) 
-												MainApplicationWindow.ShowNotifyIconMessage((string)TranslationMarkupExtension.TranslationManager.Instance.GetStringResource("NewNetworkClusterFound"));
+												MainApplicationWindow.ShowNotifyIconMessage(TranslationMarkupExtension.TranslationManager.Instance.GetStringResource("NewNetworkClusterFound"));
 										}
 										
 										foreach ( NodeModel nm in tempClusterDataModel.NodeModels )

@@ -27,7 +27,7 @@ namespace Obratia.Ico.DataModel
 		private Outrun.Properties _targetNodeInfo;
 		private string _clusterAddress = "";
 		private string _clusterPort = "";
-		private string _name = (string)TranslationMarkupExtension.TranslationManager.Instance.GetStringResource("UnnamedCluster");
+		private string _name = TranslationMarkupExtension.TranslationManager.Instance.GetStringResource("UnnamedCluster");
 		private ObservableCollection<NodeModel> _nodeModels = new ObservableCollection<NodeModel>();
 		private bool _showConnected = true;
 		private StatusDataSource _statusDataSource = new StatusDataSource();
@@ -549,9 +549,9 @@ namespace Obratia.Ico.DataModel
 						 if (this == ClusterManagerModel.Instance.CurrentCluster)
 						 {
 							 errorWindow = new ErrorWindow();
-							 errorWindow.Title = (string)TranslationMarkupExtension.TranslationManager.Instance.GetStringResource("PleaseWait");
-							 errorWindow.ErrorText = (string)TranslationMarkupExtension.TranslationManager.Instance.GetStringResource("ReconnectingToCluster");
-							 errorWindow.ButtonText = (string)TranslationMarkupExtension.TranslationManager.Instance.GetStringResource("Cancel");
+							 errorWindow.Title = TranslationMarkupExtension.TranslationManager.Instance.GetStringResource("PleaseWait");
+							 errorWindow.ErrorText = TranslationMarkupExtension.TranslationManager.Instance.GetStringResource("ReconnectingToCluster");
+							 errorWindow.ButtonText = TranslationMarkupExtension.TranslationManager.Instance.GetStringResource("Cancel");
 							 errorWindow.ProgressVisibility = Visibility.Visible;
 							 errorWindow.Closed += errorWindow_Closed;
 							 errorWindow.ShowDialog();
@@ -591,8 +591,8 @@ namespace Obratia.Ico.DataModel
 							 {
 								 Deactivate();
 								 ClusterManagerModel.Instance.CurrentCluster = ClusterManagerModel.Instance.NotConnectedModel;
-								 MessageBox.Show((string)TranslationMarkupExtension.TranslationManager.Instance.GetStringResource("FailedToReconnect"),
-												 (string)TranslationMarkupExtension.TranslationManager.Instance.GetStringResource("LostConnectionCaption"),
+								 MessageBox.Show(TranslationMarkupExtension.TranslationManager.Instance.GetStringResource("FailedToReconnect"),
+												 TranslationMarkupExtension.TranslationManager.Instance.GetStringResource("LostConnectionCaption"),
 												 MessageBoxButton.OK);
 							 }
 						 }));

@@ -61,7 +61,7 @@ namespace Obratia.Ico.DataModel
         /// -1 stands for "no framerate set" and is written to the configuration as-is when the user
         /// never entered one.
         /// </summary>
-        private float framerate = (float)(-1.0f);
+        private float framerate = -1.0f;
         public List<UrlViewModel> SelectedFiles
         {
             get

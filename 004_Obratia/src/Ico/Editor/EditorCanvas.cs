@@ -323,8 +323,8 @@ namespace Obratia.Ico.Editor
         private void EditorCanvas_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             this.UpdateTree();
-            dropHelpText.SetValue(Canvas.TopProperty, (double)(ActualHeight / 2 + graphHeight + 55));
-            dropHelpText.SetValue(Canvas.LeftProperty, (double)(ActualWidth / 2 - dropHelpText.DesiredSize.Width / 2));
+            dropHelpText.SetValue(Canvas.TopProperty, ActualHeight / 2 + graphHeight + 55);
+            dropHelpText.SetValue(Canvas.LeftProperty, ActualWidth / 2 - dropHelpText.DesiredSize.Width / 2);
 
         }
         private void EditorCanvas_Loaded(object sender, RoutedEventArgs e)
@@ -849,8 +849,8 @@ namespace Obratia.Ico.Editor
 
             this.dropHelpText.Text = TranslationMarkupExtension.TranslationManager.Instance.GetStringResource("Editor.DropHelpText");
             this.dropHelpText.Measure(new Size(Double.MaxValue, Double.MaxValue));
-            this.dropHelpText.SetValue(Canvas.TopProperty, (double)(ActualHeight / 2 + graphHeight + 55));
-            this.dropHelpText.SetValue(Canvas.LeftProperty, (double)(ActualWidth / 2 - dropHelpText.DesiredSize.Width / 2));
+            this.dropHelpText.SetValue(Canvas.TopProperty, ActualHeight / 2 + graphHeight + 55);
+            this.dropHelpText.SetValue(Canvas.LeftProperty, ActualWidth / 2 - dropHelpText.DesiredSize.Width / 2);
 
 
             this.UpdateTree();
@@ -1340,7 +1340,7 @@ namespace Obratia.Ico.Editor
                     break;
             }
 
-            this.DropGraphNode((snode as GraphNode));    
+            this.DropGraphNode(snode);    
         }
 
         private void EditorCanvas_DragLeave(object sender, DragEventArgs e)
@@ -1726,7 +1726,7 @@ namespace Obratia.Ico.Editor
                 // CFD-1731
                 if (SourceNode.Children[0].IsPlaceholder) {
                     SourceNode.Children[0].Height = NODE_HEIGHT;
-                    GraphNode item = SourceNode.Children[0] as GraphNode;
+                    GraphNode item = SourceNode.Children[0];
                     item.IsMinimizedPlaceholder = false;
                 }
 
@@ -1737,7 +1737,7 @@ namespace Obratia.Ico.Editor
                     // the code above provide.
                     if (child.Children[0].IsPlaceholder && !child.IsMinimizedPlaceholder) {
                         child.Children[0].Height = NODE_HEIGHT;
-                        GraphNode item = child.Children[0] as GraphNode;
+                        GraphNode item = child.Children[0];
                         item.IsMinimizedPlaceholder = false;
                     }
                     if (child.IsPlaceholder && !child.Children[0].IsPlaceholder) {

@@ -778,7 +778,7 @@ namespace Obratia.Ico.EnvironmentMonitor
                 if (CurrentSubmissionFilter != null &&
                     CurrentSubmissionFilter.Value != null &&
                     ((SubmissionDataModel.SubmissionType)CurrentSubmissionFilter.Value) != SubmissionDataModel.SubmissionType.UnknownSourceSubmission &&
-                    ((SubmissionDataModel.SubmissionType)CurrentSubmissionFilter.Value) != ((SubmissionDataModel)job.WorkflowDataModel.Submission).SubType)
+                    ((SubmissionDataModel.SubmissionType)CurrentSubmissionFilter.Value) != job.WorkflowDataModel.Submission.SubType)
                 {
                     return false;
                 }
@@ -787,14 +787,14 @@ namespace Obratia.Ico.EnvironmentMonitor
                 // itself.
                 if (CurrentWorkflowStatusFilter != null &&
                     CurrentWorkflowStatusFilter.Value != null &&
-                    ((TaskDataModel)job).WorkflowDataModel.ProgressObject.GetType() != CurrentWorkflowStatusFilter.Value)
+                    job.WorkflowDataModel.ProgressObject.GetType() != CurrentWorkflowStatusFilter.Value)
                 {
                     return false;
                 }
 
                 if (CurrentJobStatusFilter != null && 
                     CurrentJobStatusFilter.Value != null && 
-                    ((TaskDataModel)job).ProgressObject.GetType() != CurrentJobStatusFilter.Value)
+                    job.ProgressObject.GetType() != CurrentJobStatusFilter.Value)
                 {
                     return false;
                 }
@@ -803,14 +803,14 @@ namespace Obratia.Ico.EnvironmentMonitor
                 // contain the value as a substring.
                 if (CurrentClientFilter != null && 
                     !string.IsNullOrEmpty(CurrentClientFilter.Value as string) && 
-                    !((TaskDataModel)job).SubmitterClient.Contains(CurrentClientFilter.Value as string))
+                    !job.SubmitterClient.Contains(CurrentClientFilter.Value as string))
                 {
                     return false;
                 }
 
                 // The text filter is case-insensitive through ToLower on both sides and matches
                 // anywhere in InputFile. An empty FilterText passes every task.
-                if (!string.IsNullOrEmpty(FilterText) && !((TaskDataModel)job).InputFile.ToLower().Contains(FilterText.ToLower()))
+                if (!string.IsNullOrEmpty(FilterText) && !job.InputFile.ToLower().Contains(FilterText.ToLower()))
                 {
                     return false;
                 }
@@ -848,7 +848,7 @@ namespace Obratia.Ico.EnvironmentMonitor
                 if (CurrentSubmissionFilter != null &&
                     CurrentSubmissionFilter.Value != null &&
                     ((SubmissionDataModel.SubmissionType)CurrentSubmissionFilter.Value) != SubmissionDataModel.SubmissionType.UnknownSourceSubmission &&
-                    ((SubmissionDataModel.SubmissionType)CurrentSubmissionFilter.Value) != ((SubmissionDataModel)workflow.Submission).SubType)
+                    ((SubmissionDataModel.SubmissionType)CurrentSubmissionFilter.Value) != workflow.Submission.SubType)
                 {
                     return false;
                 }
@@ -857,14 +857,14 @@ namespace Obratia.Ico.EnvironmentMonitor
                 // object, not the workflow's own.
                 if (CurrentWorkflowStatusFilter != null &&
                     CurrentWorkflowStatusFilter.Value != null &&
-                    ((WorkflowDataModel)workflow).Submission.ProgressObject.GetType() != CurrentWorkflowStatusFilter.Value)
+                    workflow.Submission.ProgressObject.GetType() != CurrentWorkflowStatusFilter.Value)
                 {
                     return false;
                 }
 
                 if (CurrentClientFilter != null && 
                     !string.IsNullOrEmpty(CurrentClientFilter.Value as string) && 
-                    !((WorkflowDataModel)workflow).SubmitterClient.Contains(CurrentClientFilter.Value as string))
+                    !workflow.SubmitterClient.Contains(CurrentClientFilter.Value as string))
                 {
                     return false;
                 }
@@ -872,7 +872,7 @@ namespace Obratia.Ico.EnvironmentMonitor
                 // Text is matched against TargetFile here, while tasks are matched against
                 // InputFile.
                 if (!string.IsNullOrEmpty(FilterText) && 
-                    !((WorkflowDataModel)workflow).TargetFile.ToLower().Contains(FilterText.ToLower()))
+                    !workflow.TargetFile.ToLower().Contains(FilterText.ToLower()))
                 {
                     return false;
                 }
@@ -884,7 +884,7 @@ namespace Obratia.Ico.EnvironmentMonitor
                     CurrentJobStatusFilter.Value != null)
                 {
                     bool found = false;
-                    foreach (TaskDataModel task in ((WorkflowDataModel)workflow).Children)
+                    foreach (TaskDataModel task in workflow.Children)
                     {
                         if (task.ProgressObject.GetType() == CurrentJobStatusFilter.Value)
                         {

@@ -252,9 +252,9 @@ namespace Obratia.Ico.FileBrowsing
 
         // Templates are not serialized, so all three are set to the library folder icon on every
         // load, whatever they held before saving.
-        myChildrensVectorGraphics = (ControlTemplate) Obratia.Ico.Library.LibraryViewModel.GetIcon("ICON_system_folder");
-        myLeafVectorGraphics = (ControlTemplate)Obratia.Ico.Library.LibraryViewModel.GetIcon("ICON_system_folder"); ;
-        myVectorGraphics = (ControlTemplate)Obratia.Ico.Library.LibraryViewModel.GetIcon("ICON_system_folder"); ;
+        myChildrensVectorGraphics = Obratia.Ico.Library.LibraryViewModel.GetIcon("ICON_system_folder");
+        myLeafVectorGraphics = Obratia.Ico.Library.LibraryViewModel.GetIcon("ICON_system_folder"); ;
+        myVectorGraphics = Obratia.Ico.Library.LibraryViewModel.GetIcon("ICON_system_folder"); ;
         }
 
     /// <summary>

@@ -166,7 +166,7 @@ namespace Obratia.Ico.Inspector
 				contentContainer = new AnimatedExpander();
 				if (optionGroup.Title != null && optionGroup.Title != "")
 				{
-					((contentContainer as AnimatedExpander) as AnimatedExpander).Header = optionGroup.Title;
+					(contentContainer as AnimatedExpander).Header = optionGroup.Title;
 				}
 			}
 			else if (optionGroup.Type == OptionGroup.OptionGroupTypes.Group)

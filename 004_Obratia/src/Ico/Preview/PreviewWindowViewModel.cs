@@ -136,7 +136,7 @@ namespace Obratia.Ico.Preview
             if (Sdm.Children.Count > 0 && Wdm == null)
             {
                 // set workflow
-                Wdm = (WorkflowDataModel)Sdm.Children[0];
+                Wdm = Sdm.Children[0];
             }
 
 

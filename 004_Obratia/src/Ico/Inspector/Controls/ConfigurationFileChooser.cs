@@ -215,7 +215,7 @@ namespace Obratia.Ico.Inspector.Controls
     {
       // A null option value is shown as an empty URL.
       if(option.Value.Value != null)
-        this.urlModel.Url = ((String)option.Value.StringValue);
+        this.urlModel.Url = option.Value.StringValue;
       else
         this.urlModel.Url = "";
       textBox.Text = urlModel.UrlPwd;

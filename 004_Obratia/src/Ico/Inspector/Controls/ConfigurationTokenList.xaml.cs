@@ -426,7 +426,7 @@ namespace Obratia.Ico.Inspector.Controls
                 // A picked placeholder always goes after a free-text token. If the current token
                 // is a chip, the free-text token after it is used; that token exists because the
                 // list ends with free text.
-                if ((this.CurrentToken as TokenListToken) as FreeTextToken == null)
+                if (this.CurrentToken as FreeTextToken == null)
                 {
                     this.CurrentToken = TokenList[TokenList.IndexOf(this.CurrentToken) + 1];
                 }
