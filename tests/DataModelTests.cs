@@ -140,9 +140,9 @@ namespace Obratia.Tests
                     cancel.set("parent-id", "SUB-1");
                     Assert.False(ClientProxyDataProvider.Instance.SendCommandSync("proxy.node.job.cancel", cancel).hasProperty("error"));
 
-                    Assert.True(server.WaitOnUi(() => task.JobStatus == TaskStatus.Cancelled));
+                    // The end time is read from the same update after the status, so both are waited for.
+                    Assert.True(server.WaitOnUi(() => task.JobStatus == TaskStatus.Cancelled && task.EndTime != null));
                     Assert.IsType<ProgressObjectNotExecuted>(task.ProgressObject);
-                    Assert.NotNull(task.EndTime);
                     Assert.IsType<ProgressObjectFailed>(workflow.ProgressObject);
                     Assert.IsType<ProgressObjectFailed>(submission.ProgressObject);
                     Assert.Equal(100, submission.Progress);
