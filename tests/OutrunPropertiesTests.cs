@@ -98,6 +98,11 @@ namespace Obratia.Tests
             Assert.True(pattern.is_valid(new PropertyString("abc")));
             Assert.False(pattern.is_valid(new PropertyString("abc1")));
             Assert.True(Constraint.decode("pattern:string(" + System.Uri.EscapeDataString("mp4|mp4v") + ")").is_valid(new PropertyString("mp4v")));
+            // A series without a step holds only its ends, and a value between them is refused
+            // rather than walked for ever.
+            var stepless = Constraint.decode("series:int(0..10)");
+            var check = System.Threading.Tasks.Task.Run(() => !stepless.is_valid(new PropertyInt(5)) && stepless.is_valid(new PropertyInt(10)));
+            Assert.True(check.Wait(5000) && check.Result);
         }
 
         [Fact]

@@ -1285,9 +1285,10 @@ namespace Obratia.Outrun
 				{
 					return true;
 				}
-				// The walk starts one step above min, since min has already been tested.
+				// The walk starts one step above min, since min has already been tested. Without a
+				// positive step (as in "min..max") only min and max are valid.
 				Int64 v = min.Value + step.Value;
-				while (v < max.Value) // Already checked above
+				while (step.Value > 0 && v < max.Value) // Already checked above
 				{
 					if (v == gi.Value)
 					{
@@ -1368,7 +1369,7 @@ namespace Obratia.Outrun
 				}
 				// Same walk as the integer series, using PropertyFraction arithmetic.
 				PropertyFraction v = min + step;
-				while (v < max) // Already checked above
+				while (new PropertyFraction() < step && v < max) // Already checked above
 				{
 					if (v == gf)
 					{
