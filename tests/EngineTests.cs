@@ -47,6 +47,19 @@ namespace Obratia.Tests
             return condition();
         }
 
+        // The local addresses of the UDP sockets bound to 127.0.0.1 on this machine.
+        static HashSet<string> LoopbackUdpSockets()
+        {
+            var sockets = new HashSet<string>();
+            foreach (string line in File.ReadAllLines("/proc/net/udp"))
+            {
+                string local = line.Trim().Split(' ')[1];
+                if (local.StartsWith("0100007F:"))
+                    sockets.Add(local);
+            }
+            return sockets;
+        }
+
         [Fact]
         public void InvokeEncodesTheInputToTheOutputAndReportsProgress()
         {
@@ -55,6 +68,7 @@ namespace Obratia.Tests
             new Random(5).NextBytes(data);
             File.WriteAllBytes(input, data);
 
+            var sockets = LoopbackUdpSockets();
             var engine = Run(input, output);
 
             Assert.Equal(EngineState.Complete, last);
@@ -63,6 +77,8 @@ namespace Obratia.Tests
             // Besides the 0 at the start and the 100 at exit, the encoder's datagrams are reported
             // (its last one, 100, is taken even after the exit).
             Assert.True(Eventually(() => { lock (progress) return progress.Count > 2; }));
+            // The progress socket is closed once the encoder has exited.
+            Assert.True(Eventually(() => LoopbackUdpSockets().IsSubsetOf(sockets)));
             lock (progress) Assert.DoesNotContain(progress, p => p < 0 || p > 100);
             Assert.Equal(data, File.ReadAllBytes(output));
         }

@@ -248,6 +248,9 @@ namespace Obratia.Episode
                 // Exit handling runs on this reader thread, so StateChanged and ProgressChanged
                 // fire off the caller's thread.
                 process.WaitForExit();
+                // An empty datagram to the progress socket, queued after all of the child's
+                // progress, has the receive close the socket once that progress is taken.
+                socket.SendTo(new byte[0], socket.LocalEndPoint);
                 ProcessExited(process, null);
 
             
@@ -288,7 +291,7 @@ namespace Obratia.Episode
             endPoint = socket.LocalEndPoint as IPEndPoint;
             // The receive is already pending before the process starts, so the first progress
             // datagram has somewhere to go.
-            socket.BeginReceive(buffer, 0, buffer.Length, SocketFlags.None, ProgressCallback, null);
+            socket.BeginReceive(buffer, 0, buffer.Length, SocketFlags.None, ProgressCallback, socket);
 
             process = new Process();
             process.StartInfo.FileName = System.IO.Path.Combine(path, "clientserver.exe");
@@ -430,17 +433,24 @@ namespace Obratia.Episode
         /// <summary>
         /// Each datagram carries the progress as a float in its first four bytes, in this machine's
         /// byte order. Shorter datagrams are ignored. The receive is re-armed after every datagram,
-        /// so the callback keeps itself going for as long as the socket lives.
+        /// so the callback keeps itself going until the empty datagram sent at the process's exit.
         /// </summary>
         private void ProgressCallback(IAsyncResult result)
         {
+            // The run's own socket, as a later Invoke gives the engine a new one.
+            Socket socket = (Socket)result.AsyncState;
             int size = socket.EndReceive(result);
             if (size >= Marshal.SizeOf(typeof(float)))
             {
                 float progress = BitConverter.ToSingle(buffer, 0);
                 OnProgressChanged(progress);
             }
-            socket.BeginReceive(buffer, 0, buffer.Length, SocketFlags.None, ProgressCallback, null);
+            if (size == 0 && process.HasExited)
+            {
+                socket.Close();
+                return;
+            }
+            socket.BeginReceive(buffer, 0, buffer.Length, SocketFlags.None, ProgressCallback, socket);
         }
 
         private void ProcessExited(object sender, EventArgs args)
