@@ -47,6 +47,7 @@ namespace Obratia.Tests
   <option id=""mode"" type=""string"" optionGroupId=""server""><limited by=""modes""/><control type=""RadioButtonGroup""/>
     <list><item value=""active""/><item value=""passive""/><item value=""auto""/></list></option>
   <option id=""verify"" type=""bool"" value=""1""><control type=""CheckBox""/><enables><option>mode</option></enables></option>
+  <option id=""rate"" type=""double"" optionGroupId=""server""><control type=""ComboBox""/><list><item value=""2.5""/></list></option>
 </options></gui></guis>";
 
         /// <summary>
@@ -74,6 +75,7 @@ namespace Obratia.Tests
             constraints.Add("port", new ConstraintType(PropertyKind.Int));
             constraints.Add("mode", new ConstraintType(PropertyKind.String));
             constraints.Add("verify", new ConstraintType(PropertyKind.Boolean));
+            constraints.Add("rate", new ConstraintType(PropertyKind.Real));
             var configuration = new Properties();
             configuration.set("info", info);
             configuration.set("default-configuration", defaults);
@@ -109,7 +111,7 @@ namespace Obratia.Tests
 
             var server = plugin.RootOptionGroupDictionary["server"];
             Assert.Equal(OptionGroup.OptionGroupTypes.TitledGroup, server.Type);
-            Assert.Equal(new[] { "protocol", "port", "mode" }, server.Options.Select(o => o.Id));
+            Assert.Equal(new[] { "protocol", "port", "mode", "rate" }, server.Options.Select(o => o.Id));
             Assert.Equal(new[] { verify }, plugin.RootOptionGroupDictionary[OutrunGuiConfigurationFactory.Instance.DefaultGroupId].Options);
             Assert.Equal("Protocol", protocol.Title);
             Assert.Equal("verify", verify.Title);
@@ -128,6 +130,18 @@ namespace Obratia.Tests
             Assert.Equal(new[] { "ftp", "file" }, protocol.OptionItems.Select(i => i.Value.Value));
             Assert.True(port.Enabled);
             Assert.Equal(new[] { true, true, false }, mode.OptionItems.Select(i => i.Enabled));
+
+            // A list value with a decimal point keeps it under a decimal comma culture.
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(new object[] { 2.5f }, Plugin(new ConfigurationManager()).GetOptionById("rate").OptionItems.Select(i => i.Value.Value));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]
@@ -249,6 +263,7 @@ namespace Obratia.Tests
                 Assert.Equal("00:01:01.00", sum.ToString("00:00:00.00"));
                 Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
                 Assert.Equal(137, TimeCode.Parse("00:00:05.5", 25.0).TotalFrames);
+                Assert.Equal(107892, TimeCode.Parse("01:00:00;00@29.97").TotalFrames);
                 Assert.Equal(2.5, OutrunGuiConfigurationFactory.Instance.ParseValue("2.5", guisGuiOptionsOptionType.@double));
                 Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
                 Assert.Equal(1.5f, GuiConfigurationFactory.Instance.ParseValue("1,5", Obratia.Outrun.Ico.ConfigurationLibrary.GeneratedClasses.OldGui.guisGuiOptionsOptionType.@float));

@@ -127,9 +127,9 @@ namespace Obratia.Outrun.Ico.ConfigurationLibrary
                break;
             case OptionValue.ValueTypes.Float:
                // Float covers both FLOAT and DOUBLE constraints, so the value is stored as a
-               // double and parsed with the current culture, without the separator swap used in
-               // ParseValue.
-               objValue = double.Parse(valueAsString.ToString());
+               // double. A property's text has the current culture's separator and gui XML a dot,
+               // so commas become dots and the invariant culture reads both.
+               objValue = double.Parse(valueAsString.ToString().Replace(',', '.'), CultureInfo.InvariantCulture);
                break;
             case OptionValue.ValueTypes.Boolean:
                // bool.Parse accepts "true" and "false" in any letter case; "1" and "0" are taken

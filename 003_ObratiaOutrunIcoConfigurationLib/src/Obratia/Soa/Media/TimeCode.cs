@@ -982,9 +982,9 @@ namespace Obratia.Soa.Media
                 throw new FormatException("Value must be in the format 'hh:mm:ss[:|;]ff@rr[.rrr]'");
             }
 
-            // The rate is parsed with the current culture, so a decimal comma locale reads '29.97'
-            // differently.
-            double r = Double.Parse(value.Substring(i + 1));
+            // The rate may carry a dot or, as ToString writes it under a decimal comma culture, a
+            // comma; both are read as the decimal point.
+            double r = Double.Parse(value.Substring(i + 1).Replace(',', '.'), CultureInfo.InvariantCulture);
             return Parse(value.Substring(0, i), r);
         }
 
