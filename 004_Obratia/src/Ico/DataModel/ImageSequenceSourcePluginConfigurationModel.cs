@@ -262,16 +262,16 @@ namespace Obratia.Ico.DataModel
 
                     foreach(var file in FileList)
                     {
-                        // Two URLs that differ only in digits and dashes count as the same
-                        // sequence, e.g. "shot_0001.png" and "shot_0100.png" both reduce to
-                        // "shot_.png"; only the first is kept.
-                        if (sequenceTable.ContainsKey(Regex.Replace(file.UrlModel.Url, @"[\d-]", string.Empty)))
+                        // Two URLs in the same folder whose file names differ only in digits and
+                        // dashes count as the same sequence, e.g. "shot_0001.png" and
+                        // "shot_0100.png" both reduce to "shot_.png"; only the first is kept.
+                        if (sequenceTable.ContainsKey(Regex.Replace(file.UrlModel.Url, @"[\d-](?=[^/\\]*$)", string.Empty)))
                         {
                             duplicates.Add(file);
                         }
                         else
                         {
-                            sequenceTable.Add(Regex.Replace(file.UrlModel.Url, @"[\d-]", string.Empty), true);
+                            sequenceTable.Add(Regex.Replace(file.UrlModel.Url, @"[\d-](?=[^/\\]*$)", string.Empty), true);
 
                             // Every sequence gets the same shared settings; they are not held per
                             // sequence.
