@@ -31,9 +31,7 @@ namespace Obratia.Ico.Editor
                         
             // Add the commands to this nodes command collection
             System.Windows.Input.CommandBinding commandBindingForNodeExecuteFile = new System.Windows.Input.CommandBinding(System.Windows.Input.ApplicationCommands.Delete, this.OnExecute, this.OnQueryEnabled);
-            // The binding is registered at class level for the given type and also added to this
-            // instance's own CommandBindings.
-            System.Windows.Input.CommandManager.RegisterClassCommandBinding(typeof(SourceNodeViewModel), commandBindingForNodeExecuteFile);
+            // The binding is this instance's own, in its CommandBindings.
             this.CommandBindings.Add(commandBindingForNodeExecuteFile);
         }
 

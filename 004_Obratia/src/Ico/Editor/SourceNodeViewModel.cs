@@ -22,7 +22,6 @@ namespace Obratia.Ico.Editor
             this.SourcePluginConfigurationModel = sourcePluginConfigurationModel;
 
             CommandBinding commandBindingForNodeExecuteFile = new CommandBinding(ApplicationCommands.Delete, this.OnExecute, this.OnQueryEnabled);
-            CommandManager.RegisterClassCommandBinding(typeof(SourceNodeViewModel), commandBindingForNodeExecuteFile);
             this.CommandBindings.Add(commandBindingForNodeExecuteFile);
         }
 

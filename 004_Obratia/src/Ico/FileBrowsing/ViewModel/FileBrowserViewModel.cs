@@ -104,14 +104,11 @@ namespace Obratia.Ico.FileBrowsing.ViewModel
 
 			// On Drag n' Drop layer double click - called from in IcoPluginViewModel xaml.
 			binding = new CommandBinding(IcoCommands.OnDoubleClickCommand, DoubleClickOnExecute, DoubleClickOnQueryEnabled);
-			// This one pair is registered on the FileBrowser control type. The others are
-			// registered on this view model type. All of them are also added to this instance's
-			// CommandBindings.
-			CommandManager.RegisterClassCommandBinding(typeof(FileBrowser), binding);
+			// These bindings are this instance's own: the FileBrowser showing it takes them into
+			// its CommandBindings.
 			CommandBindings.Add(binding);
 
 			binding = new CommandBinding(IcoCommands.OnMouseDragStartCommand, DragStartOnExecute, DragStartOnQueryEnabled);
-			CommandManager.RegisterClassCommandBinding(typeof(FileBrowserViewModel), binding);
 			CommandBindings.Add(binding);
 
 			#endregion
@@ -119,7 +116,6 @@ namespace Obratia.Ico.FileBrowsing.ViewModel
 			#region Search bookmark
 
 			binding = new CommandBinding(IcoCommands.FileBrowserSearchCommand, SearchOnExecute, SearchOnQueryEnabled);
-			CommandManager.RegisterClassCommandBinding(typeof(FileBrowserViewModel), binding);
 			CommandBindings.Add(binding);
 
 			#endregion
@@ -130,7 +126,6 @@ namespace Obratia.Ico.FileBrowsing.ViewModel
 			// and file deletion. Each CanExecute leaves Handled false, so which Execute handler
 			// runs depends on which of them reports CanExecute true.
 			binding = new CommandBinding(ApplicationCommands.Delete, DeleteOnExecute, DeleteOnQueryEnabled);
-			CommandManager.RegisterClassCommandBinding(typeof(FileBrowserViewModel), binding);
 			CommandBindings.Add(binding);
 
 			#endregion
@@ -138,7 +133,6 @@ namespace Obratia.Ico.FileBrowsing.ViewModel
 			#region Save task as... (encoding yaml configurations)
 
 			binding = new CommandBinding(ApplicationCommands.Save, SaveAsOnExecute, SaveAsOnQueryEnabled);
-			CommandManager.RegisterClassCommandBinding(typeof(FileBrowserViewModel), binding);
 			CommandBindings.Add(binding);
 
 			#endregion
@@ -146,7 +140,6 @@ namespace Obratia.Ico.FileBrowsing.ViewModel
 			#region Refresh
 
 			binding = new CommandBinding(IcoCommands.FileBrowserRefreshCommand, RefreshOnExecute, RefreshOnQueryEnabled);
-			CommandManager.RegisterClassCommandBinding(typeof(FileBrowserViewModel), binding);
 			CommandBindings.Add(binding);
 
 			#endregion
@@ -154,7 +147,6 @@ namespace Obratia.Ico.FileBrowsing.ViewModel
 			#region New Folder
 
 			binding = new CommandBinding(IcoCommands.FileBrowserNewFolderCommand, NewFolderOnExecute, NewFolderOnQueryEnabled);
-			CommandManager.RegisterClassCommandBinding(typeof(FileBrowserViewModel), binding);
 			CommandBindings.Add(binding);
 
 			#endregion
@@ -162,7 +154,6 @@ namespace Obratia.Ico.FileBrowsing.ViewModel
 			#region Delete Folder
 
 			binding = new CommandBinding(ApplicationCommands.Delete, DeleteFolderOnExecute, DeleteFolderOnQueryEnabled);
-			CommandManager.RegisterClassCommandBinding(typeof(FileBrowserViewModel), binding);
 			CommandBindings.Add(binding);
 
 			#endregion
@@ -170,7 +161,6 @@ namespace Obratia.Ico.FileBrowsing.ViewModel
 			#region Delete tree view item
 
 			binding = new CommandBinding(ApplicationCommands.Delete, DeleteTreeViewItemOnExecute, DeleteTreeViewItemOnQueryEnabled);
-			CommandManager.RegisterClassCommandBinding(typeof(FileBrowserViewModel), binding);
 			CommandBindings.Add(binding);
 
 			#endregion
@@ -178,7 +168,6 @@ namespace Obratia.Ico.FileBrowsing.ViewModel
 			#region Add as source
 
 			binding = new CommandBinding(IcoCommands.FileBrowserAddAsSourceCommand, FileBrowserAddAsSourceOnExecute, FileBrowserAddAsSourceOnQueryEnabled);
-			CommandManager.RegisterClassCommandBinding(typeof(FileBrowserViewModel), binding);
 			CommandBindings.Add(binding);
 
 			#endregion
@@ -186,7 +175,6 @@ namespace Obratia.Ico.FileBrowsing.ViewModel
 			#region Open in explorer
 
 			binding = new CommandBinding(IcoCommands.FileBrowserOpenInExplorerCommand, FileBrowserOpenInExplorerOnExecute, FileBrowserOpenInExplorerCommandOnQueryEnabled);
-			CommandManager.RegisterClassCommandBinding(typeof(FileBrowserViewModel), binding);
 			CommandBindings.Add(binding);
 
 			#endregion
@@ -194,7 +182,6 @@ namespace Obratia.Ico.FileBrowsing.ViewModel
 			#region Open in preview
 
 			binding = new CommandBinding(IcoCommands.FileBrowserOpenInMediaPlayerCommand, FileBrowserOpenInMediaPlayerOnExecute, FileBrowserOpenInMediaPlayerOnQueryEnabled);
-			CommandManager.RegisterClassCommandBinding(typeof(FileBrowserViewModel), binding);
 			CommandBindings.Add(binding);
 
 			#endregion
@@ -202,7 +189,6 @@ namespace Obratia.Ico.FileBrowsing.ViewModel
 			#region Add as watch folder
 
 			binding = new CommandBinding(IcoCommands.FileBrowserAddAsWatchCommand, FileBrowserAddAsWatchOnExecute, FileBrowserAddAsWatchOnQueryEnabled);
-			CommandManager.RegisterClassCommandBinding(typeof(FileBrowserViewModel), binding);
 			CommandBindings.Add(binding);
 
 			#endregion
@@ -210,7 +196,6 @@ namespace Obratia.Ico.FileBrowsing.ViewModel
 			#region Add as destination folder
 
 			binding = new CommandBinding(IcoCommands.FileBrowserAddAsDestinationCommand, FileBrowserAddAsDestinationOnExecute, FileBrowserAddAsDestinationOnQueryEnabled);
-			CommandManager.RegisterClassCommandBinding(typeof(FileBrowserViewModel), binding);
 			CommandBindings.Add(binding);
 
 			#endregion
@@ -218,7 +203,6 @@ namespace Obratia.Ico.FileBrowsing.ViewModel
 			#region Organize tasks
 
 			binding = new CommandBinding(IcoCommands.OrganizeTaskCommand, FileBrowserOrganizeTasksOnExecute, FileBrowserOrganizeTasksOnQueryEnabled);
-			CommandManager.RegisterClassCommandBinding(typeof(FileBrowserViewModel), binding);
 			CommandBindings.Add(binding);
 
 			#endregion
@@ -226,7 +210,6 @@ namespace Obratia.Ico.FileBrowsing.ViewModel
 			#region Show properties
 
 			binding = new CommandBinding(ApplicationCommands.Properties, PropertiesOnExecute, PropertiesOnQueryEnabled);
-			CommandManager.RegisterClassCommandBinding(typeof(FileBrowserViewModel), binding);
 			CommandBindings.Add(binding);
 
 			#endregion
