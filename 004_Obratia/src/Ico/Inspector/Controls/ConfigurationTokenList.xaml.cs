@@ -433,9 +433,11 @@ namespace Obratia.Ico.Inspector.Controls
                 FreeTextToken newToken = null;
                 // The new free-text token is inserted first and the chip then at the same
                 // position, giving current, chip, new free text. The chip goes after the whole
-                // current text, not at the caret.
+                // current text, not at the caret. As in the text parsing, the chip is a new token
+                // rather than the picked entry, so the same entry can be picked again.
+                TokenListToken picked = e.AddedItems[0] as TokenListToken;
                 TokenList.Insert(TokenList.IndexOf(this.CurrentToken) + 1, newToken = new FreeTextToken(this));
-                TokenList.Insert(TokenList.IndexOf(this.CurrentToken) + 1, e.AddedItems[0] as TokenListToken);
+                TokenList.Insert(TokenList.IndexOf(this.CurrentToken) + 1, new TokenListToken() { ConfigurationTokenList = this, TokenDefinition = picked.TokenDefinition, Description = picked.Description });
                 ListBoxItem item = (ListBoxItem)this.tokenListBox.ItemContainerGenerator.ContainerFromItem(newToken);
                 if (item != null)
                     item.Loaded += new RoutedEventHandler(item_Loaded);
