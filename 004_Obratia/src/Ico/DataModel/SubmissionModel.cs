@@ -58,10 +58,11 @@ namespace Obratia.Ico.DataModel
             {
                 if (priority != value)
                 {
-                    // Priority is only stored while the submission has not finished; for a
-                    // finished one the change is dropped but PropertyChanged is still raised, so a
-                    // bound view re-reads the old value.
-                    if (!(ProgressObject is ProgressObjectSuccess) && !(ProgressObject is ProgressObjectFailed))
+                    // Priority is only stored while the submission has not finished, and always
+                    // for a monitor, which counts as success while it runs; for a finished one the
+                    // change is dropped but PropertyChanged is still raised, so a bound view
+                    // re-reads the old value.
+                    if (IsMonitor || (!(ProgressObject is ProgressObjectSuccess) && !(ProgressObject is ProgressObjectFailed)))
                     {
                         priority = value;
                         
@@ -483,6 +484,9 @@ namespace Obratia.Ico.DataModel
             {
                 wofl.PropertyChanged -= new PropertyChangedEventHandler(wofl_PropertyChanged);
                 children.Remove(wofl);
+                // Recalculated as on a child's progress change, without the removed child.
+                ProgressObject = null;
+                CalculateProgress();
                 SendPropertyChanged("Progress");
             }
         }
