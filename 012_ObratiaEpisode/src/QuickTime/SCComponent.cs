@@ -25,7 +25,13 @@ namespace Obratia.Episode.QuickTime
 
         ~SCComponent()
         {
-            if (this.hasBeenDisposed)
+            // An instance that was not disposed is released when it is collected.
+            this.Dispose();
+        }
+
+        public void Dispose()
+        {
+            if (!this.hasBeenDisposed)
             {
                 if (this.component != IntPtr.Zero)
                 {
@@ -36,13 +42,9 @@ namespace Obratia.Episode.QuickTime
                 Movies.ExitMovies();
                 QTML.Terminate();
 
-                this.hasBeenDisposed = false;
+                this.hasBeenDisposed = true;
+                GC.SuppressFinalize(this);
             }
-        }
-
-        public void Dispose()
-        {
-            this.hasBeenDisposed = true;
         }
 
         public void OpenAudio()
