@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
@@ -42,9 +43,10 @@ namespace Obratia.Ico.Editor
         }
 
         /// <summary>
-        /// Runs when a bound placeholder flag changes. The new value is not used; the node state is
-        /// read again instead. The line stays shown unless the child is a minimized placeholder. A
-        /// child that is the active target keeps its line as long as the parent is not minimized.
+        /// Runs when the bound placeholder flags change whether the line shows. The new value is
+        /// not used; the node state is read again instead. The line stays shown unless the child
+        /// is a minimized placeholder. A child that is the active target keeps its line as long
+        /// as the parent is not minimized.
         /// </summary>
         private static void ShowLineHelperPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -110,33 +112,42 @@ namespace Obratia.Ico.Editor
                 b.Path = new PropertyPath("Position");
                 SetBinding(StartPositionProperty, b);
 
+                // A second SetBinding on a property replaces the first, so the flags of both nodes
+                // join in one binding for each property, which changes whenever its result does.
+                MultiBinding isActive = new MultiBinding();
+                isActive.Converter = new FlagsConverter(f => !(f[0] || f[1]));
                 b = new Binding();
                 b.Source = parentNode;
                 b.Path = new PropertyPath("IsPlaceholder");
-                SetBinding(IsActiveProperty, b);
+                isActive.Bindings.Add(b);
 
                 b = new Binding();
                 b.Source = childNode;
                 b.Path = new PropertyPath("IsPlaceholder");
-                SetBinding(IsActiveProperty, b);
+                isActive.Bindings.Add(b);
+                SetBinding(IsActiveProperty, isActive);
 
+                MultiBinding showLine = new MultiBinding();
+                showLine.Mode = BindingMode.OneWay;
+                showLine.Converter = new FlagsConverter(f => !f[1] || (f[2] && !f[0]));
                 b = new Binding();
                 b.Mode = BindingMode.OneWay;
                 b.Source = parentNode;
                 b.Path = new PropertyPath("IsMinimizedPlaceholder");
-                SetBinding(ShowLineHelperProperty, b);
+                showLine.Bindings.Add(b);
 
                 b = new Binding();
                 b.Mode = BindingMode.OneWay;
                 b.Source = childNode;
                 b.Path = new PropertyPath("IsMinimizedPlaceholder");
-                SetBinding(ShowLineHelperProperty, b);
+                showLine.Bindings.Add(b);
 
                 b = new Binding();
                 b.Mode = BindingMode.OneWay;
                 b.Source = childNode;
                 b.Path = new PropertyPath("IsActiveTarget");
-                SetBinding(ShowLineHelperProperty, b);
+                showLine.Bindings.Add(b);
+                SetBinding(ShowLineHelperProperty, showLine);
                                 
             }
             else
@@ -219,6 +230,29 @@ namespace Obratia.Ico.Editor
             }
 
             return false;
+        }
+
+        /// <summary>
+        /// Joins the node flags that a property follows into the one value derived from them.
+        /// </summary>
+        private class FlagsConverter : IMultiValueConverter
+        {
+            private readonly Func<bool[], bool> rule;
+
+            public FlagsConverter(Func<bool[], bool> rule)
+            {
+                this.rule = rule;
+            }
+
+            public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
+            {
+                return rule(Array.ConvertAll(values, v => v is bool && (bool)v));
+            }
+
+            public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
+            {
+                throw new NotSupportedException();
+            }
         }
 		
 		
