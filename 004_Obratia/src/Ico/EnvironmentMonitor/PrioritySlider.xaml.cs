@@ -82,8 +82,7 @@ namespace Obratia.Ico.EnvironmentMonitor
         {
             _dragInProgress = false;
 
-            // Reports only when the drag moved the value; value changes during the drag are also
-            // reported from ValueChanged.
+            // Reports only when the drag moved the value.
             if(_startDragValue != PrioritySliderControl.Value)
                 DoNotifyNewSliderValue();
         }
@@ -159,8 +158,10 @@ namespace Obratia.Ico.EnvironmentMonitor
             {
                 PriorityTextBoxControl.Text = ((long)slider.Value).ToString();
                 // Every value change notifies at once, including ones set from the text box, which
-                // also calls DoNotifyNewSliderValue after setting Value.
-                DoNotifyNewSliderValue();
+                // also calls DoNotifyNewSliderValue after setting Value; a drag is reported once,
+                // when it completes.
+                if (!_dragInProgress)
+                    DoNotifyNewSliderValue();
             }
         }
 
