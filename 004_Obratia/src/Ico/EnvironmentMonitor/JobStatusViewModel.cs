@@ -1286,10 +1286,9 @@ namespace Obratia.Ico.EnvironmentMonitor
                 if (sortDescription.PropertyName == e.PropertyName)
                 {
                     // The scan runs under the static list lock, but the move is queued to the
-                    // dispatcher with srcIndex and destIndex fixed now. The queued lambda takes
-                    // the same lock again before moving. The indices are used unchanged at that
-                    // later time, so they land where intended only if nothing was inserted,
-                    // removed or moved in between.
+                    // dispatcher with the item and the neighbour it goes next to. The queued
+                    // lambda takes the same lock again and finds both where they stand then, so
+                    // inserts, removals or moves in between do not misplace it.
                     lock (SubmissionListLock)
                     {
                         SubmissionDataModel submissionDataModel = sender as SubmissionDataModel;
@@ -1324,12 +1323,13 @@ namespace Obratia.Ico.EnvironmentMonitor
                                             // priority. Moving the item in the source collection
                                             // raises a Move collection change that the views
                                             // receive.
+                                            var neighbour = _dataModel.SubmissionDataModels[destIndex];
                                             _view.Dispatcher.BeginInvoke(DispatcherPriority.Background, new ThreadStart(
                                                 () =>
                                                 {
                                                     lock (SubmissionListLock)
                                                     {
-                                                        _dataModel.SubmissionDataModels.Move(srcIndex, destIndex);
+                                                        MoveNextTo(_dataModel.SubmissionDataModels, submissionDataModel, neighbour, false);
                                                     }
                                                 }
                                                 ));
@@ -1344,12 +1344,13 @@ namespace Obratia.Ico.EnvironmentMonitor
                                     {
                                         if (value.CompareTo(propertyInfo.GetValue(_dataModel.SubmissionDataModels[destIndex], null)) > 0)
                                         {
+                                            var neighbour = _dataModel.SubmissionDataModels[destIndex];
                                             _view.Dispatcher.BeginInvoke(DispatcherPriority.Background, new ThreadStart(
                                                 () =>
                                                 {
                                                     lock (SubmissionListLock)
                                                     {
-                                                        _dataModel.SubmissionDataModels.Move(srcIndex, destIndex - 1);
+                                                        MoveNextTo(_dataModel.SubmissionDataModels, submissionDataModel, neighbour, false);
                                                     }
                                                 }
                                                 ));
@@ -1363,12 +1364,13 @@ namespace Obratia.Ico.EnvironmentMonitor
                                     {
                                         if (value.CompareTo(propertyInfo.GetValue(_dataModel.SubmissionDataModels[destIndex], null)) > 0)
                                         {
+                                            var neighbour = _dataModel.SubmissionDataModels[destIndex];
                                             _view.Dispatcher.BeginInvoke(DispatcherPriority.Background, new ThreadStart(
                                                 () =>
                                                 {
                                                     lock (SubmissionListLock)
                                                     {
-                                                        _dataModel.SubmissionDataModels.Move(srcIndex, destIndex);
+                                                        MoveNextTo(_dataModel.SubmissionDataModels, submissionDataModel, neighbour, true);
                                                     }
                                                 }
                                                 ));
@@ -1380,12 +1382,13 @@ namespace Obratia.Ico.EnvironmentMonitor
                                     {
                                         if (value.CompareTo(propertyInfo.GetValue(_dataModel.SubmissionDataModels[destIndex], null)) > 0)
                                         {
+                                            var neighbour = _dataModel.SubmissionDataModels[destIndex];
                                             _view.Dispatcher.BeginInvoke(DispatcherPriority.Background, new ThreadStart(
                                                 () =>
                                                 {
                                                     lock (SubmissionListLock)
                                                     {
-                                                        _dataModel.SubmissionDataModels.Move(srcIndex, destIndex + 1);
+                                                        MoveNextTo(_dataModel.SubmissionDataModels, submissionDataModel, neighbour, true);
                                                     }
                                                 }
                                                 ));
@@ -1398,6 +1401,26 @@ namespace Obratia.Ico.EnvironmentMonitor
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Moves item just before or just after neighbour, both found where they stand when the
+        /// queued move runs. Nothing moves when either has left the list by then.
+        /// </summary>
+        private static void MoveNextTo<T>(ObservableCollection<T> list, T item, T neighbour, bool after)
+        {
+            int srcIndex = list.IndexOf(item);
+            int destIndex = list.IndexOf(neighbour);
+            if (srcIndex < 0 || destIndex < 0)
+            {
+                return;
+            }
+            // Once the item is taken out, a neighbour below it stands one place higher.
+            if (destIndex > srcIndex)
+            {
+                destIndex--;
+            }
+            list.Move(srcIndex, after ? destIndex + 1 : destIndex);
         }
 
         /// <summary>
@@ -1457,12 +1480,13 @@ namespace Obratia.Ico.EnvironmentMonitor
                                     {
                                         if (value.CompareTo(propertyInfo.GetValue(_dataModel.TaskDataModels[destIndex], null)) > 0)
                                         {
+                                            var neighbour = _dataModel.TaskDataModels[destIndex];
                                             _view.Dispatcher.BeginInvoke(DispatcherPriority.Background, new ThreadStart(
                                                 () =>
                                                 {
                                                     lock (TaskListLock)
                                                     {
-                                                        _dataModel.TaskDataModels.Move(srcIndex, destIndex);
+                                                        MoveNextTo(_dataModel.TaskDataModels, taskDataModel, neighbour, false);
                                                     }
                                                 }
                                                 ));
@@ -1474,12 +1498,13 @@ namespace Obratia.Ico.EnvironmentMonitor
                                     {
                                         if (value.CompareTo(propertyInfo.GetValue(_dataModel.TaskDataModels[destIndex], null)) > 0)
                                         {
+                                            var neighbour = _dataModel.TaskDataModels[destIndex];
                                             _view.Dispatcher.BeginInvoke(DispatcherPriority.Background, new ThreadStart(
                                                 () =>
                                                 {
                                                     lock (TaskListLock)
                                                     {
-                                                        _dataModel.TaskDataModels.Move(srcIndex, destIndex - 1);
+                                                        MoveNextTo(_dataModel.TaskDataModels, taskDataModel, neighbour, false);
                                                     }
                                                 }
                                                 ));
@@ -1493,12 +1518,13 @@ namespace Obratia.Ico.EnvironmentMonitor
                                     {
                                         if (value.CompareTo(propertyInfo.GetValue(_dataModel.TaskDataModels[destIndex], null)) > 0)
                                         {
+                                            var neighbour = _dataModel.TaskDataModels[destIndex];
                                             _view.Dispatcher.BeginInvoke(DispatcherPriority.Background, new ThreadStart(
                                                 () =>
                                                 {
                                                     lock (TaskListLock)
                                                     {
-                                                        _dataModel.TaskDataModels.Move(srcIndex, destIndex);
+                                                        MoveNextTo(_dataModel.TaskDataModels, taskDataModel, neighbour, true);
                                                     }
                                                 }
                                                 ));
@@ -1510,12 +1536,13 @@ namespace Obratia.Ico.EnvironmentMonitor
                                     {
                                         if (value.CompareTo(propertyInfo.GetValue(_dataModel.TaskDataModels[destIndex], null)) > 0)
                                         {
+                                            var neighbour = _dataModel.TaskDataModels[destIndex];
                                             _view.Dispatcher.BeginInvoke(DispatcherPriority.Background, new ThreadStart(
                                                 () =>
                                                 {
                                                     lock (TaskListLock)
                                                     {
-                                                        _dataModel.TaskDataModels.Move(srcIndex, destIndex + 1);
+                                                        MoveNextTo(_dataModel.TaskDataModels, taskDataModel, neighbour, true);
                                                     }
                                                 }
                                                 ));
@@ -1590,6 +1617,7 @@ namespace Obratia.Ico.EnvironmentMonitor
                                     {
                                         if (value.CompareTo(propertyInfo.GetValue(_dataModel.WorkflowDataModels[destIndex], null)) > 0)
                                         {
+                                            var neighbour = _dataModel.WorkflowDataModels[destIndex];
                                             _view.Dispatcher.BeginInvoke(DispatcherPriority.Background, new ThreadStart(
                                                 () =>
                                                 {
@@ -1601,7 +1629,7 @@ namespace Obratia.Ico.EnvironmentMonitor
                                                     _sortingWorkflowDataModelViewItem = true;
                                                     lock (WorkflowListLock)
                                                     {
-                                                        _dataModel.WorkflowDataModels.Move(srcIndex, destIndex);
+                                                        MoveNextTo(_dataModel.WorkflowDataModels, workflowDataModel, neighbour, false);
                                                     }
                                                     // Reset after the lock is released. If Move throws,
                                                     // the flag stays true, because it is not reset in a
@@ -1617,13 +1645,14 @@ namespace Obratia.Ico.EnvironmentMonitor
                                     {
                                         if (value.CompareTo(propertyInfo.GetValue(_dataModel.WorkflowDataModels[destIndex], null)) > 0)
                                         {
+                                            var neighbour = _dataModel.WorkflowDataModels[destIndex];
                                             _view.Dispatcher.BeginInvoke(DispatcherPriority.Background, new ThreadStart(
                                                 () =>
                                                 {
                                                     _sortingWorkflowDataModelViewItem = true;
                                                     lock (WorkflowListLock)
                                                     {
-                                                        _dataModel.WorkflowDataModels.Move(srcIndex, destIndex - 1);
+                                                        MoveNextTo(_dataModel.WorkflowDataModels, workflowDataModel, neighbour, false);
                                                     }
                                                     _sortingWorkflowDataModelViewItem = false;
                                                 }
@@ -1638,13 +1667,14 @@ namespace Obratia.Ico.EnvironmentMonitor
                                     {
                                         if (value.CompareTo(propertyInfo.GetValue(_dataModel.WorkflowDataModels[destIndex], null)) > 0)
                                         {
+                                            var neighbour = _dataModel.WorkflowDataModels[destIndex];
                                             _view.Dispatcher.BeginInvoke(DispatcherPriority.Background, new ThreadStart(
                                                 () =>
                                                 {
                                                     _sortingWorkflowDataModelViewItem = true;
                                                     lock (WorkflowListLock)
                                                     {
-                                                        _dataModel.WorkflowDataModels.Move(srcIndex, destIndex);
+                                                        MoveNextTo(_dataModel.WorkflowDataModels, workflowDataModel, neighbour, true);
                                                     }
                                                     _sortingWorkflowDataModelViewItem = false;
                                                 }
@@ -1657,13 +1687,14 @@ namespace Obratia.Ico.EnvironmentMonitor
                                     {
                                         if (value.CompareTo(propertyInfo.GetValue(_dataModel.WorkflowDataModels[destIndex], null)) > 0)
                                         {
+                                            var neighbour = _dataModel.WorkflowDataModels[destIndex];
                                             _view.Dispatcher.BeginInvoke(DispatcherPriority.Background, new ThreadStart(
                                                 () =>
                                                 {
                                                     _sortingWorkflowDataModelViewItem = true;
                                                     lock (WorkflowListLock)
                                                     {
-                                                        _dataModel.WorkflowDataModels.Move(srcIndex, destIndex + 1);
+                                                        MoveNextTo(_dataModel.WorkflowDataModels, workflowDataModel, neighbour, true);
                                                     }
                                                     _sortingWorkflowDataModelViewItem = false;
                                                 }
