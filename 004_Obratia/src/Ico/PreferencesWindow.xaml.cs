@@ -5,6 +5,8 @@ namespace Obratia.Ico
   using System.Collections.ObjectModel;
   using System.Configuration;
   using System.Drawing;
+  using System.Security.Cryptography;
+  using System.Text;
   using System.ServiceProcess;
   using System.Windows;
   using System.Windows.Controls;
@@ -335,6 +337,30 @@ namespace Obratia.Ico
       set { SetValue(ServicePasswordProperty, value); }
     }
 
+    /// <summary>
+    /// The service account's password as the settings keep it: encrypted for the current Windows
+    /// user. A value saved in plain text before is read as it stands.
+    /// </summary>
+    private static string SavedServicePassword
+    {
+      get
+      {
+        string saved = (string)Properties.Settings.Default["ServicePassword"];
+        try
+        {
+          return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(saved), null, DataProtectionScope.CurrentUser));
+        }
+        catch (Exception)
+        {
+          return saved;
+        }
+      }
+      set
+      {
+        Properties.Settings.Default["ServicePassword"] = Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(value ?? ""), null, DataProtectionScope.CurrentUser));
+      }
+    }
+
     public string ServiceUserName
     {
       get { return (string)GetValue(ServiceUserNameProperty); }
@@ -548,7 +574,7 @@ namespace Obratia.Ico
       // Cancel reapplies the saved account, not the edited one.
       this.RunServicesAsLocalSystem = (bool)Properties.Settings.Default["RunServicesAsLocalSystem"];
       this.ServiceUserName = (string)Properties.Settings.Default["ServiceUserName"];
-      this.ServicePassword = (string)Properties.Settings.Default["ServicePassword"];
+      this.ServicePassword = SavedServicePassword;
 
       //verify that the services are running so the user can change the preferences
       if (ServiceManager.ServiceStatus("Episode Assistant Service") != ServiceControllerStatus.Running && !UpdateServiceCredentials())
@@ -890,7 +916,7 @@ namespace Obratia.Ico
       // to name and password are ignored.
       if (Obratia.Ico.Properties.Settings.Default.RunServicesAsLocalSystem != this.RunServicesAsLocalSystem ||
           (!RunServicesAsLocalSystem && (Obratia.Ico.Properties.Settings.Default.ServiceUserName != this.ServiceUserName ||
-                                         Obratia.Ico.Properties.Settings.Default.ServicePassword != this.ServicePassword)))
+                                         SavedServicePassword != this.ServicePassword)))
       {
         // On failure the window stays open and nothing below runs. Every node setting sent above
         // has already been applied, and the settings changed in memory are not saved here.
@@ -900,7 +926,7 @@ namespace Obratia.Ico
         }
         
         Properties.Settings.Default["ServiceUserName"] = this.ServiceUserName;
-        Properties.Settings.Default["ServicePassword"] = this.ServicePassword;
+        SavedServicePassword = this.ServicePassword;
 
         changedCredentials = true;
       }
@@ -1238,7 +1264,7 @@ namespace Obratia.Ico
       }
 
       this.ServiceUserName = (string)Properties.Settings.Default["ServiceUserName"];
-      this.ServicePassword = (string)Properties.Settings.Default["ServicePassword"];
+      this.ServicePassword = SavedServicePassword;
 
       this.RunServicesAsLocalSystem = (bool)Properties.Settings.Default["RunServicesAsLocalSystem"];
 
